@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class DeleteOnAnimEnd : MonoBehaviour
+{
+    public bool randomizeSize = false;
+    public bool randomizeOrientation = false;
+
+    private SpriteRenderer sprite;
+
+
+    void Start()
+    {
+        if (randomizeSize)
+        {
+            Transform rt = transform;
+            rt.localScale *= new Vector2(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f));
+        }
+
+        if (randomizeOrientation)
+        {
+            sprite = GetComponent<SpriteRenderer>();
+
+            if (sprite)
+            {
+                sprite.flipX = Random.Range(0, 2) > 0;
+            }
+            else
+            {
+                Transform rt = transform;
+                rt.localScale *= new Vector2(Mathf.Sign(Random.Range(-1, 1)), 1);
+            }
+        }
+    }
+
+    void Update()
+    {
+        
+    }
+
+    public void Delete()
+    {
+        Destroy(transform.parent.gameObject);
+    }
+}

@@ -1,0 +1,9 @@
+using Platformer.Components;
+using Platformer.Mechanics;
+using UnityEngine;
+
+namespace InGameCutsceneStuff.Runtime.Components {
+    public class CharacterWalkPath :CutsceneComponentBase {
+        public CharacterControllerWaypoint[] waypoints = new CharacterControllerWaypoint[0];
+    }
+}

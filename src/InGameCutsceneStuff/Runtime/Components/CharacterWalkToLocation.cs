@@ -1,0 +1,9 @@
+using Platformer.Components;
+using UnityEngine;
+
+namespace InGameCutsceneStuff.Runtime.Components {
+    public class CharacterWalkToLocation : CutsceneComponentBase
+    {
+        
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MinigameTeleporter : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

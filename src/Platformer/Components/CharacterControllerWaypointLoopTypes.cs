@@ -1,0 +1,7 @@
+namespace Platformer.Components
+{
+    public enum CharacterControllerWaypointLoopTypes
+    {
+        Loop, PingPong, None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Platformer.Components
+{
+    public enum CharacterState
+    {
+        Default,
+        Swimming,
+        RailGrinding,
+        Teleport,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Platformer.Components
+{
+    public enum GroundMovementState {
+        Default,
+        Crouching,
+        Sprinting
+    }
+}

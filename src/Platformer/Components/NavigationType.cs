@@ -1,0 +1,9 @@
+namespace Platformer.Components
+{
+    public enum NavigationType
+    {
+        WAYPOINT,
+        FOLLOW,
+        NONE,
+    }
+}

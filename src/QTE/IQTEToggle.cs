@@ -1,0 +1,7 @@
+namespace QTE
+{
+    public interface IQTEToggle
+    {
+        void Toggle(bool active);
+    }
+}

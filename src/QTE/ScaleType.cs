@@ -1,0 +1,9 @@
+namespace QTE
+{
+    public enum ScaleType
+    {
+        LocScale,
+        Ypos,
+        Xpos,
+    }
+}

@@ -1,0 +1,6 @@
+namespace QTE
+{
+    public enum Type {
+        none, mash, press
+    };
+}

@@ -1,0 +1,7 @@
+namespace Rhythm
+{
+	public enum PitchMode
+	{
+		Instant, Smooth
+	}
+}

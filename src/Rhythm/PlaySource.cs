@@ -1,0 +1,8 @@
+namespace Rhythm
+{
+	public enum PlaySource
+	{
+		FromTable, FromFile
+	}
+
+}

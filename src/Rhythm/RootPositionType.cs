@@ -1,0 +1,8 @@
+namespace Rhythm
+{
+    public enum RootPositionType : byte
+    {
+        KeepRootTransformPosition,
+        UseNewRootPosition,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Rhythm
+{
+    public enum SetpieceMode : byte
+    {
+        InCombat,
+        OutOfCombat
+    }
+}

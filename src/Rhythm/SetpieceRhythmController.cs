@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Rhythm
+{
+    [RequireComponent(typeof(BeatmapParser))]
+    public class SetpieceRhythmController : RhythmController
+    {
+        
+    }
+}

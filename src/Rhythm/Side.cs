@@ -1,0 +1,12 @@
+using System;
+
+namespace Rhythm
+{
+	[Serializable]
+	public enum Side
+	{
+		None = 0,
+		Left,
+		Right
+	}
+}

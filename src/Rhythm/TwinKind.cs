@@ -1,0 +1,9 @@
+namespace Rhythm
+{
+	public enum TwinKind
+	{
+		None = 0,
+		Twin,
+		Hold
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class ScoreDisplayScribble : MonoBehaviour
+{
+    void Start()
+    {
+
+
+    }
+
+    void Update()
+    {
+        
+    }
+}

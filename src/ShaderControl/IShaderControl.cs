@@ -1,0 +1,7 @@
+namespace ShaderControl 
+{
+	public interface IShaderControl
+	{
+		float GetProgress();
+	}
+}
