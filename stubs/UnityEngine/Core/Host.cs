@@ -1,0 +1,68 @@
+// The stand-in's own host driver (not Unity API): plays Unity's part for a console program or a test.
+// It registers the code that composes each scene by name, loads scenes, runs frames and feeds input.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace StandIn
+{
+    public static class Host
+    {
+        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        static readonly List<string> order = new List<string>();
+
+        /// Length of one frame in unscaled seconds.
+        public static float FrameLength = 1f / 60f;
+        /// Set by Application.Quit: the host's run ends.
+        public static bool QuitRequested { get; internal set; }
+
+        /// After each FixedUpdate pass (physics triggers, character motor).
+        public static event Action FixedStepped;
+        /// After all Update calls and coroutines, before LateUpdate (tweens, audio timelines, camera blends).
+        public static event Action Updated;
+        /// After LateUpdate and end-of-frame work.
+        public static event Action FrameEnded;
+        /// When Reset clears the engine: stand-ins drop their static state.
+        public static event Action Resetting;
+
+        public static void RegisterScene(string name, Action compose)
+        {
+            if (!scenes.ContainsKey(name)) order.Add(name);
+            scenes[name] = compose;
+        }
+        internal static Action SceneCode(string name) => scenes.TryGetValue(name, out var a) ? a : null;
+        internal static int BuildIndex(string name) => order.IndexOf(name);
+        internal static string SceneName(int buildIndex) => buildIndex >= 0 && buildIndex < order.Count ? order[buildIndex] : null;
+
+        /// Loads a scene at once (single mode), as the player does with the first scene.
+        public static void Load(string scene) => SceneManager.LoadNow(scene, LoadSceneMode.Single);
+        public static void Step() => Engine.Frame(FrameLength);
+        public static void Run(float seconds)
+        {
+            int frames = (int)Math.Round(seconds / FrameLength);
+            for (int i = 0; i < frames && !QuitRequested; i++) Step();
+        }
+
+        public static void PressKey(KeyCode key) => Input.SetKey(key, true);
+        public static void ReleaseKey(KeyCode key) => Input.SetKey(key, false);
+        public static void SetAxis(string name, float value) => Input.SetAxis(name, value);
+
+        /// Destroys every object and clears the engine's state (tests start from here).
+        public static void Reset()
+        {
+            Engine.Reset();
+            Resetting?.Invoke();
+            Input.Clear();
+            Time.Reset();
+            SceneManager.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reload();
+            QuitRequested = false;
+        }
+
+        internal static void RaiseFixedStepped() => FixedStepped?.Invoke();
+        internal static void RaiseUpdated() => Updated?.Invoke();
+        internal static void RaiseFrameEnded() => FrameEnded?.Invoke();
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for the Unity engine: the legacy Input class, fed by the host (keys and named axes).
+// Down and up edges last one frame.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static partial class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
+        internal static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed && held.Add(key)) down.Add(key);
+            else if (!pressed && held.Remove(key)) up.Add(key);
+        }
+        internal static void SetAxis(string name, float value) => axes[name] = value;
+        internal static void EndFrame() { down.Clear(); up.Clear(); RememberButtons(); }
+        internal static void Clear() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); }
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool anyKey => held.Count > 0;
+        public static bool anyKeyDown => down.Count > 0;
+        public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out float v) ? Mathf.Clamp(v, -1f, 1f) : 0f;
+        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
+        /// A named button is held while its axis is non-zero (the host sets buttons as axes of 1).
+        public static bool GetButton(string buttonName) => GetAxisRaw(buttonName) != 0f;
+        public static bool GetButtonDown(string buttonName) => GetButton(buttonName) && !previousButtons.Contains(buttonName);
+        static readonly HashSet<string> previousButtons = new HashSet<string>();
+        static void RememberButtons()
+        {
+            previousButtons.Clear();
+            foreach (var p in axes.Where(p => p.Value != 0f)) previousButtons.Add(p.Key);
+        }
+    }
+}
