@@ -1,7 +1,6 @@
 /*
  * Behaviour that defines empty Start and Update callbacks.
  */
-using Platformer.Timelines;
 using Platformer.Common;
 using Platformer;
 using UnityEngine;

@@ -77,6 +77,11 @@ public class DialogueVariableStorageController : VariableStorageBehaviour
         FileStorage.variables.quests.Clear();
     }
 
+    public override bool Contains(string variableName)
+    {
+        return FileStorage.variables.Contains(variableName);
+    }
+
     void LogMessage(string message)
     {
         if (!enableLogging)

@@ -17,7 +17,7 @@ public class DifficultyMenuController : UINavigator
 
     void Update()
     {
-        if (!ReInput.isReady || LevelManager.GetPreloadingState() != LevelManager.AsyncLoadStatus.None) {
+        if (!ReInput.isReady || LevelManager.GetPreloadingState() != LevelManager.LoadState.None) {
             return;
         }
         Selected();

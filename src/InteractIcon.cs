@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Shows that dialogue speech can be started. Graphic changes when prompt is active.
 /// </summary>
-public class InteractIcon : UIFollowObject
+public class InteractIcon : QuaroRa.UIFollowObject
 {
     #region Public Variables
 

@@ -6,7 +6,6 @@
  * stored positions and shows Root again. Start must run before any group or command call, so that
  * Instance and the trackers are set.
  */
-using Platformer.Timelines;
 using Platformer.Common;
 using Platformer;
 using UnityEngine;

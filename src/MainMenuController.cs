@@ -708,7 +708,7 @@ public class MainMenuController : MonoBehaviour
                 string s = (walkmanSideA) ? "WalkmanLevelSelectSwitchCassetteALeft" : "WalkmanLevelSelectSwitchCassetteBLeft";
                 Walkman.Play(s, -1, 0);
                 string prevDifficulty = selectedDifficulty;
-                songsInc.Decr(willWrap: true);
+                songsInc.Decr(wraps: true);
                 UpdateDifficulties(prevDifficulty);
             }
             if (rewired.GetButtonDown("Horizontal"))
@@ -716,7 +716,7 @@ public class MainMenuController : MonoBehaviour
                 string s = (walkmanSideA) ? "WalkmanLevelSelectSwitchCassetteARight" : "WalkmanLevelSelectSwitchCassetteBRight";
                 Walkman.Play(s, -1, 0);
                 string prevDifficulty = selectedDifficulty;
-                songsInc.Incr(willWrap: true);
+                songsInc.Incr(wraps: true);
                 UpdateDifficulties(prevDifficulty);
             }
             if (rewired.GetNegativeButtonDown("Vertical") || rewired.GetButtonDown("Interact Left"))
@@ -724,7 +724,7 @@ public class MainMenuController : MonoBehaviour
                 string s = (walkmanSideA) ? "WalkmanLevelSelectFlipCassetteACW" : "WalkmanLevelSelectFlipCassetteBCW";
                 Walkman.Play(s);
                 walkmanSideA = !walkmanSideA;
-                diffInc.Decr(willWrap: true);
+                diffInc.Decr(wraps: true);
                 reload = true;
             }
             if (rewired.GetButtonDown("Vertical") || rewired.GetButtonDown("Interact Right"))
@@ -732,7 +732,7 @@ public class MainMenuController : MonoBehaviour
                 string s = (walkmanSideA) ? "WalkmanLevelSelectFlipCassetteACCW" : "WalkmanLevelSelectFlipCassetteBCCW";
                 Walkman.Play(s);
                 walkmanSideA = !walkmanSideA;
-                diffInc.Incr(willWrap: true);
+                diffInc.Incr(wraps: true);
                 reload = true;
             }
             if (rewired.GetButtonDown("Interact"))

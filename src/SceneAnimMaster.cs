@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using UI;
 
 public abstract class SceneAnimMaster : MonoBehaviour
 {

@@ -40,7 +40,7 @@ public class SetlistConfirmUINavigationController : UINavigator {
                     }
 
                     setlist.mode = SetlistMode.TimelineSelection;
-                } else if(setlist.mode == SetlistMode.StartShowPrompt && LevelManager.GetPreloadingState() == PreloadingState.FinishedLoading)
+                } else if(setlist.mode == SetlistMode.StartShowPrompt && LevelManager.GetPreloadingState() == LevelManager.LoadState.None)
                     setlist.mode = SetlistMode.StartingShow;
 
                 setlist.shouldUIBeUpdated = true;

@@ -37,7 +37,7 @@ public class SetlistIntermissionController : MonoBehaviour {
 
     private void Update() {
         if(intermission.isPlayingEvent) {
-            if(progression == null || LevelManager.GetPreloadingState() != PreloadingState.FinishedLoading)
+            if(progression == null || LevelManager.GetPreloadingState() != LevelManager.LoadState.None)
                 return;
 
             if(intermission.shouldLoadNextScene) {

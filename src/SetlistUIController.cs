@@ -120,7 +120,7 @@ public class SetlistUIController : MonoBehaviour
         //----------------------------------------------------------------------
         // Check if open or closed
         //----------------------------------------------------------------------
-        if (setlist.mode == SetlistMode.DirectionSelect)
+        if (setlist.mode == SetlistMode.Inactive)
         {
             menuOpenTime *= Mathf.Pow(0.05f, Time.unscaledDeltaTime);
 

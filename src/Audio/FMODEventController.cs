@@ -1,6 +1,6 @@
 /*
  * Keeps one FMOD Studio event instance in static state so any script can read its beat position
- * and timing. Play or AttachEvent pins a new FMODEventInfo with a GCHandle, passes that handle to
+ * and timing. Play or AttachEvent holds a new FMODEventInfo in a GCHandle, passes that handle to
  * FMOD as user data, and registers BeatEventCallback for timeline beats and markers. The callback
  * fills in the info and raises the static beat events. This scene component's Update and
  * FixedUpdate give each beat to whichever loop runs first, and fade the music in whenever the
@@ -25,7 +25,7 @@ namespace Audio
         static EventInstance instance;
         static FMODEventInfo eventInfo;
         /// <summary>
-        /// Pinned handle to eventInfo whose pointer is the instance's user data. It must stay
+        /// Handle to eventInfo whose pointer is the instance's user data. It must stay
         /// allocated while FMOD can still call back, which is why Stop clears the user data before
         /// freeing it.
         /// </summary>
@@ -179,7 +179,7 @@ namespace Audio
                 Stop(2f);
             instance = _instance;
             eventInfo = new FMODEventInfo();
-            eventHandle = GCHandle.Alloc(eventInfo, GCHandleType.Pinned);
+            eventHandle = GCHandle.Alloc(eventInfo, GCHandleType.Normal);
             beatCallback = new EVENT_CALLBACK(BeatEventCallback);
             instance.setUserData(GCHandle.ToIntPtr(eventHandle));
             instance.setCallback(beatCallback, EVENT_CALLBACK_TYPE.TIMELINE_BEAT | EVENT_CALLBACK_TYPE.TIMELINE_MARKER);
@@ -197,7 +197,7 @@ namespace Audio
             fi = fadeIn;
             instance = RuntimeManager.CreateInstance(reference);
             eventInfo = new FMODEventInfo();
-            eventHandle = GCHandle.Alloc(eventInfo, GCHandleType.Pinned);
+            eventHandle = GCHandle.Alloc(eventInfo, GCHandleType.Normal);
             beatCallback = new EVENT_CALLBACK(BeatEventCallback);
             instance.setUserData(GCHandle.ToIntPtr(eventHandle));
             instance.setCallback(beatCallback, EVENT_CALLBACK_TYPE.TIMELINE_BEAT | EVENT_CALLBACK_TYPE.TIMELINE_MARKER);
@@ -207,7 +207,7 @@ namespace Audio
         static bool paused = false;
 
         /// <summary>
-        /// Fades the tracked instance out, stops it at the end of the fade, and frees the pinned
+        /// Fades the tracked instance out, stops it at the end of the fade, and frees the held
         /// info.
         /// </summary>
         public static void Stop(float fadeOut = 2f)

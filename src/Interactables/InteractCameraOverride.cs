@@ -6,7 +6,6 @@ using Platformer.Components;
 using DG;
 using DG.Tweening;
 
-using Core;
 
 namespace Interactables
 {

@@ -7,7 +7,6 @@
  */
 using UnityEngine;
 using Platformer.Components;
-using Platformer.Utilities;
 using FMODUnity;
 
 namespace Platformer

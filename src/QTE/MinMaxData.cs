@@ -73,7 +73,7 @@ namespace QTE
                 img.color = color;
             }
             
-            if (type == ScaleType.Scale)
+            if (type == ScaleType.LocScale)
             {
                 Scale(curvedProgress);
                 return;

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 namespace QTE
 {
 
-    public enum PressButton { Top1, Top2, Low1, Low2 }
     public class QTEControl : MonoBehaviour
     {
         public static QTEControl instance;

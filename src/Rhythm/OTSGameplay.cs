@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Rhythm
 {
-    public class OTSGameplay : MonoBehaviour
+    public class OTSGameplay : BaseSetpieceController
     {
         public Setpiece setpiece;
         
@@ -105,6 +105,40 @@ namespace Rhythm
         {
             animator.Play("OTS_attack_7");
             drone.Play("OTS_drone_explode_final");
+        }
+
+        // Each setpiece note brings a drone in from its side; hits play HitOne to HitSeven in turn
+        // (HitSeven again after that), and a miss is the drone's attack from its side.
+        int hitCount;
+
+        public override void OnNoteSpawn(SetpieceNote note)
+        {
+            if (note.side == Side.Left)
+                DroneIntroLeft();
+            else
+                DroneIntroRight();
+        }
+
+        public override void OnNoteHit(SetpieceNote note)
+        {
+            switch (hitCount++)
+            {
+                case 0: HitOne(); break;
+                case 1: HitTwo(); break;
+                case 2: HitThree(); break;
+                case 3: HitFour(); break;
+                case 4: HitFive(); break;
+                case 5: HitSix(); break;
+                default: HitSeven(); break;
+            }
+        }
+
+        public override void OnNoteMiss(SetpieceNote note)
+        {
+            if (note.side == Side.Left)
+                MissLeft();
+            else
+                MissRight();
         }
 
         int GetTriggerIndexByQTEIndex(int Index)

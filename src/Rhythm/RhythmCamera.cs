@@ -178,7 +178,7 @@ namespace Rhythm
             shakeOffset = Vector3.zero;
         }
 
-        public static void HorizontalOffset(float amount, float time, bool reverseFromDestination)
+        public static void HorizontalOffset(float amount, float time, bool reverseFromDestination = false)
         {
             if (!reverseFromDestination)
             {
@@ -191,7 +191,7 @@ namespace Rhythm
             instance.horizontalTime = time;
         }
 
-        public static void ZoomOffset(float amount, float time, bool reverseFromDestination)
+        public static void ZoomOffset(float amount, float time, bool reverseFromDestination = false)
         {
 
             if(FileStorage.options.GetScreenZoom())
@@ -210,7 +210,7 @@ namespace Rhythm
 
         }
 
-        public static void RotOffset(float amount, float time, bool reverseFromDestination)
+        public static void RotOffset(float amount, float time, bool reverseFromDestination = false)
         {
             if (FileStorage.options.GetScreenTilt())
             {

@@ -225,8 +225,8 @@ namespace Rhythm {
         void RhythmUpdate()
         {
             // When Decr reports the window has run out, the lone first press is resolved by
-            // itself: a twin becomes a jump or a low attack, a hold becomes a plain hold without
-            // VFX. Example: low is pressed with a twin upcoming and no top press follows within
+            // itself: a twin becomes a jump or a low attack, a hold becomes a plain, tweened hold.
+            // Example: low is pressed with a twin upcoming and no top press follows within
             // 0.05 s, so Attack runs here.
             if (twinTimer.Decr(Time.deltaTime)) {
                 switch (twinKind) {
@@ -238,7 +238,7 @@ namespace Rhythm {
                         }
                         break;
                     case TwinKind.Hold:
-                        Hold(twinHeight, playVFX: false);
+                        Hold(twinHeight, instant: false);
                         break;
                 }
                 ResetTwinTimer();
@@ -295,7 +295,7 @@ namespace Rhythm {
             if (!heldAny && assist.heldAny) {
                 heldNote = assist.heldNote;
                 assist.heldNote = null;
-                Hold(heldNote.height, playVFX: true);
+                Hold(heldNote.height, instant: true);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Rhythm
         private float pauseLength = 125f;
 
         private EventInstance instance;
-        private EventReference tickEvent;
+        private FMODUnity.EventReference tickEvent;
         private float positionOffset;
 
         private CountdownInfo countdown;
@@ -330,7 +330,7 @@ namespace Rhythm
 
         public static void PrepareInstance(FMOD.Studio.EventInstance instance, PlaySource source, string key)
         {
-            var handle = GCHandle.Alloc(new PlayInfo(source, key), GCHandleType.Pinned);
+            var handle = GCHandle.Alloc(new PlayInfo(source, key), GCHandleType.Normal);
             instance.setUserData(GCHandle.ToIntPtr(handle));
 
             var callback = new EVENT_CALLBACK(MusicEventCallback);

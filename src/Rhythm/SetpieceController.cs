@@ -67,7 +67,7 @@ namespace Rhythm
                     }
                     // Rhythm Mode
                     setpiece.sceneIndex = i;
-                    if (setpiece.scenes[i].mode == SetpieceMode.Rhythm)
+                    if (setpiece.scenes[i].mode == SetpieceMode.InCombat)
                     {
                         rhythmCamera.enabled = true;
                         if (rootSetpieceTransforms[i] != null)

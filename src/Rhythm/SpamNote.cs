@@ -249,7 +249,7 @@ namespace Rhythm
                     if (!WithinHitRange(endTime))
                     {
                         DoStunKnockback();
-                        if (controller.onHitExtendEvent != null) controller.onHitExtendEvent(attack);
+                        if (controller.onHitExtendEvent != null) controller.onHitExtendEvent.Invoke(attack);
                     }
                     else
                     {

@@ -21,7 +21,7 @@ namespace Rhythm
         {
             get
             {
-                if (Rhythm.QuaroRaController.currentControllerType != ControllerType.Keyboard)
+                if (QuaroRaController.currentControllerType != ControllerType.Keyboard)
                 {
                     return imageGamepadEven;
                 }
@@ -32,7 +32,7 @@ namespace Rhythm
         {
             get
             {
-                if (Rhythm.QuaroRaController.currentControllerType != ControllerType.Keyboard)
+                if (QuaroRaController.currentControllerType != ControllerType.Keyboard)
                 {
                     return imageGamepadOdd;
                 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Platformer.Components;
 using FMODUnity;
-using Platformer.Events;
 using Platformer.Common;
 
 namespace Platformer.Character

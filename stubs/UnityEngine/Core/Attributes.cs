@@ -50,7 +50,7 @@ namespace UnityEngine
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
-    /// The host calls these static methods once at start (see StandIn.Host.Start).
+    /// The host calls these static methods once, at the first scene load.
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {

@@ -2,6 +2,8 @@
 // It registers the code that composes each scene by name, loads scenes, runs frames and feeds input.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -35,8 +37,29 @@ namespace StandIn
         internal static int BuildIndex(string name) => order.IndexOf(name);
         internal static string SceneName(int buildIndex) => buildIndex >= 0 && buildIndex < order.Count ? order[buildIndex] : null;
 
-        /// Loads a scene at once (single mode), as the player does with the first scene.
-        public static void Load(string scene) => SceneManager.LoadNow(scene, LoadSceneMode.Single);
+        /// Loads a scene at once (single mode), as the player does with the first scene; the first load runs
+        /// the [RuntimeInitializeOnLoadMethod] methods before (BeforeSceneLoad) and after it.
+        public static void Load(string scene)
+        {
+            bool first = !initialised;
+            initialised = true;
+            if (first) RunInitialisers(Assembly.GetCallingAssembly(), RuntimeInitializeLoadType.BeforeSceneLoad);
+            SceneManager.LoadNow(scene, LoadSceneMode.Single);
+            if (first) RunInitialisers(Assembly.GetCallingAssembly(), RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        static bool initialised;
+        static void RunInitialisers(Assembly host, RuntimeInitializeLoadType when)
+        {
+            foreach (AssemblyName name in host.GetReferencedAssemblies()) Assembly.Load(name);
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (!assembly.GetReferencedAssemblies().Any(a => a.Name == typeof(Host).Assembly.GetName().Name)) continue;
+                foreach (Type type in assembly.GetTypes())
+                    foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is { } a && a.loadType == when) m.Invoke(null, null);
+            }
+        }
         public static void Step() => Engine.Frame(FrameLength);
         public static void Run(float seconds)
         {

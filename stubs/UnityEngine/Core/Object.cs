@@ -59,6 +59,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => Engine.Find(typeof(T), includeInactive).OfType<T>().FirstOrDefault();
+        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static Object FindObjectOfType(Type type) => Engine.Find(type, false).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T), false).OfType<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.Find(typeof(T), includeInactive).OfType<T>().ToArray();

@@ -1,5 +1,4 @@
 using Platformer.Components;
-using Platformer.Mechanics;
 using UnityEngine;
 
 namespace InGameCutsceneStuff.Runtime.Components {

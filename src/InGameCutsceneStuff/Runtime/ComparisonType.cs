@@ -1,0 +1,8 @@
+namespace InGameCutsceneStuff.Runtime {
+    public enum ComparisonType {
+        IsEqualTo,
+        IsNotEqualTo,
+        IsGreaterThan,
+        IsLessThan,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Minigames
+{
+	// Anything spawned for a pitch (ball, drone effect) that changes with the kind of ball
+	public interface IBaseball
+	{
+		void SetType(BeatballNoteType type);
+	}
+}

@@ -1,0 +1,15 @@
+namespace Platformer.Character
+{
+    public enum AnimationState
+    {
+        Idle,
+        Run,
+        JumpUp,
+        JumpDown,
+        WallHang,
+        Skid,
+        Custom,
+        Transition,
+        Invalid,
+    }
+}

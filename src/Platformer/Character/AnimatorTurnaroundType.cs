@@ -1,0 +1,10 @@
+namespace Platformer.Character
+{
+    public enum AnimatorTurnaroundType
+    {
+        Billboard,
+        EightWay,
+        FourWayPerpendicular,
+        TwoWayLeftRight,
+    }
+}

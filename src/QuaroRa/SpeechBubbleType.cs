@@ -1,0 +1,8 @@
+namespace QuaroRa
+{
+    public enum SpeechBubbleType
+    {
+        Normal,
+        Option
+    }
+}

@@ -1,0 +1,4 @@
+/*
+ * Called after a button's press was accepted.
+ */
+public delegate void UIAfterButtonPress(UISelectionButton button);

@@ -1,0 +1,4 @@
+/*
+ * Asked when a keybind is pressed; false refuses the press.
+ */
+public delegate bool UIBeforeKeybindPress(UISelectionKeybind keybind);

@@ -1,0 +1,4 @@
+/*
+ * Reads the current index of a cycle option.
+ */
+public delegate int UIGetCycleValue();

@@ -1,0 +1,4 @@
+/*
+ * Reads the current value of a slider option.
+ */
+public delegate float UIGetSliderValue();

@@ -1,0 +1,4 @@
+/*
+ * Writes a new index of a cycle option.
+ */
+public delegate void UISetCycleValue(int value);

@@ -1,0 +1,4 @@
+/*
+ * Writes a new value of a slider option.
+ */
+public delegate void UISetSliderValue(float value);
