@@ -15,6 +15,7 @@ using Yarn.Unity;
 
 public class DialogueSpeechBubbleView : DialogueViewBase
 {
+    [Tooltip("Copied for every bubble; the copy is switched on, so the original may be kept inactive")]
     public SpeechBubbleController speechBubblePrefab;
 
     [Header("Advancing")]
@@ -178,6 +179,7 @@ public class DialogueSpeechBubbleView : DialogueViewBase
 
         SpeechBubbleController bubble = Instantiate(speechBubblePrefab);
         bubble.Init(this, speaker);
+        bubble.gameObject.SetActive(true);
         if (nextSpeechBubbleInFront)
         {
             bubble.transform.SetAsLastSibling();
@@ -212,6 +214,7 @@ public class DialogueSpeechBubbleView : DialogueViewBase
 
         optionBubble = Instantiate(speechBubblePrefab);
         optionBubble.Init(this, speaker, options, optionsTimeLimit);
+        optionBubble.gameObject.SetActive(true);
         onOptionSelected = onSelected;
         lineFrame = Time.frameCount;
         UpdateSpeakers();

@@ -1,0 +1,7 @@
+// Stand-in for the RhythmTool audio-analysis library: the game imports the namespace and uses nothing from it. The
+// namespace holds only an internal marker, so that it exists for the importing files and no name in it can clash
+// with UnityEngine's.
+namespace RhythmTool
+{
+    internal static class NamespaceMarker { }
+}
