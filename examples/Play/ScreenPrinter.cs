@@ -1,6 +1,7 @@
 // Prints what is on screen whenever it changes: the images (sprite and alpha) and texts of the active UI.
 using System;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +20,7 @@ public sealed class ScreenPrinter
         switch (g)
         {
             case Image image: return $"{g.name}: {(image.sprite ? image.sprite.name : "none")} alpha {image.color.a:0.0}";
+            case TMP_Text text: return $"{g.name}: \"{text.GetParsedText()}\"";
             default: return null;
         }
     }

@@ -105,7 +105,7 @@ namespace Cinemachine
             if (blending)
             {
                 blendElapsed += deltaTime;
-                if (blendElapsed >= blendDuration)
+                if (blendElapsed + 0.0001f >= blendDuration)
                 {
                     blending = false;
                     blendFrom = null;

@@ -61,7 +61,7 @@ namespace DG.Tweening
                     deltaTime = 0f;
             }
             elapsed += deltaTime;
-            if (elapsed < delay)
+            if (elapsed + 0.0001f < delay)
                 return;
             if (!started)
             {
@@ -69,7 +69,8 @@ namespace DG.Tweening
                 Start();
             }
 
-            float t = elapsed - delay;
+            // A ten-thousandth of a second of slack keeps float sums of frame times from adding a frame.
+            float t = elapsed - delay + 0.0001f;
             if (duration <= 0f)
             {
                 Finish();
@@ -81,7 +82,7 @@ namespace DG.Tweening
                 Finish();
                 return;
             }
-            Apply(EaseCurves.Evaluate(ease, (t - done * duration) / duration));
+            Apply(EaseCurves.Evaluate(ease, Math.Min(1f, (t - done * duration) / duration)));
         }
 
         void Finish()

@@ -240,9 +240,9 @@ namespace KinematicCharacterController
 
         // ---- geometry ----
 
-        /// The solid colliders the character collides with.
+        /// The solid colliders the character collides with (not its own, nor its children's).
         IEnumerable<Collider> Solids()
-            => KinematicCharacterSystem.Colliders().Where(c => c.Live && !c.isTrigger && !ReferenceEquals(c, Capsule)
+            => KinematicCharacterSystem.Colliders().Where(c => c.Live && !c.isTrigger && !c.transform.IsChildOf(transform)
                                                                && (CharacterController == null || CharacterController.IsColliderValidForCollisions(c)));
 
         bool Overlaps(Collider c, Vector3 position, Quaternion rotation, float inflate)

@@ -14,9 +14,6 @@ namespace TMPro
     {
         None = 0,
         Vertices = 1,
-        Uv0 = 2,
-        Uv2 = 4,
-        Uv4 = 8,
         Colors32 = 16,
         All = 255
     }
@@ -142,6 +139,8 @@ namespace TMPro
             {
                 if ((flags & TMP_VertexDataUpdateFlags.Vertices) != 0)
                     meshInfo.mesh.vertices = meshInfo.vertices;
+                if ((flags & TMP_VertexDataUpdateFlags.Colors32) != 0)
+                    meshInfo.mesh.colors32 = meshInfo.colors32;
             }
         }
 
@@ -173,11 +172,9 @@ namespace TMPro
                 characters[i] = new TMP_CharacterInfo
                 {
                     character = p.character,
-                    index = p.sourceIndex,
                     isVisible = !char.IsWhiteSpace(p.character) && !char.IsControl(p.character),
                     vertexIndex = i * 4,
-                    materialReferenceIndex = 0,
-                    pointSize = p.size
+                    materialReferenceIndex = 0
                 };
                 float advance = p.size * 0.5f;
                 float bottom = lineTop - p.size;
@@ -202,6 +199,7 @@ namespace TMPro
 
             var mesh = m_textInfo.meshInfo.Length > 0 && m_textInfo.meshInfo[0].mesh != null ? m_textInfo.meshInfo[0].mesh : new Mesh();
             mesh.vertices = vertices;
+            mesh.colors32 = colors;
             m_textInfo.characterCount = count;
             m_textInfo.characterInfo = characters;
             m_textInfo.meshInfo = new[] { new TMP_MeshInfo { mesh = mesh, vertices = vertices, colors32 = colors } };
@@ -211,7 +209,6 @@ namespace TMPro
         struct ParsedChar
         {
             public char character;
-            public int sourceIndex;
             public float size;
         }
 
@@ -245,13 +242,13 @@ namespace TMPro
                         if (TryTag(tag, noparse, baseSize, sizes, ref size, ref noparse, out bool lineBreak))
                         {
                             if (lineBreak)
-                                result.Add(new ParsedChar { character = '\n', sourceIndex = i, size = size });
+                                result.Add(new ParsedChar { character = '\n', size = size });
                             i = close;
                             continue;
                         }
                     }
                 }
-                result.Add(new ParsedChar { character = c, sourceIndex = i, size = size });
+                result.Add(new ParsedChar { character = c, size = size });
             }
             return result;
         }

@@ -33,11 +33,9 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index;
         public bool isVisible;
         public int vertexIndex;
         public int materialReferenceIndex;
-        public float pointSize;
     }
 
     public struct TMP_MeshInfo

@@ -131,7 +131,7 @@ namespace UnityEngine
                 var woken = deferred;
                 deferred = null;
                 CurrentSceneHandle = previous;
-                foreach (MonoBehaviour mb in woken)
+                foreach (MonoBehaviour mb in woken.OrderBy(b => b.executionOrder))
                     if (!mb.destroyed && mb.gameObject.activeInHierarchy) Wake(mb);
             }
         }

@@ -53,7 +53,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                    if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
             if (type == typeof(RectTransform)) return Engine.MakeRectTransform(this);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;

@@ -14,8 +14,8 @@ namespace UnityEngine
 
         public Vector3 size { get => halfSize * 2f; set => halfSize = value * 0.5f; }
         public Vector3 extents { get => halfSize; set => halfSize = value; }
-        public Vector3 min { get => center - halfSize; set => SetMinMax(value, max); }
-        public Vector3 max { get => center + halfSize; set => SetMinMax(min, value); }
+        public Vector3 min => center - halfSize;
+        public Vector3 max => center + halfSize;
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -25,12 +25,6 @@ namespace UnityEngine
 
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 
-        public bool Contains(Vector3 point)
-        {
-            Vector3 a = min, b = max;
-            return point.x >= a.x && point.x <= b.x && point.y >= a.y && point.y <= b.y && point.z >= a.z && point.z <= b.z;
-        }
-
         public bool Intersects(Bounds other)
         {
             Vector3 a = min, b = max, c = other.min, d = other.max;
@@ -38,7 +32,5 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-
-        public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the physics step. After each FixedUpdate pass it lets the stand-ins that move
 // bodies (the character motor) move them, then raises OnTriggerEnter / OnTriggerStay / OnTriggerExit between
-// overlapping colliders where one is a trigger and one moves (it has moved since a step saw it, or a stand-in moves it).
+// overlapping colliders where one is a trigger and one moves (it has moved since a step saw it, or a stand-in moves it);
+// an object and its children count as one body.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +66,8 @@ namespace UnityEngine
                     Collider a = colliders[i], b = colliders[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if (!Moves(a) && !Moves(b)) continue;
-                    if (ReferenceEquals(a.gameObject, b.gameObject)) continue;
+                    // Parts of one body (one object and its children) do not trigger each other.
+                    if (a.transform.IsChildOf(b.transform) || b.transform.IsChildOf(a.transform)) continue;
                     if (!bounds[i].Intersects(bounds[j])) continue;
                     now[(a.GetInstanceID(), b.GetInstanceID())] = (a, b);
                 }

@@ -93,9 +93,8 @@ namespace UnityEngine
         public bool emitting { get; set; } = true;
         /// How long a point stays in the trail, in seconds.
         public float time { get; set; } = 5f;
-        public int positionCount { get; private set; }
 
-        /// Drops the points laid so far.
-        public void Clear() => positionCount = 0;
+        /// Drops the points laid so far (none are kept here).
+        public void Clear() { }
     }
 }

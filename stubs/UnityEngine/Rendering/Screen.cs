@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the display side of Screen (its resolutions and full-screen mode) and
-// Resolution. The stand-in's display is a 1920x1080 monitor at 60 Hz; SetResolution stores what is asked.
+// Resolution. The stand-in's display is a 1920x1080 monitor at 60 Hz and the game's window always fills it
+// (Screen.width and height stay 1920x1080); SetResolution keeps the full-screen mode asked for.
 using System.Globalization;
 
 namespace UnityEngine
@@ -28,10 +29,8 @@ namespace UnityEngine
 
         static Screen()
         {
-            StandIn.Host.Resetting += () => { requested = modes[modes.Length - 1]; fullScreenMode = FullScreenMode.FullScreenWindow; };
+            StandIn.Host.Resetting += () => fullScreenMode = FullScreenMode.FullScreenWindow;
         }
-
-        static Resolution requested = modes[modes.Length - 1];
 
         /// The display's modes, smallest first.
         public static Resolution[] resolutions => (Resolution[])modes.Clone();
@@ -43,14 +42,8 @@ namespace UnityEngine
             get => fullScreenMode != FullScreenMode.Windowed;
             set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
         }
-        /// The resolution last asked for by SetResolution.
-        internal static Resolution requestedResolution => requested;
-
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
-        {
-            requested = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate };
-            fullScreenMode = fullscreenMode;
-        }
+            => fullScreenMode = fullscreenMode;
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) => SetResolution(width, height, fullscreenMode, 0);
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, 0);
     }
