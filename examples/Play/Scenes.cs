@@ -5,18 +5,52 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     public const string First = "Logo";
 
     public static void Register()
     {
         Host.RegisterScene("Logo", Logo);
+        RegisterMenus();
+        RegisterRhythm();
+        RegisterResults();
+        RegisterSetlist();
+        RegisterSettings();
+        RegisterMinigames();
+        RegisterOverworld();
+        RegisterDialogue();
+    }
+
+    // Each part of the game registers its scenes in a file of its own under Scenes/.
+    static partial void RegisterMenus();
+    static partial void RegisterRhythm();
+    static partial void RegisterResults();
+    static partial void RegisterSetlist();
+    static partial void RegisterSettings();
+    static partial void RegisterMinigames();
+    static partial void RegisterOverworld();
+    static partial void RegisterDialogue();
+
+    /// The persistent object of the boot scene (tag "QuaroRa"): game state, saves, dialogue variables, Steam.
+    /// A scene started on its own composes it too, as the boot scene would have left it.
+    public static GameObject Boot()
+    {
+        GameObject quaroRa = GameObject.FindWithTag("QuaroRa");
+        if (quaroRa != null) return quaroRa;
+        quaroRa = new GameObject("QuaroRa") { tag = "QuaroRa" };
+        quaroRa.AddComponent<DontDestroyOnLoad>();
+        quaroRa.AddComponent<QuaroRaController>();
+        var variables = quaroRa.AddComponent<DialogueVariableStorageController>();
+        quaroRa.AddComponent<FileStorageController>().variablesController = variables;
+        quaroRa.AddComponent<SteamScript>();
+        return quaroRa;
     }
 
     /// The start: two logos, then the title scene ("Intro").
     static void Logo()
     {
+        Boot();
         var logoScreen = Add<LogoScreen>("LogoScreen");
         logoScreen.logos = new[]
         {
