@@ -39,11 +39,13 @@ public static partial class Scenes
         GameObject quaroRa = GameObject.FindWithTag("QuaroRa");
         if (quaroRa != null) return quaroRa;
         quaroRa = new GameObject("QuaroRa") { tag = "QuaroRa" };
+        quaroRa.SetActive(false);   // as in a scene, every component is there before the first Awake
         quaroRa.AddComponent<DontDestroyOnLoad>();
         quaroRa.AddComponent<QuaroRaController>();
         var variables = quaroRa.AddComponent<DialogueVariableStorageController>();
         quaroRa.AddComponent<FileStorageController>().variablesController = variables;
         quaroRa.AddComponent<SteamScript>();
+        quaroRa.SetActive(true);
         return quaroRa;
     }
 

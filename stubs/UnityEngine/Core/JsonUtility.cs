@@ -64,6 +64,9 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 JsonObjectContract c = base.CreateObjectContract(objectType);
+                // Unity builds an object without a parameterless constructor uninitialized, then fills its fields.
+                if (!objectType.IsValueType && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                    c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
