@@ -37,18 +37,28 @@ public class ResultsTests : SceneTest, IDisposable
 
     static string TextOf(string name) => GameObject.Find(name).GetComponent<TMPro.TMP_Text>().text;
 
-    /// Runs frames until the scene is active (at most `seconds`), then one more so its objects have started.
+    /// Runs frames until the scene is active (at most `seconds`); a scene without a loading screen gets
+    /// one (every scene holds one), then a frame so its objects have started and the load is complete.
     static void RunUntil(string scene, float seconds = 5f)
     {
         for (float t = 0; t < seconds && Active != scene; t += Host.FrameLength) Host.Step();
+        Assert.Equal(scene, Active);
+        if (Object.FindObjectOfType<LevelManager>() == null) Scenes.Results.LoadingScreen();
         Host.Step();
+    }
+
+    /// Runs `seconds` of frames, pressing keys at times counted from now ("0.5 Return").
+    static void Run(float seconds, params string[] presses)
+    {
+        var script = InputScript.Parse(presses);
+        foreach (InputEvent e in script) e.time += Time.unscaledTime;
+        Player.Run(seconds, script);
     }
 
     /// A finished song writes its results every frame until its scene is gone (RhythmController.cs:517-533).
     static void FinishSong(int score, float accuracy, int perfect, int great, int miss, float avgLatency)
     {
-        QuaroRaController.rhythmProgression.Finish("");
-        for (int i = 0; i < 300 && Active != "ScoreScreenArcade"; i++)
+        void Write()
         {
             QuaroRaController.prevAccuracy = accuracy;
             QuaroRaController.prevMaxCombo = perfect + great;
@@ -64,18 +74,22 @@ public class ResultsTests : SceneTest, IDisposable
             QuaroRaController.prevSongTitle = "PROPERRHYTHM\nEasy";
             QuaroRaController.prevSongName = "PROPERRHYTHM";
             QuaroRaController.prevSongDiff = "Easy";
+        }
+        Write();
+        QuaroRaController.rhythmProgression.Finish("");
+        for (int i = 0; i < 300 && Active != "ScoreScreenArcade"; i++)
+        {
             Host.Step();
+            Write();
         }
         Host.Step();
     }
 
-    /// The stage is the rhythm part's scene; it holds a loading screen like every scene.
+    /// The stage is the rhythm part's scene: here it only has to be reached and played a while.
     static void EnterStage()
     {
         RunUntil("TrainStationRhythm", 8f);
-        Assert.Equal("TrainStationRhythm", Active);
-        if (Object.FindObjectOfType<LevelManager>() == null) Scenes.Results.LoadingScreen();
-        Player.Run(1.5f);
+        Run(1.5f);
     }
 
     [Fact]
@@ -95,7 +109,7 @@ public class ResultsTests : SceneTest, IDisposable
         EnterStage();
 
         FinishSong(score: 812345, accuracy: 0.93f, perfect: 80, great: 15, miss: 0, avgLatency: 12.5f);
-        Player.Run(3f);   // the score counts up
+        Run(3f);   // the score counts up
         Assert.Equal("0812345", TextOf("Score"));
         Assert.Equal("A", TextOf("Grade"));
         Assert.Equal("FULL COMBO!\nNEW HIGH SCORE!", TextOf("FullCombo"));
@@ -105,14 +119,14 @@ public class ResultsTests : SceneTest, IDisposable
         Assert.Equal(812345, saved.score);
         Assert.Equal(80, saved._notes["Perfect"]);
 
-        Player.Run(0.2f, InputScript.Parse(new[] { "0 Space" }));   // Jump: retry the stage
+        Run(0.2f, "0 Space");   // Jump: retry the stage
         EnterStage();
         FinishSong(score: 700000, accuracy: 0.8f, perfect: 60, great: 20, miss: 5, avgLatency: -3f);
         Player.Run(1f);
         Assert.Equal("", TextOf("FullCombo"));   // lower score: the saved one stays
         Assert.Equal(812345, HighScoreScreen.LoadHighScores("wl-highscores").GetScoreItem("PROPERRHYTHM/Easy").score);
 
-        Player.Run(0.2f, InputScript.Parse(new[] { "0 Return" }));   // Interact: on to the memory
+        Run(0.2f, "0 Return");   // Interact: on to the memory
         RunUntil("ClosingMemory");
         Assert.True(GameObject.Find("PROPERRHYTHM").activeSelf);
         Assert.True(variables.playedProperRhythm);
@@ -120,8 +134,55 @@ public class ResultsTests : SceneTest, IDisposable
         Assert.False(File.Exists(steamFile) && File.ReadAllText(steamFile).Contains("a2_ep1arcade"));
 
         RunUntil("C2_TrainStationNight", 15f);   // the text crawls in; all five memories end the episode
-        Assert.Equal("C2_TrainStationNight", Active);
         Assert.True(variables.episodePointEightComplete);
         Assert.Contains("a2_ep1arcade", File.ReadAllLines(steamFile));
+    }
+
+    [Fact]
+    public void OffsetWizardRecommendsTheAverageLatencyAndTheAdjustedOffsetIsKept()
+    {
+        Host.Load("OffsetWizard");   // the wizard's song, as the options menu starts it (rhythm part)
+        RunUntil("OffsetWizard");
+        QuaroRaController.prevAvgLatency = 37.6f;   // the hits came 37.6 ms late on average
+        LevelManager.LoadLevel("OffsetWizardResults", 0, true, false);   // what the song's end does there
+        RunUntil("OffsetWizardResults");
+        Assert.Equal("RECOMMENDED OFFSET: -38ms", TextOf("recOffset"));
+        Assert.Equal(-0.038f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+
+        // Right +1, E (Interact Right) +10, +10, Left -1, Q (Interact Left) -10
+        Run(1f, "0 RightArrow", "0.1 E", "0.2 E", "0.3 LeftArrow", "0.4 Q", "0.5 RightArrow");
+        Assert.Equal("SET OFFSET: -27ms", TextOf("setOffset"));
+        Assert.Equal(-0.027f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+
+        Run(0.2f, "0 Return");
+        RunUntil(QuaroRaController.mainMenuScene);
+        Assert.Equal(-0.027f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+    }
+
+    [Fact]
+    public void KioskScreensTeachFourPressesThankAndReturnToTheMenus()
+    {
+        Host.Load("DEMO_Tutorial");
+        Run(14f, "4 D", "6 K", "8 F", "10 J");   // left, right, top left, top right
+        RunUntil("DEMO_MainMenu", 3f);
+
+        Host.Load("DEMO_RecordHighScore");
+        QuaroRaController.prevMiss = 2;
+        Run(2.5f, "0.5 UpArrow", "0.6 A", "0.7 B");   // up: into the email box
+        Assert.Equal("ab", Object.FindObjectOfType<TMPro.TMP_InputField>().text);
+        Assert.EndsWith("MISS: 2", TextOf("statistics"));
+        Run(0.5f, "0 Return", "0.2 Return");   // leave the box, then "no thanks"
+        RunUntil("DEMO_LevelSelect");
+
+        Host.Load("DEMO_CloseGame");
+        Run(1f, "0.5 Space");   // too early: the prompt is not shown yet
+        Assert.Equal("DEMO_CloseGame", Active);
+        Run(2f, "1.5 Space");
+        RunUntil(QuaroRaController.mainMenuScene);
+
+        Host.Load("DEMO_GoToTrain");
+        Run(5.5f);
+        Assert.Equal("DEMO_GoToTrain", Active);
+        RunUntil(QuaroRaController.mainMenuScene, 2f);
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the legacy Input class, fed by the host (keys and named axes).
+// Stand-in for the Unity engine: the legacy Input class, fed by the host (keys and named axes; the
+// Input Manager's names read their keys, see InputManager.cs).
 // Down and up edges last one frame.
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +25,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
-        public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out float v) ? Mathf.Clamp(v, -1f, 1f) : 0f;
+        public static float GetAxisRaw(string axisName) => Mathf.Clamp((axes.TryGetValue(axisName, out float v) ? v : 0f) + KeyAxis(axisName), -1f, 1f);
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         /// A named button is held while its axis is non-zero (the host sets buttons as axes of 1).
         public static bool GetButton(string buttonName) => GetAxisRaw(buttonName) != 0f;
@@ -33,7 +34,7 @@ namespace UnityEngine
         static void RememberButtons()
         {
             previousButtons.Clear();
-            foreach (var p in axes.Where(p => p.Value != 0f)) previousButtons.Add(p.Key);
+            foreach (string name in axes.Keys.Concat(ManagerAxes.Keys).Where(n => GetAxisRaw(n) != 0f)) previousButtons.Add(name);
         }
     }
 }
