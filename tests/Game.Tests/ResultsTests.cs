@@ -185,4 +185,36 @@ public class ResultsTests : SceneTest, IDisposable
         Assert.Equal("DEMO_GoToTrain", Active);
         RunUntil(QuaroRaController.mainMenuScene, 2f);
     }
+
+    [Fact]
+    public void MinigameResultsCountTheItemsUpThenDrawTheGradeAndFinishOnAButton()
+    {
+        Host.Load("Minigame");   // the screen sits in a minigame's scene
+        Scenes.Boot();
+        var results = Scenes.Results.CustomResultsScreen();
+        Host.Step();
+        for (int i = 0; i < 3; i++) CustomResults.AddScore("Perfect", 1000);   // as the minigame scores its hits
+        CustomResults.AddScore("Early", 450);
+        CustomResults.AddScore("Early", 450);
+        CustomResults.ReplaceScore("Lives left", 1000);
+        CustomResults.ReplaceScore("Lives left", 1500);
+        CustomResults.AddScore("Best streak", 400);
+        Assert.Equal(CustomResults.ResultsState.isWaiting, CustomResults.State);
+
+        CustomResults.ScreenStart();   // the minigame is over
+        int Total() => int.Parse(System.Text.RegularExpressions.Regex.Match(results.totalText.text, @"\d+(?=</mspace>)").Value);
+        Run(3f);
+        Assert.InRange(Total(), 1, 5799);   // counting up, one line at a time
+        Assert.Equal("Perfect +3000\n", results.itemizedText.text);
+        Run(6f);
+        Assert.Equal(5800, Total());
+        Assert.Equal("Perfect +3000\nEarly +900\nLives left +1500\nBest streak +400\n", results.itemizedText.text);
+        Assert.Equal(CustomScoreLetter.LetterIs.B, results.GetComponent<CustomScoreLetter>().score);   // 5800: B from 5000 up
+        Assert.True(GameObject.Find("Prompt") == null);
+        Run(15f);
+        Assert.True(GameObject.Find("Prompt") != null);   // OnFinish
+        Assert.Equal(CustomResults.ResultsState.isStarted, CustomResults.State);
+        Run(0.1f, "0 Return");
+        Assert.Equal(CustomResults.ResultsState.isFinished, CustomResults.State);
+    }
 }
