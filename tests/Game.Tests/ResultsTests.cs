@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Rhythm;
 using StandIn;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -56,7 +55,7 @@ public class ResultsTests : SceneTest, IDisposable
     }
 
     /// A finished song writes its results every frame until its scene is gone (RhythmController.cs:517-533).
-    static void FinishSong(int score, float accuracy, int perfect, int great, int miss, float avgLatency)
+    static void FinishSong(int score, float accuracy, int perfect, int great, int miss, float avgLatency, bool fail = false)
     {
         void Write()
         {
@@ -69,7 +68,7 @@ public class ResultsTests : SceneTest, IDisposable
             QuaroRaController.prevGood = 0;
             QuaroRaController.prevGreat = great;
             QuaroRaController.prevPerfect = perfect;
-            QuaroRaController.prevFail = false;
+            QuaroRaController.prevFail = fail;
             QuaroRaController.prevAvgLatency = avgLatency;
             QuaroRaController.prevSongTitle = "PROPERRHYTHM\nEasy";
             QuaroRaController.prevSongName = "PROPERRHYTHM";
@@ -92,18 +91,26 @@ public class ResultsTests : SceneTest, IDisposable
         Run(1.5f);
     }
 
-    [Fact]
-    public void ArcadeSongGoesFromItsMemoryToTheScoreScreenAndTheLastMemoryEndsTheEpisode()
+    /// The song select starts an arcade song (the menu is another part's scene; any scene holds a loading screen).
+    static void StartArcadeSong()
     {
-        Host.Load("Menu");   // the flow starts from the menu's song select; any scene holds a loading screen
+        Host.Load("Menu");
         Scenes.Boot();
         Scenes.Results.LoadingScreen();
         Host.Step();
+        LevelManager.LoadArcadeBeatmap("PROPERRHYTHM/Easy");
+        RunUntil("OpeningMemory");
+    }
+
+    [Fact]
+    public void ArcadeSongGoesFromItsMemoryToTheScoreScreenAndTheLastMemoryEndsTheEpisode()
+    {
+        Host.Load("Menu");
+        Scenes.Boot();
         var variables = FileStorage.variables;
         variables.playedEmptyDiary = variables.playedMirror = variables.playedForeverNow = variables.playedWaiting = true;
 
-        LevelManager.LoadArcadeBeatmap("PROPERRHYTHM/Easy");
-        RunUntil("OpeningMemory");
+        StartArcadeSong();
         Assert.True(GameObject.Find("PROPERRHYTHM").activeSelf);   // the song's memory plays before its stage
         Assert.False(variables.playedProperRhythm);
         EnterStage();
@@ -122,7 +129,7 @@ public class ResultsTests : SceneTest, IDisposable
         Run(0.2f, "0 Space");   // Jump: retry the stage
         EnterStage();
         FinishSong(score: 700000, accuracy: 0.8f, perfect: 60, great: 20, miss: 5, avgLatency: -3f);
-        Player.Run(1f);
+        Run(1f);
         Assert.Equal("", TextOf("FullCombo"));   // lower score: the saved one stays
         Assert.Equal(812345, HighScoreScreen.LoadHighScores("wl-highscores").GetScoreItem("PROPERRHYTHM/Easy").score);
 
@@ -136,6 +143,26 @@ public class ResultsTests : SceneTest, IDisposable
         RunUntil("C2_TrainStationNight", 15f);   // the text crawls in; all five memories end the episode
         Assert.True(variables.episodePointEightComplete);
         Assert.Contains("a2_ep1arcade", File.ReadAllLines(steamFile));
+    }
+
+    [Fact]
+    public void AFailedAssistedSongGradesFailKeepsNoHighScoreAndSkipsItsMemory()
+    {
+        StartArcadeSong();
+        FileStorage.beatmapOptions.useAssistModeIndex = 1;
+        EnterStage();
+        FinishSong(score: 900000, accuracy: 0.97f, perfect: 90, great: 5, miss: 0, avgLatency: 0f, fail: true);
+        Run(3f);
+        Assert.Equal("<size=40%>FAIL", TextOf("Grade"));
+        Assert.Equal("MODIFERS USED:<size=60%> |ASSIST MODE|", TextOf("Modifiers"));
+        Assert.Equal("FULL COMBO!", TextOf("FullCombo"));   // no "NEW HIGH SCORE!": assisted scores are not kept
+        Assert.Equal(0, HighScoreScreen.LoadHighScores("wl-highscores").GetScoreItem("PROPERRHYTHM/Easy").score);
+
+        Run(0.2f, "0 Return");
+        RunUntil("ClosingMemory");
+        RunUntil(QuaroRaController.mainMenuScene, 3f);   // the failed song's memory is skipped and stays unplayed
+        Assert.False(FileStorage.variables.playedProperRhythm);
+        Assert.False(QuaroRaController.prevFail);
     }
 
     [Fact]
