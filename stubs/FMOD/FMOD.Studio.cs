@@ -98,14 +98,6 @@ namespace FMOD.Studio
             Mixer.GlobalParameters[name] = value;
             return RESULT.OK;
         }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            value = 0f;
-            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-            if (!Mixer.GlobalParameters.TryGetValue(name ?? "", out value)) return RESULT.ERR_EVENT_NOTFOUND;
-            return RESULT.OK;
-        }
     }
 
     /// A playing (or playable) copy of an event from the table.
@@ -150,22 +142,10 @@ namespace FMOD.Studio
             s.Paused = paused; return RESULT.OK;
         }
 
-        public RESULT getPaused(out bool paused)
-        {
-            var s = State; paused = s?.Paused ?? false;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setPitch(float pitch)
         {
             var s = State; if (s == null) return RESULT.ERR_INVALID_HANDLE;
             s.Pitch = pitch; return RESULT.OK;
-        }
-
-        public RESULT getPitch(out float pitch)
-        {
-            var s = State; pitch = s?.Pitch ?? 0f;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT setVolume(float volume)
@@ -185,13 +165,6 @@ namespace FMOD.Studio
         {
             var s = State; position = s == null ? 0 : (int)s.Position;
             return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setTimelinePosition(int position)
-        {
-            var s = State; if (s == null) return RESULT.ERR_INVALID_HANDLE;
-            if (position < 0) return RESULT.ERR_INVALID_PARAM;
-            s.Position = position; return RESULT.OK;
         }
 
         public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
@@ -219,13 +192,6 @@ namespace FMOD.Studio
             var s = State; if (s == null) return RESULT.ERR_INVALID_HANDLE;
             if (!s.Parameters.ContainsKey(name ?? "")) return RESULT.ERR_EVENT_NOTFOUND;
             s.Parameters[name] = value; return RESULT.OK;
-        }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            value = 0f;
-            var s = State; if (s == null) return RESULT.ERR_INVALID_HANDLE;
-            return s.Parameters.TryGetValue(name ?? "", out value) ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
         }
 
         /// The instance's channel group exists once it has started.
@@ -265,12 +231,6 @@ namespace FMOD.Studio
         {
             var b = State; if (b == null) return RESULT.ERR_INVALID_HANDLE;
             b.Paused = paused; return RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
-        {
-            var b = State; paused = b?.Paused ?? false;
-            return b == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT getChannelGroup(out ChannelGroup group)

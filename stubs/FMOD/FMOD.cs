@@ -107,12 +107,6 @@ namespace FMOD
             g.Pitch = pitch; return RESULT.OK;
         }
 
-        public RESULT getPitch(out float pitch)
-        {
-            var g = State; pitch = g?.Pitch ?? 0f;
-            return g == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         /// The group's clock and its parent's: both the mixer's clock, in samples.
         public RESULT getDSPClock(out ulong dspclock, out ulong parentclock)
         {
