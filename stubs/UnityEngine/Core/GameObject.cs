@@ -145,6 +145,7 @@ namespace UnityEngine
             if (destroyed) return;
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();
             if (activeInHierarchy) Engine.Deactivate(this);
+            active = false;
             foreach (var c in components.ToArray()) c.DestroyNow();
             transform.SetParent(null, false);
             destroyed = true;
