@@ -1,6 +1,6 @@
 // Runs the frames of the host and presses the keys of an input script at their times.
 // An input script has one event a line: the time in seconds, a KeyCode name, and optionally `down` or
-// `up` (without it, a press of one frame). Lines starting with # are comments.
+// `up` (without it, a press of one frame). A # starts a comment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,8 +25,8 @@ public static class InputScript
         var events = new List<InputEvent>();
         foreach (string raw in lines)
         {
-            string line = raw.Trim();
-            if (line.Length == 0 || line.StartsWith("#")) continue;
+            string line = raw.Split('#')[0].Trim();
+            if (line.Length == 0) continue;
             string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             events.Add(new InputEvent
             {
