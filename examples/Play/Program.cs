@@ -27,6 +27,7 @@ public static class Program
         SceneManager.sceneLoaded += (s, mode) => Console.WriteLine($"[{UnityEngine.Time.unscaledTime:0.00}] scene loaded: {s.name}");
         Host.Load(scene);
         Player.Run(seconds, input == null ? null : InputScript.Read(input), screen.Print);
+        Host.Reset();   // quitting, as the player does: every object is destroyed (OnDisable, OnDestroy)
         return 0;
     }
 }
