@@ -98,6 +98,14 @@ namespace FMOD.Studio
             Mixer.GlobalParameters[name] = value;
             return RESULT.OK;
         }
+
+        public RESULT getParameterByName(string name, out float value)
+        {
+            value = 0f;
+            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+            if (!Mixer.GlobalParameters.TryGetValue(name ?? "", out value)) return RESULT.ERR_EVENT_NOTFOUND;
+            return RESULT.OK;
+        }
     }
 
     /// A playing (or playable) copy of an event from the table.
