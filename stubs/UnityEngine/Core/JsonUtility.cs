@@ -64,6 +64,9 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 JsonObjectContract c = base.CreateObjectContract(objectType);
+                // Unity makes a class without a parameterless constructor without calling any constructor.
+                if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                    c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
