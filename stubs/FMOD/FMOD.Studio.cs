@@ -156,6 +156,12 @@ namespace FMOD.Studio
             s.Pitch = pitch; return RESULT.OK;
         }
 
+        public RESULT getPitch(out float pitch)
+        {
+            var s = State; pitch = s?.Pitch ?? 0f;
+            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
         public RESULT setVolume(float volume)
         {
             var s = State; if (s == null) return RESULT.ERR_INVALID_HANDLE;

@@ -136,7 +136,9 @@ public static partial class Scenes
             };
             Set(menu, "Walkman", walkman);
             Set(menu, "beatmapOptionsMenu", BeatmapOptions(t));
-            Set(menu, "optionsMenu", OptionsPanel(t));
+            WhiteLabelOptionsMenu options = OptionsMenu(t);
+            options.gameObject.SetActive(false);   // hidden until OPTIONS
+            Set(menu, "optionsMenu", options);
 
             Set(menu, "menuMusicEvent", Event("event:/music/menu"));
             Set(menu, "songPreviewEvent", Event("event:/music/song_preview"));
@@ -161,37 +163,6 @@ public static partial class Scenes
                 (options.noFail = Cycle(nav, "NO FAIL", OffOn)),
             } } };
             return options;
-        }
-
-        /// The options panel, hidden until OPTIONS: every setting a cycle, slider or button of its navigator.
-        static WhiteLabelOptionsMenu OptionsPanel(Transform parent)
-        {
-            GameObject go = Inactive("OptionsMenu", parent);
-            var panel = go.AddComponent<WhiteLabelOptionsMenu>();
-            Sounds(panel);
-            var keybinds = Add<KeybindMenu>("Keybinds", go.transform);
-            keybinds.resetKeybinds = Button(keybinds.transform, "RESET KEYBINDS");
-            keybinds.columns = new List<UIColumn> { new UIColumn { rows = new List<UISelectionBase> { keybinds.resetKeybinds } } };
-            panel.keybindsNavigator = keybinds;
-            panel.settingsNavigator = Add<UINavigator>("Settings", go.transform);
-            panel.controlsNavigator = Add<UINavigator>("Controls", go.transform);
-            var settings = new List<UISelectionBase>();
-            var controls = new List<UISelectionBase>();
-            foreach (FieldInfo f in typeof(WhiteLabelOptionsMenu).GetFields().Where(f => typeof(UISelectionBase).IsAssignableFrom(f.FieldType)))
-            {
-                bool control = f.Name.StartsWith("controls") || f.Name == "keybinds";
-                Transform nav = (control ? panel.controlsNavigator : panel.settingsNavigator).transform;
-                UISelectionBase element = f.FieldType == typeof(UISelectionCycle) ? Cycle(nav, f.Name.ToUpperInvariant(), OffOn)
-                    : f.FieldType == typeof(UISelectionButton) ? Button(nav, f.Name.ToUpperInvariant())
-                    : Element<UISelectionSlider>(nav, f.Name.ToUpperInvariant());
-                if (element is UISelectionSlider slider) slider.setting = Add<SpriteRenderer>("Bar", slider.transform);
-                f.SetValue(panel, element);
-                (control ? controls : settings).Add(element);
-            }
-            panel.settingsNavigator.columns = new List<UIColumn> { new UIColumn { rows = settings } };
-            panel.controlsNavigator.columns = new List<UIColumn> { new UIColumn { rows = controls } };
-            Fill(panel);
-            return panel;
         }
 
         static GameObject Inactive(string name, Transform parent)
