@@ -15,7 +15,7 @@ public class BeatmapParserTests : SceneTest
         Assert.Equal(21, notes.Count);
         var kinds = notes.Select(n => (n.time, n.type, n.height, n.side)).ToList();
         Assert.Contains((2000f, NoteType.Default, Height.Low, Side.Right), kinds);
-        Assert.Contains((5000f, NoteType.Dodge, Height.Top, Side.Right), kinds);
+        Assert.Contains((5000f, NoteType.Dodge, Height.Low, Side.Right), kinds);
         Assert.Contains((8000f, NoteType.Hold, Height.Low, Side.Left), kinds);
         Assert.Contains((10000f, NoteType.Double, Height.Top, Side.Left), kinds);
         Assert.Contains((14000f, NoteType.Spam, Height.Mid, Side.Right), kinds);
