@@ -60,16 +60,18 @@ public static partial class Scenes
 
         var effect = Add<ParticleEffects>("HitEffect", prefabs.transform);
         var notes = ScriptableObject.CreateInstance<NotePrefabGroup>();
-        notes.defaultNotePrefab = Note<DefaultNote>(prefabs, effect);
-        notes.freestyleNotePrefab = Note<FreestyleNote>(prefabs, effect);
-        notes.dodgeNotePrefab = Note<DodgeNote>(prefabs, effect);
-        notes.spamNotePrefab = Note<SpamNote>(prefabs, effect);
-        notes.doubleNotePrefab = Note<DoubleNote>(prefabs, effect);
-        notes.holdNotePrefab = Note<HoldNote>(prefabs, effect);
-        notes.lyricNotePrefab = Note<LyricNote>(prefabs, effect);
-        notes.setpieceNotePrefab = Note<SetpieceNote>(prefabs, effect);
+        notes.defaultNotePrefab = Note<DefaultNote>(prefabs, rhythm, effect);
+        notes.freestyleNotePrefab = Note<FreestyleNote>(prefabs, rhythm, effect);
+        notes.dodgeNotePrefab = Note<DodgeNote>(prefabs, rhythm, effect);
+        notes.spamNotePrefab = Note<SpamNote>(prefabs, rhythm, effect);
+        notes.doubleNotePrefab = Note<DoubleNote>(prefabs, rhythm, effect);
+        notes.holdNotePrefab = Note<HoldNote>(prefabs, rhythm, effect);
+        notes.lyricNotePrefab = Note<LyricNote>(prefabs, rhythm, effect);
+        notes.setpieceNotePrefab = Note<SetpieceNote>(prefabs, rhythm, effect);
         rhythm.notePrefabGroups = new[] { notes };
-        rhythm.measureBarPrefab = Fill(Add<MeasureBar>("MeasureBar", prefabs.transform));
+        rhythm.measureBarPrefab = Add<MeasureBar>("MeasureBar", prefabs.transform);
+        rhythm.measureBarPrefab.controller = rhythm;
+        Fill(rhythm.measureBarPrefab);
 
         rhythm.topLeftScoreBillboard = Add<ScoreBillboard>("TopLeftScore", stage);
         rhythm.midLeftScoreBillboard = Add<ScoreBillboard>("MidLeftScore", stage);
@@ -182,9 +184,11 @@ public static partial class Scenes
     }
 
     /// A note prefab: the note with its sprites (the main sprite animated) and a hit effect.
-    static T Note<T>(GameObject prefabs, ParticleEffects effect) where T : BaseNote
+    static T Note<T>(GameObject prefabs, RhythmController rhythm, ParticleEffects effect) where T : BaseNote
     {
-        T note = Fill(Add<T>(typeof(T).Name, prefabs.transform));
+        T note = Add<T>(typeof(T).Name, prefabs.transform);
+        note.controller = rhythm;   // Init sets it again on each copy
+        Fill(note);
         foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
             if (f.FieldType == typeof(List<ParticleEffects>)) f.SetValue(note, new List<ParticleEffects> { effect });
