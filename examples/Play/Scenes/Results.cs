@@ -36,7 +36,7 @@ public static partial class Scenes
 
         /// A scene of the arcade flow started on its own (not through LevelManager.LoadArcadeBeatmap) goes
         /// on with the arcade song the song select would have started.
-        static void StartedOnItsOwn() => QuaroRaController.rhythmProgression ??= new Rhythm.ArcadeProgression("PROPERRHYTHM/Easy");
+        static void StartedOnItsOwn() => QuaroRaController.rhythmProgression ??= new Rhythm.ArcadeProgression("EMPTY DIARY/Easy");
 
         static T Text<T>(string name, Transform parent, string text = "") where T : TMP_Text
         {
