@@ -168,22 +168,22 @@ public class ResultsTests : SceneTest, IDisposable
     [Fact]
     public void OffsetWizardRecommendsTheAverageLatencyAndTheAdjustedOffsetIsKept()
     {
-        Host.Load("OffsetWizard");   // the wizard's song, as the options menu starts it (rhythm part)
-        RunUntil("OffsetWizard");
-        QuaroRaController.prevAvgLatency = 37.6f;   // the hits came 37.6 ms late on average
-        LevelManager.LoadLevel("OffsetWizardResults", 0, true, false);   // what the song's end does there
+        Host.Load("OffsetWizard");   // as the options menu starts it: no progression
+        FileStorage.options.rhythmTrackerPositionOffset = 0.05f;
+        Run(40f, "7.81 J", "9.81 J");   // both Top notes, a little late; the song ends
         RunUntil("OffsetWizardResults");
-        Assert.Equal("RECOMMENDED OFFSET: -38ms", TextOf("recOffset"));
-        Assert.Equal(-0.038f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+        float late = QuaroRaController.prevAvgLatency;
+        Assert.InRange(late, 30f, 90f);   // measured without the player's offset, which would add its 50 ms
+        Assert.Equal($"RECOMMENDED OFFSET: {-Mathf.Round(late)}ms", TextOf("recOffset"));
+        Assert.Equal(-Mathf.Round(late) / 1000f, FileStorage.options.rhythmTrackerPositionOffset, 5);
 
-        // Right +1, E (Interact Right) +10, +10, Left -1, Q (Interact Left) -10
+        // Right +1, E (Interact Right) +10, +10, Left -1, Q (Interact Left) -10, Right +1
         Run(1f, "0 RightArrow", "0.1 E", "0.2 E", "0.3 LeftArrow", "0.4 Q", "0.5 RightArrow");
-        Assert.Equal("SET OFFSET: -27ms", TextOf("setOffset"));
-        Assert.Equal(-0.027f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+        Assert.Equal($"SET OFFSET: {-Mathf.Round(late) + 11}ms", TextOf("setOffset"));
 
         Run(0.2f, "0 Return");
         RunUntil(QuaroRaController.mainMenuScene);
-        Assert.Equal(-0.027f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+        Assert.Equal((-Mathf.Round(late) + 11) / 1000f, FileStorage.options.rhythmTrackerPositionOffset, 5);
     }
 
     [Fact]

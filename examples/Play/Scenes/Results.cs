@@ -15,6 +15,7 @@ public static partial class Scenes
         Host.RegisterScene("OpeningMemory", () => Results.Memory(true));
         Host.RegisterScene("ScoreScreenArcade", Results.ScoreScreenArcade);
         Host.RegisterScene("ClosingMemory", () => Results.Memory(false));
+        Host.RegisterScene("OffsetWizard", Results.OffsetWizard);
         Host.RegisterScene("OffsetWizardResults", Results.OffsetWizardResults);
         Host.RegisterScene("DEMO_RecordHighScore", Results.DemoRecordHighScore);
         Host.RegisterScene("DEMO_Tutorial", Results.DemoTutorial);
@@ -162,6 +163,19 @@ public static partial class Scenes
             => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         static UnityEngine.Events.UnityEvent Event(object o, string name) => (UnityEngine.Events.UnityEvent)Field(o, name).GetValue(o);
+
+        /// The offset wizard's song: the rhythm stage playing a steady chart without a progression and
+        /// without the player's offset, so its song end measures the raw average latency for the results.
+        public static void OffsetWizard()
+        {
+            var progression = QuaroRaController.rhythmProgression;
+            TrainStationRhythm();
+            QuaroRaController.rhythmProgression = progression;
+            var parser = Object.FindObjectOfType<Rhythm.BeatmapParser>();
+            parser.loadFromQuaroRa = false;
+            parser.beatmapPath = "EMPTY DIARY/Easy";
+            parser.GetComponent<Rhythm.RhythmController>().ignorePlayerTimingOffset = true;
+        }
 
         /// After the offset wizard's song: the recommended offset, adjusted by hand, then back to the menu.
         public static void OffsetWizardResults()
