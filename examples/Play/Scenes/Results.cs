@@ -1,6 +1,6 @@
 // The scenes around a song's results: the arcade flow (opening memory, score screen, closing memory),
-// the offset wizard's results, the demo kiosk screens. Each holds the loading screen (LevelManager) that
-// carries a LevelManager.LoadLevel to the next scene.
+// the offset wizard (its song and its results), the demo kiosk screens; and a minigame's results screen.
+// Each scene holds the loading screen (LevelManager) that carries a LevelManager.LoadLevel to the next.
 using Audio;
 using FMODUnity;
 using StandIn;
