@@ -20,13 +20,18 @@ namespace Rewired.Data.Mapping
         public KeyCode Key;
         public string AxisName;
 
-        /// The element's value now, or in the previous frame.
+        /// The element's value now, or in the previous frame (in FixedUpdate: at the previous fixed step).
         public float Value(bool prev)
         {
             if (Type == ControllerElementType.Button)
             {
-                bool held = Input.GetKey(Key);
-                if (prev) held = (held && !Input.GetKeyDown(Key)) || Input.GetKeyUp(Key);
+                bool held;
+                if (Engine.inFixedUpdate) held = prev ? Input.HeldAtPreviousFixedStep(Key) : Input.HeldForFixedStep(Key);
+                else
+                {
+                    held = Input.GetKey(Key);
+                    if (prev) held = (held && !Input.GetKeyDown(Key)) || Input.GetKeyUp(Key);
+                }
                 return held ? 1f : 0f;
             }
             if (prev) return MapData.previousAxes.TryGetValue(AxisName, out float v) ? v : 0f;

@@ -177,6 +177,7 @@ namespace UnityEngine
                     ResumeCoroutines(Phase.Fixed);
                 }
                 finally { inFixedUpdate = false; }
+                Input.FixedStepDone();
             }
             StartPending();
             CallAll("Update");

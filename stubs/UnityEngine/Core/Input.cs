@@ -12,12 +12,25 @@ namespace UnityEngine
 
         internal static void SetKey(KeyCode key, bool pressed)
         {
-            if (pressed && held.Add(key)) down.Add(key);
+            if (pressed && held.Add(key)) { down.Add(key); pressedSinceFixedStep.Add(key); }
             else if (!pressed && held.Remove(key)) up.Add(key);
+        }
+
+        // Input read inside FixedUpdate (Rewired's fixed-update loop): a key counts as held for a fixed step
+        // if it was pressed since the previous one, so a press between two steps is not lost.
+        static readonly HashSet<KeyCode> pressedSinceFixedStep = new HashSet<KeyCode>(), heldAtFixedStep = new HashSet<KeyCode>();
+        internal static bool HeldForFixedStep(KeyCode key) => held.Contains(key) || pressedSinceFixedStep.Contains(key);
+        internal static bool HeldAtPreviousFixedStep(KeyCode key) => heldAtFixedStep.Contains(key);
+        internal static void FixedStepDone()
+        {
+            heldAtFixedStep.Clear();
+            heldAtFixedStep.UnionWith(held);
+            heldAtFixedStep.UnionWith(pressedSinceFixedStep);
+            pressedSinceFixedStep.Clear();
         }
         internal static void SetAxis(string name, float value) => axes[name] = value;
         internal static void EndFrame() { down.Clear(); up.Clear(); RememberButtons(); }
-        internal static void Clear() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); }
+        internal static void Clear() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); pressedSinceFixedStep.Clear(); heldAtFixedStep.Clear(); }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
