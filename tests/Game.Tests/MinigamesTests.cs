@@ -12,6 +12,8 @@ public class MinigamesTests : SceneTest
         // A scene load left half done by an earlier test (its target scene had no LevelManager) must not block this one.
         foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("loadLevelIndex", "") })
             typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.inTransition = false;
         SetpieceBeatballFXTracker.FXTracks.Clear();
     }
 
