@@ -13,6 +13,9 @@ public class MinigamesTests : SceneTest
         foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("loadLevelIndex", "") })
             typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
         QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.rhythmProgression = null;
+        QuaroRaController.SetTimeScale(1f, 0f);   // a song's final slow motion may still be easing
+        typeof(Minigames.MinigameTeleportMaster).GetField("minigameActive", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
         QuaroRaController.inTransition = false;
         SetpieceBeatballFXTracker.FXTracks.Clear();
     }
@@ -54,5 +57,103 @@ public class MinigamesTests : SceneTest
         Assert.Equal("BattingCageLost", SceneManager.GetActiveScene().name);
         Assert.True(FileStorage.variables.GetValueDefault("$beatball_attempted", false));
         Assert.False(FileStorage.variables.GetValueDefault("$beatball_completed", false));
+    }
+
+    /// Runs the frames up to `time` (unscaled, since the scene started), pressing the script's keys that fall in them.
+    static void RunTo(System.Collections.Generic.List<InputEvent> script, float time)
+    {
+        float now = Time.unscaledTime;
+        Player.Run(time - now, script.Where(e => e.time >= now && e.time < time).ToList());
+    }
+
+    [Fact]
+    public void ASetpieceSongSwitchesToBattingOnItsCommandsAndTheBallsScoreIntoTheSong()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt"));
+        Host.Load("SetpieceStage");
+        var rhythm = Object.FindObjectOfType<Rhythm.RhythmController>();
+        var control = Object.FindObjectOfType<SetpieceControl>();
+
+        RunTo(script, 11f);   // the whistle command at 6 s of the song
+        Assert.True(control.MinigameOn);
+        Assert.False(control.RhythmOn);
+        RunTo(script, 14.5f);   // two balls hit, then the command back to the rhythm view
+        Assert.True(control.RhythmOn);
+        Assert.False(control.MinigameOn);
+        Assert.Equal(100f, rhythm.song.health);
+
+        RunTo(script, 20f);   // the rest of the notes; the cutscene scene from 15 s of the song
+        Assert.Equal((7, 7, 0), (rhythm.score.totalNoteCount, rhythm.score.hitCount, rhythm.score.missCount));   // five notes and two balls
+        Assert.Equal("Cutscene", Rhythm.SetpieceController.CutsceneOn.name);
+        Assert.False(Object.FindObjectOfType<Rhythm.SetpieceController>().rhythmCamera.enabled);
+    }
+
+    [Fact]
+    public void AnUnhitBallCostsTheSongHealth()
+    {
+        Host.Load("SetpieceStage");
+        var rhythm = Object.FindObjectOfType<Rhythm.RhythmController>();
+        Player.Run(14.5f, InputScript.Read(Example("minigames-setpiece.txt")).Where(e => e.time < 11f).ToList());   // no swing in the batting section
+        Assert.Equal(80f, rhythm.song.health);
+        Assert.True(SetpieceControl.Instance.RhythmOn);
+    }
+
+    [Fact]
+    public void TheBeatJumpMinigameJumpsToTheNextWaypointOnEachBeat()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt"));
+        Host.Load("SetpieceStage");
+        var jumper = Object.FindObjectOfType<Minigames.MinigameTeleportPlayer>().transform;
+
+        RunTo(script, 20f);   // B turned it on at 19.1 s
+        Assert.True(Minigames.MinigameTeleportMaster.MinigameActive);
+        Assert.Equal(Vector3.zero, jumper.position);
+        RunTo(script, 21f);
+        Assert.Equal(new Vector3(4f, 0f, 0f), jumper.position);
+        RunTo(script, 22f);
+        Assert.Equal(new Vector3(8f, 0f, 0f), jumper.position);
+    }
+
+    [Fact]
+    public void TheQTEOverlayJudgesAPressAndAMash()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt"));
+        Host.Load("SetpieceStage");
+        var overlay = Object.FindObjectOfType<QTE.QTEControl>();
+        var setpiece = Object.FindObjectOfType<Rhythm.Setpiece>();
+        int successes = 0, failures = 0;
+        overlay.success.AddListener(() => successes++);
+        overlay.failure.AddListener(() => failures++);
+
+        RunTo(script, 9.2f);   // the pressed window is open, its prompt still filling
+        Assert.Equal("<c>Top</c>", overlay.pressGroup.GetComponent<QTE.QTESingle>().mainText.text);
+        Assert.True(overlay.pressGroup.activeSelf);
+        RunTo(script, 9.7f);
+        Assert.Equal((1, 0), (successes, failures));
+        Assert.True(setpiece.qteTriggers[0].wasCalled);
+
+        RunTo(script, 19.2f);   // five presses in the mashed window
+        Assert.Equal((2, 0), (successes, failures));
+        Assert.True(setpiece.qteTriggers[1].wasCalled);
+        Assert.False(overlay.mashGroup.activeSelf);
+    }
+
+    [Fact]
+    public void AQTEPressBeforeThePromptFillsFailsAndSoDoesAMashThatFallsShort()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt"));
+        Host.Load("SetpieceStage");
+        var overlay = Object.FindObjectOfType<QTE.QTEControl>();
+        int successes = 0, failures = 0;
+        overlay.success.AddListener(() => successes++);
+        overlay.failure.AddListener(() => failures++);
+
+        var early = script.Where(e => e.time < 8.8f || e.time > 9.5f && e.time < 17.5f).ToList();
+        early.Add(new InputEvent { time = 8.9f, key = KeyCode.J });   // 0.15 s into the window
+        RunTo(early, 9.5f);
+        Assert.Equal((0, 1), (successes, failures));
+
+        RunTo(early, 19f);   // one press of the five, then the window closes
+        Assert.Equal((0, 2), (successes, failures));
     }
 }

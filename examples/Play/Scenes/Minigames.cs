@@ -5,14 +5,17 @@ using Cinemachine;
 using FMODUnity;
 using Minigames;
 using QTE;
+using Rhythm;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 
 public static partial class Scenes
 {
     static partial void RegisterMinigames()
     {
         StandIn.Host.RegisterScene("BattingCage", BattingCage);
+        StandIn.Host.RegisterScene("SetpieceStage", SetpieceStage);
     }
 
     /// The batting minigame: a tutorial (three of each ball), then the song's pitches, then the results.
@@ -131,5 +134,244 @@ public static partial class Scenes
             evaluation.scoreThresholds.Add(new CustomScoreEvaluation.Threshold { score = score });
         evaluation.SortList();
         return results;
+    }
+
+    /// The set-piece song "Curveball/Normal": rhythm notes, a pressed QTE window, the batting minigame
+    /// (whistle command to the next command), notes again, a mashed QTE window, then a cutscene. The
+    /// beat-jump minigame (B toggles it) is the set-piece's second minigame.
+    static void SetpieceStage()
+    {
+        Boot();
+        MinigameLevelManager();
+        GameObject prefabs = MinigamePrefabs();
+        Add<Camera>("Main Camera").tag = "MainCamera";
+        Add<PostProcessVolume>("PostProcess").profile.AddSettings<ChromaticAberration>();
+        Add<CurveConstructor>("CurveConstructor");
+        var smoke = Add<SmokeRingPooling>("SmokeRingPooling");
+        smoke.findPlayer = false;
+        foreach (string list in new[] { "smokeRings", "boringRings", "smokeIndicators" })
+        {
+            var ring = new SmokeRingPooling.SmokeRing { transform = new GameObject(list).transform };
+            ring.transform.SetParent(smoke.transform, false);
+            MinigameField<System.Collections.Generic.List<SmokeRingPooling.SmokeRing>>(smoke, list).Add(ring);
+        }
+
+        // The rhythm stage
+        var rhythmCam = Add<RhythmCamera>("Rhythm Camera");
+        var rhythmCamera = Add<Camera>("Camera", rhythmCam.transform);
+        rhythmCamera.gameObject.AddComponent<VHS_Effect>();
+        var player = Add<RhythmPlayer>("Beat");
+        player.gameObject.AddComponent<RhythmPlayerInput>();
+        Add<SpriteRenderer>("Sprite", player.transform).gameObject.AddComponent<Animator>();
+        player.landingEffect = new GameObject("Landing");
+        player.landingEffect.transform.SetParent(prefabs.transform, false);
+        player.dustCloud = Add<SpriteRenderer>("Dust", prefabs.transform).gameObject;
+        var assist = Add<RhythmAssist>("Assist");
+        assist.player = player;
+        Add<SpriteRenderer>("Sprite", assist.transform).gameObject.AddComponent<Animator>();
+        var parser = Add<BeatmapParser>("RhythmController");
+        parser.beatmapPath = "Curveball/Normal";
+        parser.loadFromQuaroRa = QuaroRaController.rhythmProgression != null;
+        var rhythm = parser.gameObject.AddComponent<RhythmController>();
+        rhythm.playOnStart = true;
+        rhythm.fmodEvent = Sound("event:/music/song");
+        rhythm.countdownStick = Sound("event:/sfx/rhythm/countdown_stick");
+        rhythm.hitSFX = Sound("event:/sfx/rhythm/hit");
+        rhythm.hitAssistSFX = Sound("event:/sfx/rhythm/hit_assist");
+        rhythm.missSFX = Sound("event:/sfx/rhythm/miss");
+        rhythm.dodgeSFX = Sound("event:/sfx/rhythm/dodge");
+        rhythm.holdSFX = Sound("event:/sfx/rhythm/hold");
+        rhythm.notePrefabGroups = new[] { SetpieceNotes(prefabs.transform) };
+        var tutorial = Add<TutorialOverlay>("Commands");
+        tutorial.rhythm = rhythm;
+        tutorial.backgroundDisplay = Add<UnityEngine.UI.Image>("Tutorial Background", tutorial.transform);
+        tutorial.imageDisplay = Add<UnityEngine.UI.Image>("Tutorial Image", tutorial.transform);
+        tutorial.promptDisplay = Add<TextMeshProUGUI>("Tutorial Prompt", tutorial.transform);
+        rhythm.commandObject = tutorial.gameObject;
+
+        // The set-piece: its scenes, QTE windows and minigames
+        var setpiece = Add<Setpiece>("Setpiece");
+        setpiece.combatRootTransform = setpiece.transform;
+        setpiece.scenes = new[]
+        {
+            new SetpieceScene { mode = SetpieceMode.InCombat, startTimeInSeconds = 0f },
+            new SetpieceScene { mode = SetpieceMode.OutOfCombat, rootSetpieceObjectName = "Cutscene", startTimeInSeconds = 15f },
+        };
+        new GameObject("Cutscene").tag = "SetpieceObject";
+        var sceneSwitch = Add<SetpieceController>("SetpieceController");
+        sceneSwitch.setpiece = setpiece;
+        sceneSwitch.rhythmController = rhythm;
+        sceneSwitch.rhythmCamera = rhythmCamera;
+        var qte = Add<SetpieceQTEController>("SetpieceQTEController");
+        qte.setpiece = setpiece;
+        qte.rhythmController = rhythm;
+        var qteUI = Add<SetpieceQTEUIController>("SetpieceQTEUI");
+        qteUI.setpiece = setpiece;
+        qteUI.rhythmController = rhythm;
+        qteUI.hitEvent = Sound("event:/sfx/qte/hit");
+        qteUI.missEvent = Sound("event:/sfx/qte/miss");
+        Fill(qteUI);
+        QTEControl overlay = QTEOverlay(out GameObject pressRef, out QTERefMash mashRef);
+        setpiece.qteTriggers = new[] { new SetpieceQTETriggers { index = 0 }, new SetpieceQTETriggers { index = 1 } };
+        foreach (SetpieceQTETriggers trigger in setpiece.qteTriggers)
+        {
+            trigger.onStart = new SetpieceQTEEvent();
+            trigger.onSuccess = new SetpieceQTEEvent();
+            trigger.onFail = new SetpieceQTEEvent();
+        }
+        setpiece.qteTriggers[0].onStart.AddListener(() => pressRef.SetActive(true));
+        setpiece.qteTriggers[1].onStart.AddListener(() => mashRef.gameObject.SetActive(true));
+        setpiece.qteTriggers[1].onSuccess.AddListener(() => mashRef.MashToggle(false));
+        setpiece.qteTriggers[1].onFail.AddListener(() => mashRef.MashToggle(false));
+        overlay.success.AddListener(() => { pressRef.SetActive(false); mashRef.gameObject.SetActive(false); });
+        overlay.failure.AddListener(() => { pressRef.SetActive(false); mashRef.gameObject.SetActive(false); });
+
+        MinigameTeleportMaster jump = BeatJump(rhythm);
+        var control = Add<SetpieceControl>("SetpieceControl");
+        control.controller = rhythm;
+        control.rhythmCam = rhythmCam.gameObject;
+        control.cutsceneCam = Add<Camera>("Cutscene Camera");
+        control.ignoreSetpieceObjects = new System.Collections.Generic.List<string>();
+        rhythm.setpieceControl = control;
+        var batting = SetpieceBatting(rhythm, prefabs.transform, out GameObject battingCam);
+        control.MinigameList.Add(new SetpieceControl.SetpieceMinigame { type = Minigames.Type.Beatball, minigameController = batting.gameObject, cam = battingCam });
+        control.MinigameList.Add(new SetpieceControl.SetpieceMinigame { type = Minigames.Type.Teleport, minigameController = jump.gameObject, cam = new GameObject("Jump Camera") });
+        rhythm.commandReached = new RhythmController.CommandEvent();
+        rhythm.commandReached.AddListener(control.SetpieceCommandReached);
+        rhythm.commandReached.AddListener(qte.RhythmCommand);
+        rhythm.backAccDisplay = Add<BackgroundAccuracyDisplayboard>("Accuracy Board");
+        rhythm.backAccDisplay.controller = rhythm;
+        rhythm.backAccDisplay.top = Add<TextMeshProUGUI>("Top Rating", rhythm.backAccDisplay.transform);
+        rhythm.backAccDisplay.mid = Add<TextMeshProUGUI>("Mid Rating", rhythm.backAccDisplay.transform);
+        rhythm.backAccDisplay.low = Add<TextMeshProUGUI>("Low Rating", rhythm.backAccDisplay.transform);
+        rhythm.topLeftScoreBillboard = SetpieceBillboard(rhythm, "Top Left Score");
+        rhythm.midLeftScoreBillboard = SetpieceBillboard(rhythm, "Mid Left Score");
+        rhythm.lowLeftScoreBillboard = SetpieceBillboard(rhythm, "Low Left Score");
+        rhythm.topRightScoreBillboard = SetpieceBillboard(rhythm, "Top Right Score");
+        rhythm.midRightScoreBillboard = SetpieceBillboard(rhythm, "Mid Right Score");
+        rhythm.lowRightScoreBillboard = SetpieceBillboard(rhythm, "Low Right Score");
+        rhythm.upNextIndicatorLeft = Add<SpriteRenderer>("Up Next Left", rhythm.transform);
+        rhythm.upNextIndicatorRight = Add<SpriteRenderer>("Up Next Right", rhythm.transform);
+        rhythm.scoreDisplay = Add<TextMeshProUGUI>("Score", rhythm.transform);
+        rhythm.fourByThree = Add<ToggleFourByThree>("FourByThree", rhythm.transform);
+        rhythm.fourByThree.gameObject.AddComponent<Animator>();
+    }
+
+    static ScoreBillboard SetpieceBillboard(RhythmController rhythm, string name)
+    {
+        var billboard = Add<TextMeshPro>(name, rhythm.transform);
+        return billboard.gameObject.AddComponent<ScoreBillboard>();
+    }
+
+    /// The set-piece's batting minigame: the batter under its own camera, pitched from the song's chart.
+    static SetpieceBeatballController SetpieceBatting(RhythmController rhythm, Transform prefabs, out GameObject cam)
+    {
+        var batting = Add<SetpieceBeatballController>("SetpieceBeatball");
+        cam = new GameObject("Batting Camera");
+        batting.animator = Add<Animator>("Batter", cam.transform);
+        batting.strikes = new GameObject[0];
+        batting.baseballPrefab = Baseball(prefabs);
+        batting.ballFXPrefab = Add<AnimEvents.BB_Drone_AnimEvents>("BallFX", prefabs).gameObject;
+        batting.ballFXPrefab.AddComponent<Animator>();
+        batting.leftCamera = Add<CinemachineVirtualCamera>("Left Camera", cam.transform);
+        batting.rightCamera = Add<CinemachineVirtualCamera>("Right Camera", cam.transform);
+        batting.leftBG = new GameObject("Left BG");
+        batting.rightBG = new GameObject("Right BG");
+        BeatballSounds(batting);
+        MinigameField<RhythmController>(batting, "rhythmController", rhythm);
+        var health = Add<RhythmHealthDisplay>("Healthbar");
+        Fill(health);
+        MinigameField<GameObject>(batting, "healthbar", health.gameObject);
+        batting.indicators = Add<MinigameIndicatorController>("Indicators", cam.transform);
+        batting.indicators.indicators.Add(new GameObject("Indicator").transform);
+        batting.indicators.indicators[0].SetParent(batting.indicators.transform, false);
+        batting.indicatorOffset = 500f;
+        return batting;
+    }
+
+    /// The beat-jump minigame: Beat jumps between three waypoints on the song's beats.
+    static MinigameTeleportMaster BeatJump(RhythmController rhythm)
+    {
+        var jumper = Add<MinigameTeleportPlayer>("Jumper");
+        MinigameField<SpriteRenderer>(jumper, "rootRender", Add<SpriteRenderer>("Sprite", jumper.transform));
+        var teleSprite = Add<Animator>("TeleSprite", jumper.transform).gameObject;
+        teleSprite.AddComponent<SpriteRenderer>();
+        teleSprite.SetActive(false);
+        MinigameField<GameObject>(jumper, "teleSprite", teleSprite);
+        MinigameField<Transform>(jumper, "scaleAnchor", jumper.transform);
+        var jump = Add<MinigameTeleportMaster>("BeatJump");
+        jump.rhythmController = rhythm;
+        jump.playerMotor = jumper.gameObject.AddComponent<KinematicCharacterController.KinematicCharacterMotor>();
+        jump.defaultLandingAnimClip = "BeatCombatLand";
+        jump.jumpArc = new MinigameTeleportMaster.JumpArc { beatPercentage = 0.8f, nullAnchor = new GameObject("Anchor").transform, jumpHeight = 2f, goodJumpSlowAnim = 0.5f, goodJumpPauseRatio = 0.4f };
+        MinigameField<System.Collections.Generic.List<string>>(jump, "buttons").AddRange(new[] { "Top", "Low" });
+        var waypoints = MinigameField<System.Collections.Generic.List<MinigameTeleportMaster.WaypointData>>(jump, "teleportWaypoints");
+        for (int i = 0; i < 3; i++)
+        {
+            var point = new GameObject("Waypoint " + i).transform;
+            point.position = new Vector3(i * 4f, 0f, 0f);
+            waypoints.Add(new MinigameTeleportMaster.WaypointData { transform = point, attackFromThisSpot = i == 2 });
+        }
+        return jump;
+    }
+
+    /// The QTE overlay: a press group and a mash group, each shown while its reference object is active.
+    static QTEControl QTEOverlay(out GameObject pressRef, out QTERefMash mashRef)
+    {
+        var overlay = Add<QTEControl>("QTE Overlay");
+        overlay.mainColorEditor = Color.white;
+        overlay.backColorEditor = Color.gray;
+        QTEControl.mainColor = overlay.mainColorEditor;
+        QTEControl.backColor = overlay.backColorEditor;
+        overlay.pressGroup = QTEGroup(overlay.transform, QTE.Type.press);
+        overlay.mashGroup = QTEGroup(overlay.transform, QTE.Type.mash);
+        pressRef = Add<QTERefPress>("Press Reference", overlay.transform).gameObject;
+        pressRef.GetComponent<QTERefPress>().button = PressButton.Top1;
+        pressRef.SetActive(false);
+        mashRef = Add<QTERefMash>("Mash Reference", overlay.transform);
+        mashRef.gameObject.SetActive(false);
+        overlay.pressReference.Add(pressRef);
+        overlay.mashReference.Add(mashRef.gameObject);
+        return overlay;
+    }
+
+    static GameObject QTEGroup(Transform overlay, QTE.Type type)
+    {
+        var single = Add<QTESingle>(type == QTE.Type.press ? "Press" : "Mash", overlay);
+        single.type = type;
+        single.mainText = Add<TextMeshProUGUI>("Main", single.transform);
+        single.backText = Add<TextMeshProUGUI>("Back", single.transform);
+        single.textList.Add(single.mainText);
+        single.textList.Add(single.backText);
+        single.indicator = Add<QTEIndicator>("Indicator", single.transform);
+        single.readyIndicator = Add<QTEIndicator>("Ready", single.transform);
+        single.pressDelay = 0.5f;
+        single.pressLeniency = 0.3f;
+        single.mashLimit = 5;
+        single.mashEntryDuration = 0.25f;
+        single.gameObject.SetActive(false);
+        return single.gameObject;
+    }
+
+    /// The note prefabs of the stage (default notes and set-piece notes).
+    static NotePrefabGroup SetpieceNotes(Transform prefabs)
+    {
+        var group = ScriptableObject.CreateInstance<NotePrefabGroup>();
+        DefaultNote note = group.defaultNotePrefab = Add<DefaultNote>("DefaultNote", prefabs);
+        note.sprite = Add<SpriteRenderer>("Sprite", note.transform);
+        note.sprite.gameObject.AddComponent<Animator>();
+        note.staticCircle = Add<SpriteRenderer>("Static Circle", note.transform);
+        note.shrinkCircle = Add<SpriteRenderer>("Shrink Circle", note.transform);
+        note.twinBar = Add<SpriteRenderer>("Twin Bar", note.transform);
+        group.defaultNotePrefab.hitEffects = new System.Collections.Generic.List<ParticleEffects> { Add<ParticleEffects>("HitEffect", prefabs) };
+        return group;
+    }
+
+    static T MinigameField<T>(object target, string name, T value = default)
+    {
+        var field = target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+            ?? target.GetType().BaseType.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        if (value != null) field.SetValue(target, value);
+        return (T)field.GetValue(target);
     }
 }
