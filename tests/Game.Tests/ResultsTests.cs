@@ -218,7 +218,9 @@ public class ResultsTests : SceneTest, IDisposable
     {
         Host.Load("Minigame");   // the screen sits in a minigame's scene
         Scenes.Boot();
-        var results = Scenes.Results.CustomResultsScreen();
+        var results = Scenes.MinigameResults();
+        bool onFinish = false;
+        ((UnityEngine.Events.UnityEvent)typeof(CustomResults).GetField("OnFinish", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(results)).AddListener(() => onFinish = true);
         Host.Step();
         for (int i = 0; i < 3; i++) CustomResults.AddScore("Perfect", 1000);   // as the minigame scores its hits
         CustomResults.AddScore("Early", 450);
@@ -230,18 +232,18 @@ public class ResultsTests : SceneTest, IDisposable
 
         CustomResults.ScreenStart();   // the minigame is over
         int Total() => int.Parse(System.Text.RegularExpressions.Regex.Match(results.totalText.text, @"\d+(?=</mspace>)").Value);
-        Run(3f);
-        Assert.InRange(Total(), 1, 5799);   // counting up, one line at a time
+        Run(4f);
+        Assert.InRange(Total(), 1, 2999);   // counting up, one line at a time
         Assert.Equal("Perfect +3000\n", results.itemizedText.text);
-        Run(6f);
+
+        Run(20f, "0 Return down");   // a held button hurries it along
         Assert.Equal(5800, Total());
         Assert.Equal("Perfect +3000\nEarly +900\nLives left +1500\nBest streak +400\n", results.itemizedText.text);
         Assert.Equal(CustomScoreLetter.LetterIs.B, results.GetComponent<CustomScoreLetter>().score);   // 5800: B from 5000 up
-        Assert.True(GameObject.Find("Prompt") == null);
-        Run(15f);
-        Assert.True(GameObject.Find("Prompt") != null);   // OnFinish
+        Assert.True(onFinish);
+        Run(0.5f, "0 Return up");
         Assert.Equal(CustomResults.ResultsState.isStarted, CustomResults.State);
-        Run(0.1f, "0 Return");
+        Run(0.1f, "0 Return");   // then any button closes it
         Assert.Equal(CustomResults.ResultsState.isFinished, CustomResults.State);
     }
 }

@@ -94,7 +94,7 @@ public static partial class Scenes
     }
 
     /// The minigame results screen (CustomResults), hidden until the minigame ends.
-    static CustomResults MinigameResults()
+    public static CustomResults MinigameResults()
     {
         var results = Add<CustomResults>("CustomResults");
         results.canvas = new GameObject("Results Canvas");
@@ -103,9 +103,15 @@ public static partial class Scenes
         results.itemizedText = Add<TextMeshProUGUI>("Itemized", results.canvas.transform);
         results.totalText = Add<TextMeshProUGUI>("Total", results.canvas.transform);
         results.wiggle = Add<UITransformWiggle3D>("Wiggle", results.canvas.transform);
-        var intro = results.canvas.AddComponent<EventOnEnDisable>();   // the canvas's intro slides the results in
-        intro.requireInit = false;
-        intro.enable.AddListener(results.wiggle.Setup);
+        // The canvas thumps as it shows and the results slide in on the thump (called from the canvas's own
+        // OnEnable, Setup would start the screen a second time, inside CustomResults.Activate).
+        var thump = results.canvas.AddComponent<StudioEventEmitter>();
+        thump.EventReference = Sound("event:/ui/score_thump");
+        thump.PlayEvent = EmitterGameEvent.ObjectEnable;
+        var intro = results.canvas.AddComponent<Audio.TriggerEventAtAudioPosition>();
+        intro.emitter = thump;
+        intro.canTriggerEvent = true;
+        intro.unityEvent.AddListener(results.wiggle.Setup);
         results.FX1 = new GameObject("FX1");
         results.FX2 = new GameObject("FX2");
         results.FX1.transform.SetParent(results.transform, false);

@@ -1,6 +1,6 @@
 // The scenes around a song's results: the arcade flow (opening memory, score screen, closing memory),
-// the offset wizard (its song and its results), the demo kiosk screens; and a minigame's results screen.
-// Each scene holds the loading screen (LevelManager) that carries a LevelManager.LoadLevel to the next.
+// the offset wizard (its song and its results), the demo kiosk screens. Each scene holds the loading
+// screen (LevelManager) that carries a LevelManager.LoadLevel to the next.
 using Audio;
 using FMODUnity;
 using StandIn;
@@ -101,68 +101,6 @@ public static partial class Scenes
             foreach (string name in new[] { "Score", "No", "Info", "Grade", "AvgDelay", "SongTitle", "Difficulty", "Modifiers", "FullCombo" })
                 Text<TextMeshProUGUI>(name, screen.transform);
         }
-
-        /// A minigame's results screen (CustomResults), hidden until the minigame starts it: the items count
-        /// up into the total, then the grade letter draws in, then OnFinish shows the prompt to go on.
-        public static CustomResults CustomResultsScreen()
-        {
-            var results = Add<CustomResults>("CustomResults");
-            results.startDelay = 60;
-            results.scoreAddPerTick = 50;
-            results.scoreAddSpeedMagnitude = 4;
-            results.addDelayNearFinish = 0;
-            results.nearFinishPercent = 0.98f;
-            results.canvas = new GameObject("ResultsCanvas");
-            results.canvas.transform.SetParent(results.transform, false);
-            results.canvas.SetActive(false);
-            results.itemizedText = Text<TextMeshProUGUI>("Items", results.canvas.transform);
-            results.totalText = Text<TextMeshProUGUI>("Total", results.canvas.transform);
-            results.wiggle = Add<UITransformWiggle3D>("Panel", results.canvas.transform);
-            // The canvas thumps as it shows, and the panel slides in on the thump (a call from the canvas's
-            // own OnEnable would start the screen a second time, inside CustomResults.Activate).
-            var thump = results.canvas.AddComponent<StudioEventEmitter>();
-            thump.EventReference = new EventReference { Path = "event:/ui/score_thump" };
-            thump.PlayEvent = EmitterGameEvent.ObjectEnable;
-            var slideIn = results.canvas.AddComponent<TriggerEventAtAudioPosition>();
-            slideIn.emitter = thump;
-            slideIn.canTriggerEvent = true;
-            slideIn.unityEvent.AddListener(results.wiggle.Setup);
-            results.FX1 = new GameObject("FX1");
-            results.FX2 = new GameObject("FX2");
-            var prompt = Text<TextMeshProUGUI>("Prompt", results.canvas.transform, "PRESS ANY BUTTON");
-            prompt.gameObject.SetActive(false);
-            Event(results, "OnFinish").AddListener(() => prompt.gameObject.SetActive(true));
-
-            var letter = Fill(results.gameObject.AddComponent<CustomScoreLetter>());
-            letter.fixedDelay = 60;
-            foreach (string part in new[] { "letter", "plus", "scribbles", "how" })
-            {
-                var go = Add<MeshRenderer>(part, results.canvas.transform).gameObject;
-                Field(letter, part).SetValue(letter, go);
-            }
-            var grades = (System.Collections.Generic.List<CustomScoreLetter.Grade>)Field(letter, "letterGrades").GetValue(letter);
-            for (int i = 0; i < 8; i++)
-            {
-                var grade = new CustomScoreLetter.Grade();
-                grade.values.drawSeconds = 1f;
-                grade.values.whiteStartPercent = 0.5f;
-                grade.values.whiteDecay = 0.5f;
-                grade.scribble.durationRGB = 1f;
-                grade.scribble.durationFlash = 0.5f;
-                grade.Validate(i);
-                grades.Add(grade);
-            }
-            var evaluation = results.gameObject.AddComponent<CustomScoreEvaluation>();
-            foreach (int score in new[] { 9000, 8000, 6500, 5000, 3500, 2000, 1000 })
-                evaluation.scoreThresholds.Add(new CustomScoreEvaluation.Threshold { score = score });
-            evaluation.SortList();
-            return results;
-        }
-
-        static System.Reflection.FieldInfo Field(object o, string name)
-            => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-
-        static UnityEngine.Events.UnityEvent Event(object o, string name) => (UnityEngine.Events.UnityEvent)Field(o, name).GetValue(o);
 
         /// The offset wizard's song: the rhythm stage playing a steady chart without a progression and
         /// without the player's offset, so its song end measures the raw average latency for the results.
