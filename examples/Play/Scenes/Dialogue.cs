@@ -1,0 +1,167 @@
+// The dialogue scenes: talking to characters in speech bubbles, the text log, the quest journal, the
+// poster quest and the visual components, each composed with the field values a scene would hold.
+// Prefabs sit under an inactive "Prefabs" object, so they never wake but their copies do.
+using System.Collections.Generic;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Yarn.Unity;
+
+public static partial class Scenes
+{
+    static partial void RegisterDialogue()
+    {
+        Host.RegisterScene("Dialogue", Dialogue);
+        Host.RegisterScene("TextLog", TextLog);
+    }
+
+    /// Beat stands by Quaver: Interact starts the greeting (markup, timed options, variables), and once it is
+    /// visited its chained follow-up. After a second the radio talks on its own (a side dialogue that advances
+    /// by itself, on a runner of its own).
+    static void Dialogue()
+    {
+        Transform prefabs = Stage();
+        Speaker("Beat", Vector3.zero).gameObject.AddComponent<DialoguePlayer>();
+        Transform quaver = Speaker("Quaver", new Vector3(0.5f, 0f, 0f)).transform;
+        Speaker("Treble", new Vector3(-1f, 0f, 0f));
+        Speaker("Radio", new Vector3(0f, 2f, 3f));
+
+        InteractIcon icon = InteractIconPrefab(prefabs);
+        DialogueSpeechBubbleView view = SpeechBubbles("Dialogue", prefabs);
+        DialogueTrigger after = Trigger("Quaver_After", quaver, view, icon);
+        after.gameObject.SetActive(false);
+        DialogueTrigger greeting = Trigger("Quaver_Greeting", quaver, view, icon);
+        greeting.setVisitedAutomatically = true;
+        greeting.nextTriggerInChain = after;
+
+        DialogueSpeechBubbleView radioView = SpeechBubbles("Radio", prefabs);
+        DialogueTrigger radio = Trigger("Radio_Side", null, radioView, icon);
+        var countdown = Add<GeneralTrigger>("Radio Countdown");
+        countdown.countdown = 1f;
+        countdown.OnCountdown.AddListener(radio.StartSideDialogue);
+    }
+
+    /// A text log that starts by itself: it clears, sets its crawl speed, types two lines, and on Interact
+    /// loads the shack.
+    static void TextLog()
+    {
+        Stage();
+        LevelManagerOnCanvas();
+        var runner = Runner("TextLog Runner");
+        var log = runner.gameObject.AddComponent<DialogueTextLogView>();
+        log.textLog = Add<TextMeshProUGUI>("Text Log", GameObject.FindWithTag("OverlayUI").transform);
+        log.textPanel = new GameObject("Text Panel", typeof(RectTransform)).GetComponent<RectTransform>();
+        runner.dialogueViews = new DialogueViewBase[] { log };
+        var trigger = Add<DialogueTrigger>("Wake");
+        trigger.startNode = "TextLog_Wake";
+        trigger.startAutomatically = true;
+        trigger.dialogueRunner = runner;
+    }
+
+    /// The camera, the overlay canvas the bubbles and icons go on, the boot object, and the holder of prefabs.
+    static Transform Stage()
+    {
+        Boot();
+        var camera = Add<Camera>("Main Camera");
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 1f, -10f);
+        Add<Canvas>("Overlay UI").tag = "OverlayUI";
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        return prefabs.transform;
+    }
+
+    /// The LevelManager under the canvas with its transition animator, for scenes that load a level.
+    static LevelManager LevelManagerOnCanvas()
+    {
+        var go = new GameObject("LevelManager");
+        go.transform.SetParent(GameObject.FindWithTag("OverlayUI").transform, false);
+        go.AddComponent<Animator>();
+        return go.AddComponent<LevelManager>();
+    }
+
+    static DialogueSpeaker Speaker(string name, Vector3 position)
+    {
+        var speaker = Add<DialogueSpeaker>(name);
+        speaker.transform.position = position;
+        speaker.nameColor = Color.white;
+        speaker.BoxOffsetRelative = new Vector2(0f, 2f);
+        return speaker;
+    }
+
+    /// A runner over the game's dialogue files, its variables in the boot object's storage.
+    static DialogueRunner Runner(string name)
+    {
+        var runner = Add<DialogueRunner>(name);
+        runner.yarnProject = ScriptableObject.CreateInstance<YarnProject>();
+        runner.yarnProject.sourceScripts = new[] { Resources.Load<TextAsset>("Dialogue/Shack"), Resources.Load<TextAsset>("Dialogue/Town") };
+        runner.variableStorage = Boot().GetComponent<DialogueVariableStorageController>();
+        return runner;
+    }
+
+    /// A runner whose lines and options show in speech bubbles.
+    static DialogueSpeechBubbleView SpeechBubbles(string name, Transform prefabs)
+    {
+        var runner = Runner(name + " Runner");
+        var view = runner.gameObject.AddComponent<DialogueSpeechBubbleView>();
+        view.speechBubblePrefab = SpeechBubblePrefab(prefabs);
+        runner.dialogueViews = new DialogueViewBase[] { view };
+        return view;
+    }
+
+    /// A talk area: a trigger collider under the speaker (none without one) starting a node on the view's runner.
+    static DialogueTrigger Trigger(string startNode, Transform speaker, DialogueSpeechBubbleView view, InteractIcon icon)
+    {
+        var trigger = Add<DialogueTrigger>(startNode, speaker);
+        if (speaker != null)
+        {
+            var area = trigger.gameObject.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = new Vector3(2f, 2f, 2f);
+        }
+        trigger.startNode = startNode;
+        trigger.dialogueView = view;
+        trigger.dialogueRunner = view.GetComponent<DialogueRunner>();
+        trigger.dialogueSpeaker = speaker != null ? speaker.GetComponent<DialogueSpeaker>() : null;
+        trigger.iconAsset = icon;
+        trigger.iconOffset = new Vector3(0f, 2f, 0f);
+        return trigger;
+    }
+
+    /// A speech bubble: name, line, option arrows and time-limit bar.
+    static QuaroRa.SpeechBubbleController SpeechBubblePrefab(Transform prefabs)
+    {
+        var bubble = Add<QuaroRa.SpeechBubbleController>("SpeechBubble", prefabs);
+        Transform t = bubble.transform;
+        bubble.displayName = Add<TextMeshProUGUI>("Name", t);
+        bubble.nameShadow = Add<TextMeshProUGUI>("NameShadow", t);
+        bubble.line = Add<TextMeshProUGUI>("Line", t);
+        bubble.arrowPrevText = Add<TextMeshProUGUI>("ArrowPrev", t);
+        bubble.arrowNextText = Add<TextMeshProUGUI>("ArrowNext", t);
+        bubble.arrowPrevAnimator = bubble.arrowPrevText.gameObject.AddComponent<Animator>();
+        bubble.arrowNextAnimator = bubble.arrowNextText.gameObject.AddComponent<Animator>();
+        bubble.bubblePoint = new GameObject("BubblePoint").transform;
+        bubble.bubblePoint.SetParent(t, false);
+        bubble.bubbleColor = Add<Image>("Bubble", t);
+        bubble.finishedArrow = Add<Animator>("FinishedArrow", t).transform;
+        bubble.optionUi = new GameObject("OptionUI").transform;
+        bubble.optionUi.SetParent(t, false);
+        bubble.timeLimitUi = new GameObject("TimeLimit").transform;
+        bubble.timeLimitUi.SetParent(t, false);
+        bubble.timeLimitProgress = new GameObject("TimeLimitProgress").transform;
+        bubble.timeLimitProgress.SetParent(bubble.timeLimitUi, false);
+        return bubble;
+    }
+
+    /// The icon over a talk area: its image cycles through its frames, its texts show the speaker's name.
+    static InteractIcon InteractIconPrefab(Transform prefabs)
+    {
+        var icon = Add<InteractIcon>("InteractIcon", prefabs);
+        icon.gameObject.AddComponent<Image>();
+        Add<TextMeshProUGUI>("Name", icon.transform);
+        Add<TextMeshProUGUI>("NameShadow", icon.transform);
+        icon.frames = new List<Sprite> { Resources.Load<Sprite>("UI/InteractIcon") };
+        return icon;
+    }
+}
