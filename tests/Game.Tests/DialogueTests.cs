@@ -1,0 +1,102 @@
+using System.Linq;
+using QuaroRa;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DialogueTests : SceneTest
+{
+    public DialogueTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.currentSpeakers.Clear();
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.inMinigame = false;
+        QuaroRaController.canPause = true;
+    }
+
+    static string[] Bubbles() => Object.FindObjectsOfType<SpeechBubbleController>()
+        .Select(b => b.speaker.displayName + ": " + b.line.text).OrderBy(s => s).ToArray();
+
+    static void Press(float after, int times = 1)
+    {
+        for (int i = 0; i < times; i++) Player.Run(after, InputScript.Parse(new[] { "0 Return" }));
+    }
+
+    [Fact]
+    public void TalkingToQuaverPicksAnOptionSetsVariablesAndChainsToTheNextTalk()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.5f);
+        Assert.Equal("Quaver", Object.FindObjectOfType<InteractIcon>().GetComponentsInChildren<TextMeshProUGUI>()[0].text);
+
+        Press(0.5f);   // Interact starts the greeting
+        Assert.Equal(new[] { "Quaver: Morning, Beat! Ready to play?" }, Bubbles());
+        Press(0.5f, 2);   // show the whole line, then move on to the options over Beat
+        var options = Object.FindObjectsOfType<SpeechBubbleController>().Single(b => b.isOptionBubble);
+        Assert.Equal("Beat", options.speaker.name);
+        Assert.Equal(2, options.optionCount);   // timed: the last option is what time running out picks
+        Player.Run(0.3f, InputScript.Parse(new[] { "0 E" }));   // Interact Right: the next option
+        Assert.Equal(1, options.optionDisplay);
+        Player.Run(0.3f, InputScript.Parse(new[] { "0 Q" }));   // Interact Left: back to the first
+        Press(0.5f);   // choose "I got this."
+        Assert.Equal("Hard", FileStorage.variables.difficulty);
+        Assert.Equal(new[] { "Quaver: Hard mode it is!" }, Bubbles());
+
+        Press(0.5f, 2);   // [sidebyside /] midline: Treble answers beside Quaver
+        Player.Run(0.5f);
+        Assert.Equal(new[] { "Quaver: Then fetch the laundry first.", "Treble: And mine!" }, Bubbles());
+        Assert.Equal("incomplete", FileStorage.variables.GetValueDefault("$q_laundry_status", ""));
+        Press(0.5f);   // both lines are shown: Interact ends the talk
+
+        Assert.Null(QuaroRaController.mainDialogueView);
+        Assert.True(FileStorage.variables.GetValueDefault("Quaver_Greeting_visited", false));
+        Press(0.5f);   // the chained talk takes over, reading the variable the greeting set
+        Assert.Equal(new[] { "Quaver: The laundry won't fetch itself, you know." }, Bubbles());
+        Press(0.5f, 2);
+        Assert.Equal(new[] { "Quaver: You said Hard, I heard you." }, Bubbles());
+    }
+
+    [Fact]
+    public void TimeRunningOutTakesTheHiddenLastOption()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.5f);
+        Press(0.5f, 3);
+        Player.Run(5.5f);   // <<time_limit 5>>
+        Assert.Equal(new[] { "Quaver: Too slow! Easy it is." }, Bubbles());
+        Press(0.5f, 2);
+        Assert.Equal("Easy", FileStorage.variables.difficulty);
+    }
+
+    [Fact]
+    public void TheRadioTalksByItselfOnItsOwnRunner()
+    {
+        Host.Load("Dialogue");
+        Player.Run(1.2f);
+        Assert.Equal(new[] { "Radio: Good morning, town!" }, Bubbles());
+        Assert.Null(QuaroRaController.mainDialogueView);   // a side dialogue leaves the player free to talk
+        Player.Run(2f);
+        Assert.Equal(new[] { "Radio: News, weather and the beat of the day." }, Bubbles());
+        Player.Run(2f);
+        Assert.Empty(Bubbles());
+    }
+
+    [Fact]
+    public void TheTextLogTypesItsLinesAndItsCommandLoadsTheShack()
+    {
+        Host.Load("TextLog");
+        Player.Run(1f);
+        var log = Object.FindObjectOfType<DialogueTextLogView>();
+        Assert.Equal(60f, log.charsPerSecond);   // <<speed 60>>
+        Assert.Equal("\n A radio crackles somewhere._", log.textLog.text);
+        Press(1f);
+        Assert.EndsWith("Time to wake up._", log.textLog.text);
+        Press(2f);
+        Assert.Equal("C2_Shack", SceneManager.GetActiveScene().name);
+        Assert.Equal("C2_Shack", FileStorage.variables.currentScene);
+    }
+}
