@@ -100,3 +100,51 @@ public class DialogueTests : SceneTest
         Assert.Equal("C2_Shack", FileStorage.variables.currentScene);
     }
 }
+
+public class JournalTests : SceneTest
+{
+    public JournalTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.canPause = true;
+        Time.timeScale = 1f;
+    }
+
+    static void Tap(string key, float after = 0.3f) => Player.Run(after, InputScript.Parse(new[] { "0 " + key }));
+
+    [Fact]
+    public void TheJournalDrawsQuestPagesFromTheirNodesAndShowsSongsAndItems()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.2f);
+        var journal = Object.FindObjectOfType<QuestJournalController>();
+        FileStorage.variables.SetValue("$q_laundry_status", "incomplete");   // as the greeting leaves it
+        FileStorage.progress.itemStates[0].isUnlocked = true;   // a save that has found the walkman
+
+        Tap("Tab");   // Quests opens the journal on the quest's page
+        Assert.Equal(PausedState.InJournal, QuaroRaController.pausedState);
+        Assert.Equal("Laundry Day", journal.leftPage.titleText.text);
+        Assert.Equal("Quaver wants the laundry fetched.\n", journal.leftPage.contentText[0].text);
+        Assert.Equal("", journal.leftPage.contentText[1].text);
+        FileStorage.variables.SetValue("$q_laundry_status", "completed");
+        Tap("Tab");
+        Tap("Tab");   // reopened, the page is drawn again from the node
+        Assert.Equal("Done!\n", journal.leftPage.contentText[1].text);
+
+        Tap("E");   // the songs tab: unlocked songs only
+        Assert.True(journal.tabRoots[1].gameObject.activeInHierarchy);
+        Assert.False(journal.tabRoots[0].gameObject.activeInHierarchy);
+        var songs = Object.FindObjectOfType<SongsPageController>().songsUnlockedTexts;
+        Assert.StartsWith("EMPTY DIARY\n", songs[0].text);
+        Assert.Equal(new[] { true, true, true, true, false }, songs.Select(s => s.gameObject.activeSelf));
+
+        Tap("E");
+        Tap("E");   // the items tab: the walkman found, the journal not yet
+        var labels = Object.FindObjectOfType<InventoryPageController>().GetComponentsInChildren<TextMeshPro>().Select(t => t.text).ToArray();
+        Assert.Equal(new[] { "Walkman", "???" }, labels);
+        Tap("Return", 0.6f);   // looking at the walkman brings its notification up
+        Assert.Equal(PausedState.InJournalNotification, QuaroRaController.pausedState);
+        Assert.Equal("Walkman", journal.itemNotifLabel.text);
+    }
+}

@@ -40,6 +40,8 @@ public static partial class Scenes
         var countdown = Add<GeneralTrigger>("Radio Countdown");
         countdown.countdown = 1f;
         countdown.OnCountdown.AddListener(radio.StartSideDialogue);
+
+        Journal(prefabs);
     }
 
     /// A text log that starts by itself: it clears, sets its crawl speed, types two lines, and on Interact
@@ -57,6 +59,82 @@ public static partial class Scenes
         trigger.startNode = "TextLog_Wake";
         trigger.startAutomatically = true;
         trigger.dialogueRunner = runner;
+    }
+
+    /// The quest journal (Quests opens it) on a runner of its own: a page pair drawn from each tracked quest's
+    /// node, tabs (quests, songs, map, items) with the songs page and the inventory, and the notifications.
+    static QuestJournalController Journal(Transform prefabs)
+    {
+        var runner = Runner("Journal");
+        var journal = runner.gameObject.AddComponent<QuestJournalController>();
+        runner.dialogueViews = new DialogueViewBase[] { journal };
+        journal.useDebugQuests = false;
+        Transform t = journal.transform;
+        journal.animator = journal.gameObject.AddComponent<Animator>();
+        journal.defaultLeftPagePrefab = JournalPage("LeftPage", prefabs);
+        journal.defaultRightPagePrefab = JournalPage("RightPage", prefabs);
+        journal.namedJournalPagePrefabs = new[] { new NamedJournalPagePrefab { name = "Default", leftPrefab = journal.defaultLeftPagePrefab, rightPrefab = journal.defaultRightPagePrefab } };
+
+        string[] tabNames = { "Quests", "Songs", "Map", "Items" };
+        journal.tabs = new Transform[tabNames.Length];
+        journal.tabRoots = new Transform[tabNames.Length];
+        for (int i = 0; i < tabNames.Length; i++)
+        {
+            journal.tabs[i] = Child(tabNames[i] + " Tab", t);
+            journal.tabRoots[i] = Child(tabNames[i], t);
+            journal.tabRoots[i].gameObject.SetActive(i == 0);
+        }
+        Transform pages = journal.tabRoots[0];
+        journal.leftPageRoot = Child("LeftPageRoot", pages);
+        journal.rightPageRoot = Child("RightPageRoot", pages);
+        journal.flipPageRoot = Child("FlipPageRoot", pages);
+        journal.newPageRoot = Child("NewPageRoot", pages);
+        journal.journalPanel = Child("JournalPanel", t);
+        journal.pagePanel = Child("PagePanel", t);
+        journal.leftPage = Object.Instantiate(journal.defaultLeftPagePrefab, journal.leftPageRoot);
+        journal.rightPage = Object.Instantiate(journal.defaultRightPagePrefab, journal.rightPageRoot);
+
+        journal.notificationAnimator = Add<Animator>("Notification", t);
+        journal.notificationText = Add<TextMeshPro>("NotificationText", journal.notificationAnimator.transform);
+        journal.itemNotifAnimator = Add<Animator>("ItemNotification", t);
+        journal.itemNotifLabel = Add<TextMeshPro>("ItemLabel", journal.itemNotifAnimator.transform);
+        journal.itemNotifMessage = Add<TextMeshPro>("ItemMessage", journal.itemNotifAnimator.transform);
+        journal.itemNotifRoot = Child("ItemModel", journal.itemNotifAnimator.transform);
+
+        var songs = Add<SongsPageController>("SongsPage", journal.tabRoots[1]);
+        songs.songsUnlockedTexts = new TextMeshPro[QuaroRaController.GetFullStorySongList().definitions.Length];
+        for (int i = 0; i < songs.songsUnlockedTexts.Length; i++)
+            songs.songsUnlockedTexts[i] = Add<TextMeshPro>("Song " + (i + 1), songs.transform);
+
+        var inventory = Add<InventoryPageController>("InventoryPage", journal.tabRoots[3]);
+        inventory.questJournalController = journal;
+        inventory.columnCount = 4;
+        inventory.rowCount = 2;
+        inventory.itemOffset = new Vector3(0.3f, -0.3f, 0f);
+        var item = Add<UISelectionBase>("Item", inventory.transform);
+        Add<SpriteRenderer>("Icon", item.transform);
+        Add<TextMeshPro>("Label", item.transform);
+        inventory.itemTransform = item.transform;
+        return journal;
+    }
+
+    /// A journal page: its title, two text boxes and a drawing.
+    static QuestPageController JournalPage(string name, Transform prefabs)
+    {
+        var page = Add<QuestPageController>(name, prefabs);
+        page.titleText = Add<TextMeshPro>("Title", page.transform);
+        page.contentText = new[] { Add<TextMeshPro>("Text1", page.transform), Add<TextMeshPro>("Text2", page.transform) };
+        page.sprites = new[] { Add<SpriteRenderer>("Paper", page.transform) };
+        page.sprites[0].color = Color.white;
+        page.titleText.color = page.contentText[0].color = page.contentText[1].color = Color.black;
+        return page;
+    }
+
+    static Transform Child(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.transform;
     }
 
     /// The camera, the overlay canvas the bubbles and icons go on, the boot object, and the holder of prefabs.
@@ -141,16 +219,12 @@ public static partial class Scenes
         bubble.arrowNextText = Add<TextMeshProUGUI>("ArrowNext", t);
         bubble.arrowPrevAnimator = bubble.arrowPrevText.gameObject.AddComponent<Animator>();
         bubble.arrowNextAnimator = bubble.arrowNextText.gameObject.AddComponent<Animator>();
-        bubble.bubblePoint = new GameObject("BubblePoint").transform;
-        bubble.bubblePoint.SetParent(t, false);
+        bubble.bubblePoint = Child("BubblePoint", t);
         bubble.bubbleColor = Add<Image>("Bubble", t);
         bubble.finishedArrow = Add<Animator>("FinishedArrow", t).transform;
-        bubble.optionUi = new GameObject("OptionUI").transform;
-        bubble.optionUi.SetParent(t, false);
-        bubble.timeLimitUi = new GameObject("TimeLimit").transform;
-        bubble.timeLimitUi.SetParent(t, false);
-        bubble.timeLimitProgress = new GameObject("TimeLimitProgress").transform;
-        bubble.timeLimitProgress.SetParent(bubble.timeLimitUi, false);
+        bubble.optionUi = Child("OptionUI", t);
+        bubble.timeLimitUi = Child("TimeLimit", t);
+        bubble.timeLimitProgress = Child("TimeLimitProgress", bubble.timeLimitUi);
         return bubble;
     }
 

@@ -124,12 +124,13 @@ namespace UnityEngine
         {
             int previous = CurrentSceneHandle;
             CurrentSceneHandle = sceneHandle;
+            List<MonoBehaviour> outer = deferred;   // an Instantiate inside composing code nests
             deferred = new List<MonoBehaviour>();
             try { compose?.Invoke(); }
             finally
             {
                 var woken = deferred;
-                deferred = null;
+                deferred = outer;
                 CurrentSceneHandle = previous;
                 foreach (MonoBehaviour mb in woken.OrderBy(b => b.executionOrder))
                     if (!mb.destroyed && mb.gameObject.activeInHierarchy) Wake(mb);

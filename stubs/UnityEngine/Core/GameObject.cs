@@ -91,13 +91,14 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // The object called on is always searched; below it, inactive objects only when asked for.
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (Transform child in transform.children.ToArray())
-                foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
-                    yield return g;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
+                        yield return g;
         }
 
         public bool CompareTag(string tag) => this.tag == tag;
