@@ -148,3 +148,55 @@ public class JournalTests : SceneTest
         Assert.Equal("Walkman", journal.itemNotifLabel.text);
     }
 }
+
+public class PosterQuestTests : SceneTest
+{
+    public PosterQuestTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.inMinigame = false;
+        QuaroRaController.canPause = true;
+    }
+
+    /// Steps to just after the next downbeat (the music's downbeats come every 1.2 s).
+    static void ToDownbeat(float within)
+    {
+        while (Audio.FMODEventController.downbeatProgress < 0.5f) Host.Step();
+        while (Audio.FMODEventController.downbeatProgress >= within) Host.Step();
+    }
+
+    [Fact]
+    public void SmackingPostersOnTheDownbeatFinishesTheQuest()
+    {
+        Host.Load("PosterQuest");
+        Player.Run(1f);
+        for (int i = 0; i < 3; i++) Player.Run(0.6f, InputScript.Parse(new[] { "0 Return" }));   // Quaver's line, then the quest
+        var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
+        Player.Run(2.5f);   // the camera blends over to the wall on a downbeat
+        Assert.True(quest.interactStarted);
+        Assert.True(QuaroRaController.inMinigame);
+        Assert.Equal("CM Posters", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
+        var posters = quest.node.posters;
+        Assert.All(posters, p => Assert.False(p.transform.Find("Mesh").gameObject.activeSelf));
+
+        ToDownbeat(0.05f);
+        Player.Run(0.55f);
+        Player.Run(0.1f, InputScript.Parse(new[] { "0 J" }));   // halfway between downbeats: no smack
+        Assert.False(posters[0].transform.Find("Mesh").gameObject.activeSelf);
+        for (int i = 0; i < 3; i++)
+        {
+            ToDownbeat(0.05f);
+            Player.Run(0.1f, InputScript.Parse(new[] { "0 J" }));
+            Assert.True(posters[i].transform.Find("Mesh").gameObject.activeSelf);
+            Assert.False(quest.node.copaganda[i].gameObject.activeSelf);
+        }
+
+        Player.Run(6f);   // the finish camera, then back to the player
+        Assert.False(QuaroRaController.inMinigame);
+        Assert.True(FileStorage.variables.GetValueDefault("Poster_Start_visited", false));
+        Assert.Equal("CM Gameplay", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
+        Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);
+    }
+}

@@ -2,6 +2,7 @@
 // poster quest and the visual components, each composed with the field values a scene would hold.
 // Prefabs sit under an inactive "Prefabs" object, so they never wake but their copies do.
 using System.Collections.Generic;
+using System.Reflection;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -14,6 +15,7 @@ public static partial class Scenes
     {
         Host.RegisterScene("Dialogue", Dialogue);
         Host.RegisterScene("TextLog", TextLog);
+        Host.RegisterScene("PosterQuest", PosterQuest);
     }
 
     /// Beat stands by Quaver: Interact starts the greeting (markup, timed options, variables), and once it is
@@ -59,6 +61,68 @@ public static partial class Scenes
         trigger.startNode = "TextLog_Wake";
         trigger.startAutomatically = true;
         trigger.dialogueRunner = runner;
+    }
+
+    /// Beat by a wall to put posters up on, the overworld music running (100 bpm, a downbeat every 1.2 s): Interact
+    /// starts Quaver's line; when it ends the poster quest takes the camera, and Top or Low on each downbeat smacks
+    /// the next poster up and tears a copaganda sheet down; after the last the camera returns and Quaver remarks.
+    static void PosterQuest()
+    {
+        Transform prefabs = Stage();
+        Camera camera = Camera.main;
+        camera.gameObject.AddComponent<CameraOperator>();
+        camera.gameObject.AddComponent<GetCinemachineBlendState>();
+        Add<Cinemachine.CinemachineVirtualCamera>("CM Gameplay").transform.position = new Vector3(0f, 1f, -10f);
+        var music = Add<Audio.FMODEventController>("Music");
+        music.gameObject.AddComponent<Audio.BackgroundMusicController>().music = new FMODUnity.EventReference { Path = "event:/music/overworld" };
+
+        var ground = Add<BoxCollider>("Ground");
+        ground.transform.position = new Vector3(0f, -0.5f, 0f);
+        ground.size = new Vector3(20f, 1f, 20f);
+        var beat = Speaker("Beat", Vector3.zero);
+        beat.tag = "Player";
+        Child("Root", beat.transform);
+        var input = beat.gameObject.AddComponent<Platformer.Components.CharacterControllerPlayerInput>();
+        input.controller = beat.GetComponent<Platformer.Components.BaseCharacterController3D>();
+        beat.gameObject.AddComponent<DialoguePlayer>();
+        Transform quaver = Speaker("Quaver", new Vector3(0.5f, 0f, 0f)).transform;
+
+        InteractIcon icon = InteractIconPrefab(prefabs);
+        DialogueSpeechBubbleView view = SpeechBubbles("Dialogue", prefabs);
+        DialogueTrigger done = Trigger("Poster_Done", quaver, view, icon);
+        done.gameObject.SetActive(false);
+        DialogueSpeechBubbleView posterView = SpeechBubbles("Poster", prefabs);
+        DialogueTrigger start = Trigger("Poster_Start", quaver, posterView, icon);
+        start.setVisitedAutomatically = true;
+
+        var quest = Add<Minigames.PosterQuest.PosterQuestController>("PosterQuest");
+        quest.transform.position = new Vector3(0f, 1f, 3f);
+        quest.useSpeakerFollowOverride = false;
+        quest.dialogueTrigger = start;
+        quest.nextTriggerSuccess = done;
+        quest.cameraOverride = Add<Interactables.InteractCameraOverride>("CameraOverride", quest.transform);
+        quest.cameraOverride.vCam = Add<Cinemachine.CinemachineVirtualCamera>("CM Posters", quest.transform);
+        quest.cameraOverride.vCam.Priority = 0;
+        quest.cameraOverride.vCam.transform.localPosition = new Vector3(0f, 0f, -4f);
+        quest.finishVCam = Add<Cinemachine.CinemachineVirtualCamera>("CM Finish", quest.transform);
+        quest.finishVCam.Priority = 0;
+        quest.finishBurstEffect = Add<SmokeRingController>("FinishBurst", quest.transform);
+        quest.tweenedTrailTarget = Child("TrailTarget", quest.transform);
+        quest.trails = new List<TrailRenderer> { Add<TrailRenderer>("Trail", quest.transform) };
+        quest.smackEvent = new FMODUnity.EventReference[1];
+        for (int i = 0; i < 3; i++)
+        {
+            var poster = Add<Minigames.PosterQuest.PosterQuestPoster>("Poster " + (i + 1), quest.transform);
+            poster.transform.localPosition = new Vector3(i - 1f, 0f, 0f);
+            typeof(Minigames.PosterQuest.PosterQuestPoster).GetField("mesh", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(poster, Add<MeshRenderer>("Mesh", poster.transform).gameObject);
+            Fill(Fill(poster).GetComponentInChildren<Minigames.MinigameApproachCircle>(true));
+            quest.node.posters.Add(poster);
+            quest.node.copaganda.Add(Add<Minigames.PosterQuest.PosterQuestCopaganda>("Copaganda " + (i + 1), quest.transform));
+        }
+        quest.gameObject.SetActive(false);
+        start.interactable = quest;
+        posterView.GetComponent<DialogueRunner>().onDialogueComplete.AddListener(start.StartInteractable);
     }
 
     /// The quest journal (Quests opens it) on a runner of its own: a page pair drawn from each tracked quest's
