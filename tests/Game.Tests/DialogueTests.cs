@@ -200,3 +200,50 @@ public class PosterQuestTests : SceneTest
         Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);
     }
 }
+
+public class VisualsTests : SceneTest
+{
+    public VisualsTests()
+    {
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.mainDialogueView = null;
+    }
+
+    static Transform Find(string name) => GameObject.Find(name).transform;
+
+    [Fact]
+    public void EachVisualComponentChangesWhatItDrives()
+    {
+        Host.Load("Visuals");
+        Player.Run(0.05f);
+        var samples = new System.Collections.Generic.List<(Vector3 bob, Vector3 wobble, Vector3 jitter, float lamp, float bloom, float ring)>();
+        var bloom = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.settings.OfType<UnityEngine.Rendering.PostProcessing.Bloom>().Single();
+        var ring = Find("Ring");
+        for (int i = 0; i < 40; i++)
+        {
+            Player.Run(0.05f);
+            samples.Add((Find("Bob").localPosition, Find("Wobble").position, Find("Jitter").localEulerAngles,
+                Object.FindObjectOfType<Light>().intensity, bloom.intensity.value, ring.localScale.x));
+        }
+        Assert.True(samples.Select(s => s.bob).Distinct().Count() > 30);   // bobs every frame
+        Assert.InRange(samples.Max(s => s.bob.y), 1.3f, 1.5f);
+        Assert.True(samples.Select(s => s.wobble).Distinct().Count() > 5);
+        Assert.True(samples.Select(s => s.jitter.z).Distinct().Count() >= 3);
+        Assert.Equal(new[] { 0.2f, 1f }, samples.Select(s => s.lamp).Distinct().OrderBy(x => x));
+        Assert.True(samples.Select(s => s.bloom).Distinct().Count() > 5);
+        Assert.All(samples, s => Assert.InRange(s.bloom, 1f, 3f));
+        Assert.Equal(0f, samples.First().ring);   // the burst grows over its length once played, then goes
+        Assert.InRange(samples.Max(s => s.ring), 2.5f, 3f);
+        Assert.NotEqual(0f, Find("WobbleCam").position.y);
+
+        Vector3 cameraForward = Camera.main.transform.forward;
+        Assert.True(Vector3.Angle(Find("Billboard").forward, cameraForward) < 0.1f);
+        Assert.True(Vector3.Angle(Find("UiBillboard").forward, cameraForward) < 0.1f);
+        Vector3 toBob = Find("Bob").position - Find("LookAt").position;
+        Assert.True(Vector3.Angle(Find("LookAt").forward, toBob) < 1f);
+        Assert.InRange(Find("Rotate").eulerAngles.y, 360f - 60f * 2.1f, 360f - 60f * 1.9f);   // 60 degrees a second
+        Assert.InRange(Object.FindObjectOfType<VHS_Effect>()._verticalOffset, 0.0014f, 0.0016f);
+        Assert.Contains(Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "NOW PLAYING");
+        Assert.NotEqual(Vector3.zero, Find("Wiggle").localEulerAngles);
+    }
+}

@@ -16,6 +16,7 @@ public static partial class Scenes
         Host.RegisterScene("Dialogue", Dialogue);
         Host.RegisterScene("TextLog", TextLog);
         Host.RegisterScene("PosterQuest", PosterQuest);
+        Host.RegisterScene("Visuals", Visuals);
     }
 
     /// Beat stands by Quaver: Interact starts the greeting (markup, timed options, variables), and once it is
@@ -114,8 +115,7 @@ public static partial class Scenes
         {
             var poster = Add<Minigames.PosterQuest.PosterQuestPoster>("Poster " + (i + 1), quest.transform);
             poster.transform.localPosition = new Vector3(i - 1f, 0f, 0f);
-            typeof(Minigames.PosterQuest.PosterQuestPoster).GetField("mesh", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(poster, Add<MeshRenderer>("Mesh", poster.transform).gameObject);
+            SetField(poster, "mesh", Add<MeshRenderer>("Mesh", poster.transform).gameObject);
             Fill(Fill(poster).GetComponentInChildren<Minigames.MinigameApproachCircle>(true));
             quest.node.posters.Add(poster);
             quest.node.copaganda.Add(Add<Minigames.PosterQuest.PosterQuestCopaganda>("Copaganda " + (i + 1), quest.transform));
@@ -124,6 +124,62 @@ public static partial class Scenes
         start.interactable = quest;
         posterView.GetComponent<DialogueRunner>().onDialogueComplete.AddListener(start.StartInteractable);
     }
+
+    /// The visual components, each on an object of its own: camera bob, wobbles, jitters, billboards, look-at,
+    /// rotate, a flickering lamp, a UI marquee and wiggle, a smoke ring burst after a second, film and gate jitter.
+    static void Visuals()
+    {
+        Stage();
+        Camera.main.transform.rotation = Quaternion.Euler(10f, 20f, 0f);
+        var bob = Add<CameraBob>("Bob");
+        bob.transform.localPosition = new Vector3(0f, 1f, 0f);
+        Add<Camera>("WobbleCam").gameObject.AddComponent<CameraWobble>();
+        Add<DelayOffsetWobble>("Wobble");
+        var jitter = Add<RotationJitter>("Jitter");
+        jitter.jitterRange = new Vector3(0f, 0f, 10f);
+        jitter.jitterInterval = 0.1f;
+        Add<Billboard>("Billboard").PivotAxis = PivotAxis.Free;
+        Add<UiBillboard>("UiBillboard");
+        var lookAt = Add<LookAt>("LookAt");
+        lookAt.transform.position = new Vector3(3f, 0f, 0f);
+        lookAt.target = bob.transform;
+        Add<Rotate>("Rotate");
+        var lamp = Add<Light>("Lamp").gameObject.AddComponent<LightFlickerEffect>();
+        lamp.minIntensity = 0.2f;
+        lamp.litRatio = 0.5f;
+
+        Transform canvas = GameObject.FindWithTag("OverlayUI").transform;
+        var marquee = Add<UIMarquee>("Marquee", canvas);
+        marquee.marqueeObject = Add<TextMeshProUGUI>("Marker", marquee.transform).gameObject;
+        SetField(marquee, "number", 3);
+        marquee.text = "NOW PLAYING";
+        marquee.moveSpeed = 100f;
+        marquee.xMin = -300f;
+        Add<UITransformWiggle3D>("Wiggle", canvas);
+
+        var smoke = Add<SmokeRingController>("SmokeRing");
+        var ring = Add<SmokeRingShaderInstance>("Ring", smoke.transform);
+        ring.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("SmokeRing"));
+        ring.disabled = new SmokeRingShaderInstance.Values();
+        SetField(ring, "values", new List<SmokeRingShaderInstance.Values>
+        {
+            new SmokeRingShaderInstance.Values { scale = Vector3.one * 0.1f, outSize = 0.1f },
+            new SmokeRingShaderInstance.Values { scale = Vector3.one * 3f, outSize = 1f },
+        });
+        SetField(ring, "curve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+        var burst = Add<GeneralTrigger>("SmokeRing Countdown");
+        burst.countdown = 1f;
+        burst.OnCountdown.AddListener(smoke.Play);
+
+        var post = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>("PostFX");
+        post.profile.AddSettings<UnityEngine.Rendering.PostProcessing.Bloom>().intensity.value = 1f;
+        post.gameObject.AddComponent<FilmJitter>();
+        Camera.main.gameObject.AddComponent<VHS_Effect>()._verticalOffset = 0.01f;
+        Camera.main.gameObject.AddComponent<GateJitter>();
+    }
+
+    static void SetField(object target, string name, object value)
+        => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     /// The quest journal (Quests opens it) on a runner of its own: a page pair drawn from each tracked quest's
     /// node, tabs (quests, songs, map, items) with the songs page and the inventory, and the notifications.
