@@ -1,0 +1,249 @@
+using System.Linq;
+using QuaroRa;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DialogueTests : SceneTest
+{
+    public DialogueTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.currentSpeakers.Clear();
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.inMinigame = false;
+        QuaroRaController.canPause = true;
+    }
+
+    static string[] Bubbles() => Object.FindObjectsOfType<SpeechBubbleController>()
+        .Select(b => b.speaker.displayName + ": " + b.line.text).OrderBy(s => s).ToArray();
+
+    static void Press(float after, int times = 1)
+    {
+        for (int i = 0; i < times; i++) Player.Run(after, InputScript.Parse(new[] { "0 Return" }));
+    }
+
+    [Fact]
+    public void TalkingToQuaverPicksAnOptionSetsVariablesAndChainsToTheNextTalk()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.5f);
+        Assert.Equal("Quaver", Object.FindObjectOfType<InteractIcon>().GetComponentsInChildren<TextMeshProUGUI>()[0].text);
+
+        Press(0.5f);   // Interact starts the greeting
+        Assert.Equal(new[] { "Quaver: Morning, Beat! Ready to play?" }, Bubbles());
+        Press(0.5f, 2);   // show the whole line, then move on to the options over Beat
+        var options = Object.FindObjectsOfType<SpeechBubbleController>().Single(b => b.isOptionBubble);
+        Assert.Equal("Beat", options.speaker.name);
+        Assert.Equal(2, options.optionCount);   // timed: the last option is what time running out picks
+        Player.Run(0.3f, InputScript.Parse(new[] { "0 E" }));   // Interact Right: the next option
+        Assert.Equal(1, options.optionDisplay);
+        Player.Run(0.3f, InputScript.Parse(new[] { "0 Q" }));   // Interact Left: back to the first
+        Press(0.5f);   // choose "I got this."
+        Assert.Equal("Hard", FileStorage.variables.difficulty);
+        Assert.Equal(new[] { "Quaver: Hard mode it is!" }, Bubbles());
+
+        Press(0.5f, 2);   // [sidebyside /] midline: Treble answers beside Quaver
+        Player.Run(0.5f);
+        Assert.Equal(new[] { "Quaver: Then fetch the laundry first.", "Treble: And mine!" }, Bubbles());
+        Assert.Equal("incomplete", FileStorage.variables.GetValueDefault("$q_laundry_status", ""));
+        Press(0.5f);   // both lines are shown: Interact ends the talk
+
+        Assert.Null(QuaroRaController.mainDialogueView);
+        Assert.True(FileStorage.variables.GetValueDefault("Quaver_Greeting_visited", false));
+        Press(0.5f);   // the chained talk takes over, reading the variable the greeting set
+        Assert.Equal(new[] { "Quaver: The laundry won't fetch itself, you know." }, Bubbles());
+        Press(0.5f, 2);
+        Assert.Equal(new[] { "Quaver: You said Hard, I heard you." }, Bubbles());
+    }
+
+    [Fact]
+    public void TimeRunningOutTakesTheHiddenLastOption()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.5f);
+        Press(0.5f, 3);
+        Player.Run(5.5f);   // <<time_limit 5>>
+        Assert.Equal(new[] { "Quaver: Too slow! Easy it is." }, Bubbles());
+        Press(0.5f, 2);
+        Assert.Equal("Easy", FileStorage.variables.difficulty);
+    }
+
+    [Fact]
+    public void TheRadioTalksByItselfOnItsOwnRunner()
+    {
+        Host.Load("Dialogue");
+        Player.Run(1.2f);
+        Assert.Equal(new[] { "Radio: Good morning, town!" }, Bubbles());
+        Assert.Null(QuaroRaController.mainDialogueView);   // a side dialogue leaves the player free to talk
+        Player.Run(2f);
+        Assert.Equal(new[] { "Radio: News, weather and the beat of the day." }, Bubbles());
+        Player.Run(2f);
+        Assert.Empty(Bubbles());
+    }
+
+    [Fact]
+    public void TheTextLogTypesItsLinesAndItsCommandLoadsTheShack()
+    {
+        Host.Load("TextLog");
+        Player.Run(1f);
+        var log = Object.FindObjectOfType<DialogueTextLogView>();
+        Assert.Equal(60f, log.charsPerSecond);   // <<speed 60>>
+        Assert.Equal("\n A radio crackles somewhere._", log.textLog.text);
+        Press(1f);
+        Assert.EndsWith("Time to wake up._", log.textLog.text);
+        Press(2f);
+        Assert.Equal("C2_Shack", SceneManager.GetActiveScene().name);
+        Assert.Equal("C2_Shack", FileStorage.variables.currentScene);
+    }
+}
+
+public class JournalTests : SceneTest
+{
+    public JournalTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.canPause = true;
+        Time.timeScale = 1f;
+    }
+
+    static void Tap(string key, float after = 0.3f) => Player.Run(after, InputScript.Parse(new[] { "0 " + key }));
+
+    [Fact]
+    public void TheJournalDrawsQuestPagesFromTheirNodesAndShowsSongsAndItems()
+    {
+        Host.Load("Dialogue");
+        Player.Run(0.2f);
+        var journal = Object.FindObjectOfType<QuestJournalController>();
+        FileStorage.variables.SetValue("$q_laundry_status", "incomplete");   // as the greeting leaves it
+        FileStorage.progress.itemStates[0].isUnlocked = true;   // a save that has found the walkman
+
+        Tap("Tab");   // Quests opens the journal on the quest's page
+        Assert.Equal(PausedState.InJournal, QuaroRaController.pausedState);
+        Assert.Equal("Laundry Day", journal.leftPage.titleText.text);
+        Assert.Equal("Quaver wants the laundry fetched.\n", journal.leftPage.contentText[0].text);
+        Assert.Equal("", journal.leftPage.contentText[1].text);
+        FileStorage.variables.SetValue("$q_laundry_status", "completed");
+        Tap("Tab");
+        Tap("Tab");   // reopened, the page is drawn again from the node
+        Assert.Equal("Done!\n", journal.leftPage.contentText[1].text);
+
+        Tap("E");   // the songs tab: unlocked songs only
+        Assert.True(journal.tabRoots[1].gameObject.activeInHierarchy);
+        Assert.False(journal.tabRoots[0].gameObject.activeInHierarchy);
+        var songs = Object.FindObjectOfType<SongsPageController>().songsUnlockedTexts;
+        Assert.StartsWith("EMPTY DIARY\n", songs[0].text);
+        Assert.Equal(new[] { true, true, true, true, false }, songs.Select(s => s.gameObject.activeSelf));
+
+        Tap("E");
+        Tap("E");   // the items tab: the walkman found, the journal not yet
+        var labels = Object.FindObjectOfType<InventoryPageController>().GetComponentsInChildren<TextMeshPro>().Select(t => t.text).ToArray();
+        Assert.Equal(new[] { "Walkman", "???" }, labels);
+        Tap("Return", 0.6f);   // looking at the walkman brings its notification up
+        Assert.Equal(PausedState.InJournalNotification, QuaroRaController.pausedState);
+        Assert.Equal("Walkman", journal.itemNotifLabel.text);
+    }
+}
+
+public class PosterQuestTests : SceneTest
+{
+    public PosterQuestTests()
+    {
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.inMinigame = false;
+        QuaroRaController.canPause = true;
+    }
+
+    /// Steps to just after the next downbeat (the music's downbeats come every 1.2 s).
+    static void ToDownbeat(float within)
+    {
+        while (Audio.FMODEventController.downbeatProgress < 0.5f) Host.Step();
+        while (Audio.FMODEventController.downbeatProgress >= within) Host.Step();
+    }
+
+    [Fact]
+    public void SmackingPostersOnTheDownbeatFinishesTheQuest()
+    {
+        Host.Load("PosterQuest");
+        Player.Run(1f);
+        for (int i = 0; i < 3; i++) Player.Run(0.6f, InputScript.Parse(new[] { "0 Return" }));   // Quaver's line, then the quest
+        var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
+        Player.Run(2.5f);   // the camera blends over to the wall on a downbeat
+        Assert.True(quest.interactStarted);
+        Assert.True(QuaroRaController.inMinigame);
+        Assert.Equal("CM Posters", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
+        var posters = quest.node.posters;
+        Assert.All(posters, p => Assert.False(p.transform.Find("Mesh").gameObject.activeSelf));
+
+        ToDownbeat(0.05f);
+        Player.Run(0.55f);
+        Player.Run(0.1f, InputScript.Parse(new[] { "0 J" }));   // halfway between downbeats: no smack
+        Assert.False(posters[0].transform.Find("Mesh").gameObject.activeSelf);
+        for (int i = 0; i < 3; i++)
+        {
+            ToDownbeat(0.05f);
+            Player.Run(0.1f, InputScript.Parse(new[] { "0 J" }));
+            Assert.True(posters[i].transform.Find("Mesh").gameObject.activeSelf);
+            Assert.False(quest.node.copaganda[i].gameObject.activeSelf);
+        }
+
+        Player.Run(6f);   // the finish camera, then back to the player
+        Assert.False(QuaroRaController.inMinigame);
+        Assert.True(FileStorage.variables.GetValueDefault("Poster_Start_visited", false));
+        Assert.Equal("CM Gameplay", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
+        Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);
+    }
+}
+
+public class VisualsTests : SceneTest
+{
+    public VisualsTests()
+    {
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.mainDialogueView = null;
+    }
+
+    static Transform Find(string name) => GameObject.Find(name).transform;
+
+    [Fact]
+    public void EachVisualComponentChangesWhatItDrives()
+    {
+        Host.Load("Visuals");
+        Player.Run(0.05f);
+        var samples = new System.Collections.Generic.List<(Vector3 bob, Vector3 wobble, Vector3 jitter, float lamp, float bloom, float ring)>();
+        var bloom = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.settings.OfType<UnityEngine.Rendering.PostProcessing.Bloom>().Single();
+        var ring = Find("Ring");
+        for (int i = 0; i < 40; i++)
+        {
+            Player.Run(0.05f);
+            samples.Add((Find("Bob").localPosition, Find("Wobble").position, Find("Jitter").localEulerAngles,
+                Object.FindObjectOfType<Light>().intensity, bloom.intensity.value, ring.localScale.x));
+        }
+        Assert.True(samples.Select(s => s.bob).Distinct().Count() > 30);   // bobs every frame
+        Assert.InRange(samples.Max(s => s.bob.y), 1.3f, 1.5f);
+        Assert.True(samples.Select(s => s.wobble).Distinct().Count() > 5);
+        Assert.True(samples.Select(s => s.jitter.z).Distinct().Count() >= 3);
+        Assert.Equal(new[] { 0.2f, 1f }, samples.Select(s => s.lamp).Distinct().OrderBy(x => x));
+        Assert.True(samples.Select(s => s.bloom).Distinct().Count() > 5);
+        Assert.All(samples, s => Assert.InRange(s.bloom, 1f, 3f));
+        Assert.Equal(0f, samples.First().ring);   // the burst grows over its length once played, then goes
+        Assert.InRange(samples.Max(s => s.ring), 2.5f, 3f);
+        Assert.NotEqual(0f, Find("WobbleCam").position.y);
+
+        Vector3 cameraForward = Camera.main.transform.forward;
+        Assert.True(Vector3.Angle(Find("Billboard").forward, cameraForward) < 0.1f);
+        Assert.True(Vector3.Angle(Find("UiBillboard").forward, cameraForward) < 0.1f);
+        Vector3 toBob = Find("Bob").position - Find("LookAt").position;
+        Assert.True(Vector3.Angle(Find("LookAt").forward, toBob) < 1f);
+        Assert.InRange(Find("Rotate").eulerAngles.y, 360f - 60f * 2.1f, 360f - 60f * 1.9f);   // 60 degrees a second
+        Assert.InRange(Object.FindObjectOfType<VHS_Effect>()._verticalOffset, 0.0014f, 0.0016f);
+        Assert.Contains(Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "NOW PLAYING");
+        Assert.NotEqual(Vector3.zero, Find("Wiggle").localEulerAngles);
+    }
+}
