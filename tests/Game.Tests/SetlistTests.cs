@@ -1,0 +1,126 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rhythm;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// The setlist builder ("DOTD_Shack") over the story song list (Resources/FullStorySongList.json: EMPTY DIARY
+/// one row, PROPERRHYTHM two, Mirror two, FOREVER NOW one, Waiting three and locked), the show it starts, its
+/// intermissions and final score; the circuit's intermission and final score.
+public class SetlistTests : SceneTest
+{
+    public SetlistTests()
+    {
+        QuaroRaController.rhythmProgression = null;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.SetTimeScale(1f, 0f);
+        CircuitHighScoreController.circuitId = "";
+        // A test that ends in another scene leaves LevelManager's static load state behind.
+        foreach (string field in new[] { "anim", "preload" })
+            typeof(LevelManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LevelManager.LoadState.None);
+        typeof(LevelManager).GetField("loadLevelIndex", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+    }
+
+    const string Intermission = "SetlistIntermission";
+
+    static string Active => SceneManager.GetActiveScene().name;
+
+    static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+
+    static string Text(string name) => Object.FindObjectsOfType<TMP_Text>().First(t => t.name == name).GetParsedText();
+
+    /// Presses keys half a second apart, from now.
+    static void Press(params string[] keys)
+    {
+        Player.Run(0.5f * keys.Length + 0.5f, InputScript.Parse(keys.Select((k, i) => $"{Time.unscaledTime + 0.5f * (i + 1)} {k}".Replace(',', '.'))));
+    }
+
+    static string[] Timeline(Setlist setlist) => setlist.blocks.Select(b => $"{b.row}:{setlist.currentSongList.definitions[b.songIndex].title}").ToArray();
+
+    /// The song end as RhythmController leaves it: the results in QuaroRaController, then the show's Finish.
+    static void SongEnds(int score, int health)
+    {
+        QuaroRaController.prevScore = score;
+        ((SetlistProgression)QuaroRaController.rhythmProgression).Finish(score, health);
+        Player.Run(2f);
+    }
+
+    [Fact]
+    public void TheBuilderFillsTheTimelineMovesAndRemovesSongsAndStartsTheShow()
+    {
+        Host.Load("DOTD_Shack");
+        var setlist = Find<Setlist>();
+
+        Press("Return", "Return");                                   // row 0: the song list, EMPTY DIARY
+        Press("DownArrow", "Return", "Return");                      // row 1: PROPERRHYTHM (rows 1-2)
+        Assert.Equal(new[] { "0:EMPTY DIARY", "1:PROPERRHYTHM" }, Timeline(setlist));
+
+        Press("UpArrow", "UpArrow", "Return", "Return", "DownArrow", "Return");   // move EMPTY DIARY below PROPERRHYTHM
+        Assert.Equal(new[] { "0:PROPERRHYTHM", "2:EMPTY DIARY" }, Timeline(setlist));
+
+        Press("Return", "RightArrow", "Return", "RightArrow", "Return");          // remove EMPTY DIARY
+        Assert.Equal(new[] { "0:PROPERRHYTHM" }, Timeline(setlist));
+
+        // Row 2: Mirror and FOREVER NOW are offered (the locked Waiting is not); Mirror, then FOREVER NOW at row 4.
+        Press("Return");
+        Assert.Equal(new[] { "EMPTY DIARY", "Mirror", "FOREVER NOW" },
+            Object.FindObjectsOfType<SetlistUISelection>().Where(s => s.name == "Song(Clone)").Select(s => s.text.text).ToArray());
+        Press("DownArrow", "Return", "DownArrow", "DownArrow", "Return", "DownArrow", "DownArrow", "Return");
+        Assert.Equal(new[] { "0:PROPERRHYTHM", "2:Mirror", "4:FOREVER NOW" }, Timeline(setlist));
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.GetParsedText() == "Start the show");
+
+        Press("RightArrow", "Return", "RightArrow", "Return");     // start the show? yes
+        Player.Run(1.5f);
+        Assert.Equal("TrainStationRhythm", Active);
+        var show = Assert.IsType<SetlistProgression>(QuaroRaController.rhythmProgression);
+        Assert.Equal(new[] { "PROPERRHYTHM/Easy", "Mirror/Easy", "FOREVER NOW/Easy" }, show.beatmapPaths);
+        Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
+    }
+
+    [Fact]
+    public void TheShowGoesThroughIntermissionsToTheFinalScore()
+    {
+        Host.Load("DOTD_Shack");
+        Press("Return", "Return", "DownArrow", "Return", "Return", "DownArrow", "Return", "Return");   // EMPTY DIARY, PROPERRHYTHM, Mirror
+        Press("RightArrow", "Return", "RightArrow", "Return");
+        Player.Run(1.5f);
+        var show = (SetlistProgression)QuaroRaController.rhythmProgression;
+
+        SongEnds(200000, 90);                        // healthy: the show can only go on
+        Assert.Equal(SetlistTests.Intermission, Active);
+        Assert.Equal(new[] { SetlistIntermissionEventType.ContinueTheShow }, Find<SetlistIntermission>().eventOptions);
+        Assert.Equal("200000", Text("scoreTextMesh"));
+        Press("Return");
+        Player.Run(1.5f);
+        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
+
+        SongEnds(300000, 40);                        // hurt: a break heals to full before the next song
+        Assert.Equal(new[] { SetlistIntermissionEventType.TakeABreak, SetlistIntermissionEventType.ContinueTheShow }, Find<SetlistIntermission>().eventOptions);
+        Assert.Equal("LOW HEALTH", Text("lowHealthNotice"));
+        Assert.Equal(("500000", "+300000"), (Text("scoreTextMesh"), Text("recentScoreTextMesh")));
+        show.hype = 80f;
+        Press("Return");
+        Player.Run(3f);
+        Assert.Equal(SetlistTests.Intermission, Active);
+        Assert.InRange(show.health, 60, 90);
+        Player.Run(7f);
+        Assert.Equal((100, 0f), (show.health, show.hype));
+        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal("Mirror/Easy", show.GetBeatmapPath());
+
+        show.audiencePoints = 10;
+        SongEnds(100000, 100);                       // the last song: the final score, with the audience bonus
+        Assert.Equal("SetlistScoreScreen", Active);
+        Player.Run(14f);
+        Assert.Equal("AUDIENCE BONUS\n+0001200", Text("titleAndScore"));
+        Assert.Equal("0601200", Text("totalScore"));
+        Press("Return");
+        Player.Run(1.5f);
+        Assert.Equal(QuaroRaController.mainMenuScene, Active);
+    }
+}
