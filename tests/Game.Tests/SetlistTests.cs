@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// The setlist builder ("DOTD_Shack") over the story song list (Resources/FullStorySongList.json: EMPTY DIARY
-/// one row, PROPERRHYTHM two, Mirror two, FOREVER NOW one, Waiting three and locked), the show it starts, its
+/// one row, PROPERRHYTHM two, Mirror two, FOREVER NOW two, Waiting three and locked), the show it starts, its
 /// intermissions and final score; the circuit's intermission and final score.
 public class SetlistTests : SceneTest
 {
@@ -65,19 +65,20 @@ public class SetlistTests : SceneTest
         Press("Return", "RightArrow", "Return", "RightArrow", "Return");          // remove EMPTY DIARY
         Assert.Equal(new[] { "0:PROPERRHYTHM" }, Timeline(setlist));
 
-        // Row 2: Mirror and FOREVER NOW are offered (the locked Waiting is not); Mirror, then FOREVER NOW at row 4.
+        // Row 2: EMPTY DIARY, Mirror and FOREVER NOW are offered (the locked Waiting is not); Mirror, then at row 4
+        // only EMPTY DIARY fits (FOREVER NOW, two rows, is shown but passed over).
         Press("Return");
         Assert.Equal(new[] { "EMPTY DIARY", "Mirror", "FOREVER NOW" },
             Object.FindObjectsOfType<SetlistUISelection>().Where(s => s.name == "Song(Clone)").Select(s => s.text.text).ToArray());
         Press("DownArrow", "Return", "DownArrow", "DownArrow", "Return", "DownArrow", "DownArrow", "Return");
-        Assert.Equal(new[] { "0:PROPERRHYTHM", "2:Mirror", "4:FOREVER NOW" }, Timeline(setlist));
+        Assert.Equal(new[] { "0:PROPERRHYTHM", "2:Mirror", "4:EMPTY DIARY" }, Timeline(setlist));
         Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.GetParsedText() == "Start the show");
 
         Press("RightArrow", "Return", "RightArrow", "Return");     // start the show? yes
         Player.Run(1.5f);
         Assert.Equal("TrainStationRhythm", Active);
         var show = Assert.IsType<SetlistProgression>(QuaroRaController.rhythmProgression);
-        Assert.Equal(new[] { "PROPERRHYTHM/Easy", "Mirror/Easy", "FOREVER NOW/Easy" }, show.beatmapPaths);
+        Assert.Equal(new[] { "PROPERRHYTHM/Easy", "Mirror/Easy", "EMPTY DIARY/Easy" }, show.beatmapPaths);
         Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
     }
 
@@ -122,5 +123,72 @@ public class SetlistTests : SceneTest
         Press("Return");
         Player.Run(1.5f);
         Assert.Equal(QuaroRaController.mainMenuScene, Active);
+    }
+
+    [Fact]
+    public void AccurateHitsFillTheHypeMeterUntilTheAudienceIsHypedUp()
+    {
+        Host.Load("DOTD_Shack");
+        Press("Return", "DownArrow", "Return", "DownArrow", "Return", "Return", "DownArrow", "Return", "Return");   // PROPERRHYTHM first
+        Press("RightArrow", "Return", "RightArrow", "Return");
+        QuaroRaController.SetAssistMode(1);   // every note hit perfectly
+        Player.Run(1.5f);
+        var show = (SetlistProgression)QuaroRaController.rhythmProgression;
+        Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
+        var audience = Find<SetlistAudience>();
+        var rhythm = Find<RhythmController>();
+
+        Player.Run(9f);                       // four hits of 25 hype: the audience is hyped up, damage is off
+        Assert.True(audience.isInHypeMode);
+        Assert.Equal("HYPED UP", Text("text"));
+        Assert.Equal(0f, rhythm.onHitDamageScale);
+        Assert.InRange(show.hype, 90f, 99.9f);   // full, then draining 2 a second
+    }
+
+    [Fact]
+    public void TheCircuitAddsUpItsStagesAndKeepsTheBestTotalOfEachCircuit()
+    {
+        Host.Load("CircuitIntermission");   // a scene to start from: the loading screen
+        CircuitHighScoreController.circuitId = "PROPERRHYTHM/EasyEMPTY DIARY/Easy";
+        LevelManager.LoadCircuitBeatmaps(new[] { "PROPERRHYTHM/Easy", "EMPTY DIARY/Easy" }, "ScoreScreenCircuitFinal");
+        Player.Run(2.5f);
+        var circuit = Assert.IsType<CircuitProgression>(QuaroRaController.rhythmProgression);
+        Assert.Equal("TrainStationRhythm", Active);
+
+        StageEnds(circuit, 400000);
+        Assert.Equal("CircuitIntermission", Active);
+        Assert.Equal(("0400000", "0400000", "EMPTY DIARY/Easy"), (Text("stageScore"), Text("totalScore"), Text("nextSong")));
+        Press("Return", "Return");            // one stage on, however often pressed
+        Player.Run(1f);
+        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal(("EMPTY DIARY", "Easy"), (circuit.GetSongName(), circuit.GetDifficulty()));
+
+        StageEnds(circuit, 250000);
+        Assert.Equal(("0250000", "0650000", ""), (Text("stageScore"), Text("totalScore"), Text("nextSong")));
+        Press("Return");
+        Player.Run(1f);
+        Assert.Equal("ScoreScreenCircuitFinal", Active);
+        Player.Run(2f);                       // the total counted up
+        Assert.Equal("0650000", Text("scoreDisplay"));
+
+        Press("Return");                      // submit: saved under the circuit's id, then the main menu
+        Assert.Equal(650000, CircuitHighScoreController.LoadScoreFromId(CircuitHighScoreController.circuitId));
+        Assert.Equal(-1, CircuitHighScoreController.LoadScoreFromId("another circuit"));
+        Player.Run(1f);
+        Assert.Equal(QuaroRaController.mainMenuScene, Active);
+
+        circuit.scores[0] = 100000;           // a lower total does not replace the best
+        Host.Load("ScoreScreenCircuitFinal");
+        Press("Return");
+        Assert.Equal(650000, CircuitHighScoreController.LoadScoreFromId(CircuitHighScoreController.circuitId));
+        Assert.True(File.Exists(Path.Combine(saveFolder, "DEMO_PROFILE", "TournamentScores.txt")));
+    }
+
+    /// A stage's song end as RhythmController leaves it: the results in QuaroRaController, then Finish.
+    static void StageEnds(CircuitProgression circuit, int score)
+    {
+        QuaroRaController.prevScore = score;
+        circuit.Finish("");
+        Player.Run(2.5f);
     }
 }

@@ -19,6 +19,8 @@ namespace UnityEngine
         static List<MonoBehaviour> deferred;    // components added while a scene is composed
         internal static int CurrentSceneHandle;
         internal static bool inFixedUpdate;
+        /// The thread that runs the frames and loads the scenes (a finalizer runs on another).
+        internal static int MainThread;
 
         internal sealed class Invocation
         {
@@ -124,6 +126,7 @@ namespace UnityEngine
         {
             int previous = CurrentSceneHandle;
             CurrentSceneHandle = sceneHandle;
+            MainThread = Environment.CurrentManagedThreadId;
             deferred = new List<MonoBehaviour>();
             try { compose?.Invoke(); }
             finally
@@ -164,6 +167,7 @@ namespace UnityEngine
 
         internal static void Frame(float frameLength)
         {
+            MainThread = Environment.CurrentManagedThreadId;
             Time.BeginFrame(frameLength);
             StartPending();
             while (Time.timeScale > 0f && Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)

@@ -36,6 +36,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
+            if (Environment.CurrentManagedThreadId != Engine.MainThread) return;   // refused off the main thread, as Unity does
             Engine.ScheduleDestroy(obj, t);
         }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
