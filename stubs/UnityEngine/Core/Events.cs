@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]

@@ -20,7 +20,6 @@ namespace UnityEngine
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(transform.root.gameObject.sceneHandle);
-        public bool isStatic { get; set; }
 
         internal override string GetName() => objectName;
         internal override void SetName(string value) => objectName = value;

@@ -12,7 +12,6 @@ namespace StandIn
     public static class Host
     {
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static readonly List<string> order = new List<string>();
 
         /// Length of one frame in unscaled seconds.
         public static float FrameLength = 1f / 60f;
@@ -30,12 +29,9 @@ namespace StandIn
 
         public static void RegisterScene(string name, Action compose)
         {
-            if (!scenes.ContainsKey(name)) order.Add(name);
             scenes[name] = compose;
         }
         internal static Action SceneCode(string name) => scenes.TryGetValue(name, out var a) ? a : null;
-        internal static int BuildIndex(string name) => order.IndexOf(name);
-        internal static string SceneName(int buildIndex) => buildIndex >= 0 && buildIndex < order.Count ? order[buildIndex] : null;
 
         /// Loads a scene at once (single mode), as the player does with the first scene; the first load runs
         /// the [RuntimeInitializeOnLoadMethod] methods before (BeforeSceneLoad) and after it.

@@ -36,7 +36,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
         public static float GetAxisRaw(string axisName) => Mathf.Clamp((axes.TryGetValue(axisName, out float v) ? v : 0f) + KeyAxis(axisName), -1f, 1f);
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);

@@ -20,9 +20,6 @@ namespace UnityEngine
             executionOrder = attr?.order ?? 0;
         }
 
-        public bool useGUILayout { get; set; } = true;
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (!gameObject.activeInHierarchy)
@@ -47,8 +44,6 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation(this, methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-            => Engine.invokes.Add(new Engine.Invocation(this, methodName, Time.time + time, repeatRate));
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.target == this && i.method == methodName);
         public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.target == this && i.method == methodName);

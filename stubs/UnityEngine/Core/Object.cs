@@ -16,7 +16,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) => objectName = value;
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => instanceId;
         public override int GetHashCode() => instanceId;
@@ -39,7 +38,6 @@ namespace UnityEngine
             if (Environment.CurrentManagedThreadId != Engine.MainThread) return;   // refused off the main thread, as Unity does
             Engine.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)
@@ -66,7 +64,4 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.Find(typeof(T), includeInactive).OfType<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => Engine.Find(type, false).ToArray();
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

@@ -13,16 +13,9 @@ namespace UnityEngine.SceneManagement
     {
         internal readonly int handleValue;
         internal Scene(int handle) { handleValue = handle; }
-        public int handle => handleValue;
         public string name => SceneManager.NameOf(handleValue);
-        public int buildIndex => StandIn.Host.BuildIndex(name);
         public bool isLoaded => SceneManager.loaded.ContainsKey(handleValue);
         public bool IsValid() => isLoaded;
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handleValue;
-            return Engine.Live().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray();
-        }
         public static bool operator ==(Scene a, Scene b) => a.handleValue == b.handleValue;
         public static bool operator !=(Scene a, Scene b) => a.handleValue != b.handleValue;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -36,31 +29,15 @@ namespace UnityEngine.SceneManagement
         static int activeHandle, nextHandle = 1;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         internal static string NameOf(int handle) => handle == Engine.DontDestroyScene ? "DontDestroyOnLoad" : loaded.TryGetValue(handle, out var n) ? n : null;
-        public static int sceneCount => loaded.Count;
         public static Scene GetActiveScene() => new Scene(activeHandle);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            Scene old = GetActiveScene();
-            activeHandle = scene.handle;
-            Engine.CurrentSceneHandle = activeHandle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
         public static Scene GetSceneByName(string name)
         {
             foreach (var p in loaded) if (p.Value == name) return new Scene(p.Key);
             return new Scene(-2);
         }
-        public static Scene GetSceneAt(int index) => new Scene(loaded.Keys.ElementAt(index));
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, null, 0));
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(StandIn.Host.SceneName(sceneBuildIndex));
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -68,23 +45,21 @@ namespace UnityEngine.SceneManagement
             pending.Add((sceneName, mode, op, 0));
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(StandIn.Host.SceneName(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new AsyncOperation();
-            int h = scene.handle;
+            int h = scene.handleValue;
             if (loaded.ContainsKey(h))
             {
                 Engine.UnloadScenes(g => g.sceneHandle == h);
                 loaded.Remove(h);
-                sceneUnloaded?.Invoke(scene);
             }
             op.Complete();
             return op;
         }
 
-        /// At the end of each frame: a plain load happens; an async one reaches 0.9 and waits for allowSceneActivation.
+        /// At the end of each frame an async load reaches 0.9, then waits for allowSceneActivation.
         internal static void ProcessLoads()
         {
             for (int i = 0; i < pending.Count; i++)
@@ -106,7 +81,6 @@ namespace UnityEngine.SceneManagement
                 {
                     Engine.UnloadScenes(g => g.sceneHandle == h);
                     loaded.Remove(h);
-                    sceneUnloaded?.Invoke(new Scene(h));
                 }
             }
             int handle = nextHandle++;
@@ -115,7 +89,6 @@ namespace UnityEngine.SceneManagement
             {
                 activeHandle = handle;
                 Engine.CurrentSceneHandle = handle;
-                Time.levelLoadTime = Time.time;
             }
             Action compose = StandIn.Host.SceneCode(name);
             if (compose == null) Debug.LogWarning($"Scene '{name}' has no code registered: it loads empty.");

@@ -7,16 +7,11 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime;
         public static float deltaTime => Engine.inFixedUpdate ? fixedStep : scaledDelta;
         public static float unscaledDeltaTime => unscaledDelta;
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value; }
-        public static float fixedUnscaledDeltaTime => fixedStep;
         public static float fixedTime { get; internal set; }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float frameLength)
@@ -30,7 +25,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = unscaledTime = fixedTime = levelLoadTime = scaledDelta = unscaledDelta = 0f;
+            time = unscaledTime = fixedTime = scaledDelta = unscaledDelta = 0f;
             frameCount = 0;
             timeScale = 1f;
             fixedStep = 0.02f;

@@ -17,8 +17,6 @@ namespace UnityEngine
         public override Transform transform => this;
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
         public void SetSiblingIndex(int index)
@@ -67,7 +65,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
 
         public Vector3 position
         {
@@ -86,7 +83,6 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
@@ -103,13 +99,6 @@ namespace UnityEngine
             return new Vector3(Div(p.x, localScale.x), Div(p.y, localScale.y), Div(p.z, localScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 l = Quaternion.Inverse(rotation) * v, s = lossyScale;
-            return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
-        }
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(Vector3 translation, Space relativeTo)
@@ -129,12 +118,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
