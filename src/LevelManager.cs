@@ -108,6 +108,12 @@ public class LevelManager : MonoBehaviour {
 
         PlaceCharactersAtSpawnPoint();
 
+        // A level entered with shouldIncreaseAreasVisited counts towards the areas visited this time of day
+        if (increaseAreasVisited) {
+            FileStorage.variables.areasVisited++;
+            increaseAreasVisited = false;
+        }
+
         //Update the variables since the scene has changed
         InGameCutsceneStuff.Runtime.CutsceneReferences.UpdateSceneObjectsLinkedToYarnVariables();
 

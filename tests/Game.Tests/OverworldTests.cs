@@ -1,0 +1,188 @@
+using System.Linq;
+using Audio;
+using Cinemachine;
+using Platformer.Components;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class OverworldTests : SceneTest
+{
+    public OverworldTests()
+    {
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.mainDialogueView = null;
+    }
+
+    static GameObject Find(string name) => GameObject.Find(name);
+    static BaseCharacterController3D Beat => Find("Beat").GetComponent<BaseCharacterController3D>();
+    static void Hold(string key, float seconds) => Keys(seconds, $"0 {key} down", System.FormattableString.Invariant($"{seconds - 0.05f} {key} up"));
+
+    /// Runs the seconds with the input script's lines, their times counted from now.
+    static void Keys(float seconds, params string[] lines) => Keys(seconds, null, lines);
+
+    static void Keys(float seconds, System.Action afterFrame, params string[] lines)
+    {
+        var script = InputScript.Parse(lines);
+        foreach (var e in script) e.time += Time.unscaledTime;
+        Player.Run(seconds, script, afterFrame);
+    }
+
+    [Fact]
+    public void PlayerWalksSprintsCrouchesJumpsAndSwims()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.2f);
+        Assert.True(Beat.isOnStableGround);
+
+        Hold("W", 0.5f);
+        float walked = Beat.transform.position.z;
+        Assert.InRange(walked, 2.5f, 5f);   // 10 units a second once up to speed
+
+        Keys(0.5f, "0 W down", "0 LeftShift down", "0.48 W up", "0.48 LeftShift up");
+        Assert.True(Beat.transform.position.z - walked > walked);   // sprinting covers more ground
+
+        Keys(0.3f, "0 LeftControl down");
+        Assert.Equal(GroundMovementState.Crouching, Beat.GetGroundMovementState());
+        Assert.Equal(1f, Beat.GetComponent<CapsuleCollider>().height);
+        Keys(0.3f, "0 LeftControl up");
+        Assert.Equal(GroundMovementState.Default, Beat.GetGroundMovementState());
+
+        float top = 0f;
+        Keys(1.5f, () => top = Mathf.Max(top, Beat.transform.position.y), "0 Space down", "0.5 Space up");
+        Assert.True(top > 1f, "jumped to " + top);
+        Assert.True(Beat.isOnStableGround);
+
+        // West into the pond: the head goes under and Beat swims.
+        Beat.SetPosition(new Vector3(-6f, 0f, 0f));
+        Hold("A", 1f);
+        Assert.Equal(CharacterState.Swimming, Beat.GetCharacterState());
+    }
+
+    [Fact]
+    public void JumpIsFullOnlyOnTheDownbeatAndTheWallGivesASecondJump()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(1f);
+        Assert.True(FMODEventController.hasValidEvent);
+
+        float Jump()
+        {
+            float start = Beat.transform.position.y, top = start;
+            Keys(1.6f, () => top = Mathf.Max(top, Beat.transform.position.y), "0 Space down", "0.6 Space up");
+            return top - start;
+        }
+        // At 100 bpm in 4/4 a downbeat falls every half bar (1.2 s): jump on one, then halfway between two.
+        while (FMODEventController.downbeatProgress < 0.9f) Player.Run(0.02f);
+        float onBeat = Jump();
+        while (Mathf.Abs(FMODEventController.downbeatProgress - 0.4f) > 0.05f) Player.Run(0.02f);
+        float offBeat = Jump();
+        Assert.InRange(onBeat, 3.5f, 4.5f);   // maxJumpHeight
+        Assert.InRange(offBeat / onBeat, 0.5f, 0.6f);   // three quarters of the speed: 9/16 of the height
+
+        // Jumping into the wall, a second press kicks off it, away from the wall.
+        Beat.SetPosition(new Vector3(6f, 0f, 10f));
+        float nearest = 0f;
+        Keys(0.5f, () => nearest = Mathf.Max(nearest, Beat.transform.position.x), "0 D down", "0 Space down", "0.3 Space up");
+        Assert.True(nearest > 6.9f && !Beat.isOnStableGround);   // against the wall
+        Keys(0.3f, "0 Space down");
+        Assert.True(Beat.transform.position.x < nearest - 0.5f, "kicked off to " + Beat.transform.position.x);
+    }
+
+    [Fact]
+    public void WalkingOntoTheRoadLoadsTheStationAndInteractingBringsBeatBackAtTheRoadSpawn()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.1f);
+        Beat.SetPosition(new Vector3(0f, 0f, 22f));
+        Keys(3f, "0 W down", "0.4 W up");
+        Assert.Equal("C2_TrainStationNight", SceneManager.GetActiveScene().name);
+        Assert.Equal("C2_TrainStationNight", FileStorage.variables.currentScene);
+        Assert.True(Vector3.Distance(new Vector3(0f, 0f, -8f), Beat.transform.position) < 0.05f);
+        Assert.Equal(0, FileStorage.variables.areasVisited);
+
+        // The road back needs Interact; it counts as a visited area.
+        Hold("S", 0.5f);
+        Keys(3f, "0 Return");
+        Assert.Equal("C2_Shack", SceneManager.GetActiveScene().name);
+        Assert.True(Vector3.Distance(new Vector3(0f, 0f, 20f), Beat.transform.position) < 0.05f);
+        Assert.Equal(1, FileStorage.variables.currentSpawn);
+        Assert.Equal(1, FileStorage.variables.areasVisited);
+
+        // The GoTo buttons and restart go through the same loader.
+        LevelManager.RestartLevel(0);
+        Player.Run(2f);
+        Assert.True(Beat.transform.position.magnitude < 0.05f);
+        new GameObject("Button").AddComponent<GoToMainMenu>().GoBaby();
+        Player.Run(2f);
+        Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void TheCameraZoneBlendsToThePorchCameraAndLookInputTurnsTheShot()
+    {
+        Host.Load("C2_Shack");
+        var brain = Object.FindObjectOfType<CinemachineBrain>();
+        int finished = 0;
+        System.Action count = () => finished++;
+        GetCinemachineBlendState.onCameraBlendFinished += count;
+        try
+        {
+            Player.Run(0.2f);
+            Assert.Equal("CM Gameplay", brain.ActiveVirtualCamera.VirtualCameraGameObject.name);
+
+            Beat.SetPosition(new Vector3(-6f, 0f, 9.5f));
+            Keys(0.5f, "0 W down", "0.3 W up");
+            Assert.Equal("CM Porch", brain.ActiveVirtualCamera.VirtualCameraGameObject.name);
+            Assert.True(brain.IsBlending);
+            Player.Run(1f);
+            Assert.False(brain.IsBlending);
+            Assert.Equal(1, finished);
+
+            Keys(1f, "0 S down", "0.6 S up");
+            Assert.Equal("CM Gameplay", brain.ActiveVirtualCamera.VirtualCameraGameObject.name);
+
+            Host.SetAxis("Mouse X", 1f);
+            Player.Run(1f);
+            Host.SetAxis("Mouse X", 0f);
+            Assert.True(Find("CM Gameplay").GetComponent<CinemachineCameraOffsetRotate>().m_Offset.y > 3f);
+
+            CameraOperator.CameraShake(1.5f);
+            Player.Run(0.1f);
+            Assert.NotEqual(Find("CM Gameplay").transform.position, brain.transform.position);
+        }
+        finally
+        {
+            GetCinemachineBlendState.onCameraBlendFinished -= count;
+        }
+    }
+
+    [Fact]
+    public void TheMusicKeepsTheBeatClockAndFiresBeatAndMarkerTriggers()
+    {
+        Host.Load("C2_Shack");
+        var lamp = Find("PorchLamp").GetComponent<Light>();
+        int pulses = 0;
+        float last = lamp.intensity;
+        Player.Run(9.5f, null, () => { if (lamp.intensity != last) { pulses++; last = lamp.intensity; } });
+        Assert.Equal(0.6f, FMODEventController.secondsPerBeat, 3);
+        Assert.Equal(1.2f, FMODEventController.secondsPerDownbeat, 3);
+        Assert.Equal(4, FMODEventController.currentBar);
+        Assert.InRange(pulses, 7, 8);   // a downbeat every 1.2 s
+        Assert.Equal("Intro", FMODEventController.lastMarker);
+        Player.Run(0.2f);
+        Assert.Equal("Verse", FMODEventController.lastMarker);
+
+        // The station's announcement calls the train 2 s into its own event.
+        Host.Load("C2_TrainStationNight");
+        var call = Object.FindObjectOfType<TriggerEventAtAudioPosition>();
+        int calls = 0;
+        call.unityEvent.AddListener(() => calls++);
+        Player.Run(1.9f);
+        Assert.Equal(0, calls);
+        Player.Run(0.3f);
+        Assert.Equal(1, calls);
+    }
+}
