@@ -186,3 +186,134 @@ public class OverworldTests : SceneTest
         Assert.Equal(1, calls);
     }
 }
+
+public class OverworldWorldTests : SceneTest
+{
+    public OverworldWorldTests()
+    {
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.mainDialogueView = null;
+    }
+
+    static GameObject Find(string name) => GameObject.Find(name);
+    static BaseCharacterController3D Beat => Find("Beat").GetComponent<BaseCharacterController3D>();
+
+    static void Keys(float seconds, params string[] lines)
+    {
+        var script = InputScript.Parse(lines);
+        foreach (var e in script) e.time += Time.unscaledTime;
+        Player.Run(seconds, script);
+    }
+
+    [Fact]
+    public void QuaverFollowsClefWalksHisPathAndTheSpawnPointPlacesTheFollowerBehindBeat()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.1f);
+        GameObject quaver = Find("Quaver"), clef = Find("Clef");
+        Assert.Null(Find("Treble"));   // away: hidden
+
+        float clefFurthest = -4f;
+        Keys(1.5f, "0 W down", "1.45 W up");
+        Player.Run(4f, null, () => clefFurthest = Mathf.Max(clefFurthest, clef.transform.position.z));
+        Assert.True(Vector3.Distance(quaver.transform.position, Beat.transform.position) < 2f, $"Quaver at {quaver.transform.position}, Beat at {Beat.transform.position}");
+        Assert.True(clefFurthest > 1.5f && clef.transform.position.z < clefFurthest, "Clef at " + clef.transform.position);   // to the porch and back
+
+        // Beat's follower arrives with Beat, half a step behind the spawn point.
+        FileStorage.variables.follower = "Quaver";
+        Host.Load("C2_TrainStationNight");
+        Player.Run(0.1f);
+        LevelManager.LoadLevel("C2_Shack", 1);
+        Player.Run(2f);
+        // (the two capsules touch, so they settle a little apart)
+        Assert.True(Vector3.Distance(new Vector3(0f, 0f, 20f), Beat.transform.position) < 0.7f, "Beat at " + Beat.transform.position);
+        Assert.True(Find("Quaver").transform.position.z > Beat.transform.position.z + 0.4f, "Quaver at " + Find("Quaver").transform.position);
+    }
+
+    [Fact]
+    public void TheTimeOfDaySetsTheSunAndClockAndWakingUpStartsTheNextDay()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.1f);
+        var sun = Find("Sun").GetComponent<Light>();
+        var clock = Find("ClockText").GetComponent<TMPro.TextMeshPro>();
+        Assert.Equal("MORNING", clock.text);
+        Assert.Equal(1f, sun.intensity);
+        Assert.Null(Find("Fireflies"));
+
+        FileStorage.variables.currentTime = 4;
+        Player.Run(0.1f);
+        Assert.Equal("EVENING", clock.text);
+        Assert.Equal(0.2f, sun.intensity);
+        Assert.Equal(0.03f, RenderSettings.fogDensity);
+        Assert.NotNull(Find("Fireflies"));
+
+        Host.Load("C2_WakeUp");
+        Player.Run(0.1f);
+        Assert.Equal("DAY ONE\n<size=40%>EVENING", Find("PrevDay").GetComponent<TMPro.TextMeshPro>().text);
+        Assert.Equal("DAY TWO\n<size=40%>MORNING", Find("NextDay").GetComponent<TMPro.TextMeshPro>().text);
+        Player.Run(5f);
+        Assert.Equal("C2_Shack", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, FileStorage.variables.currentDay);
+        Assert.Equal("MORNING", Find("ClockText").GetComponent<TMPro.TextMeshPro>().text);
+    }
+
+    [Fact]
+    public void TriggersFireOnTheCharacterAndPropsRespondToIt()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.1f);
+        int entered = 0;
+        Find("MailboxTrigger").GetComponent<GeneralTrigger>().OnEnter.AddListener(() => entered++);
+        Keys(1f, "0 D down", "0.3 D up");
+        Keys(1f, "0 A down", "0.5 A up");
+        Keys(1f, "0 D down", "0.5 D up");
+        Assert.Equal(1, entered);   // once only
+
+        // Falling onto the bounce pad throws Beat back up.
+        Beat.SetPosition(new Vector3(0f, 3f, -8f));
+        float lowest = 3f, after = 0f;
+        Player.Run(1.2f, null, () =>
+        {
+            float y = Beat.transform.position.y;
+            if (y < lowest && after == 0f) lowest = y;
+            else if (y > lowest + 0.01f) after = Mathf.Max(after, y);
+        });
+        Assert.True(lowest < 0.6f && after > 1.5f, $"lowest {lowest}, then {after}");
+
+        // The bird by the porch takes off when Beat comes near.
+        var bird = Find("Bird");
+        Beat.SetPosition(new Vector3(-4f, 0f, 5f));
+        Keys(1f, "0 W down", "0.5 W up");
+        Assert.True(bird.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("BirdFly"));
+        Assert.True(bird.transform.position.y > 1f);
+
+        // The cart carries its platform along the track.
+        Assert.True(Find("Platform").transform.position.x > 13f);
+    }
+
+    [Fact]
+    public void SceneGroupsAndStoryLinkedObjectsFollowTheStory()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(0.1f);
+        Assert.Null(Find("Radio"));
+        FileStorage.variables.SetValue("$q_laundry_status", "completed");
+        LevelManager.LoadLevel("C2_Shack");
+        Player.Run(2f);
+        Assert.NotNull(Find("Radio"));
+
+        Host.Load("C2_TrainStationNight");
+        Player.Run(0.1f);
+        Beat.SetPosition(new Vector3(0f, 0f, 7.5f));   // onto the platform edge
+        Player.Run(0.5f);
+        Assert.NotNull(Find("Train"));
+        Assert.Null(Find("WaitingCrowd"));
+        Assert.Equal("CM TrainArrival", Object.FindObjectOfType<CinemachineBrain>().ActiveVirtualCamera.VirtualCameraGameObject.name);
+        Beat.SetPosition(new Vector3(0f, 0f, 0f));
+        Player.Run(0.5f);
+        Assert.Null(Find("Train"));
+        Assert.NotNull(Find("WaitingCrowd"));
+    }
+}

@@ -21,6 +21,7 @@ public static partial class Scenes
     {
         Host.RegisterScene("C2_Shack", OverworldScene.Shack);
         Host.RegisterScene("C2_TrainStationNight", OverworldScene.TrainStationNight);
+        Host.RegisterScene("C2_WakeUp", OverworldScene.WakeUp);
     }
 }
 
@@ -171,7 +172,7 @@ public static class OverworldScene
         arrivalCam.gameObject.SetActive(false);
         var train = new GameObject("Train");
         train.SetActive(false);
-        master.animGroups.Add(new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, enableObjects = { train }, disableObjects = { master.sceneStartGroup } });
+        master.animGroups.Add(new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train }, disableObjects = { master.sceneStartGroup } });
         var edge = Box("PlatformEdge", new Vector3(0f, 1f, 8f), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<GeneralTrigger>();
         edge.OnEnter.AddListener(() => SceneAnimMaster.SetGroupState(0, true));
         edge.OnExit.AddListener(() => SceneAnimMaster.SetGroupState(0, false));
@@ -185,6 +186,24 @@ public static class OverworldScene
         call.timelinePos = 2000f;
         call.canTriggerEvent = true;
         call.unityEvent.AddListener(() => Debug.Log("Now arriving: the night train"));
+    }
+
+    /// The wake-up card between days (a dialogue loads it by name): the old and new day, then back to the shack.
+    public static void WakeUp()
+    {
+        Scenes.Boot();
+        var canvas = Scenes.Add<Canvas>("LevelLoadManager");
+        Scenes.Add<LevelManager>("LevelManager", canvas.transform).gameObject.AddComponent<Animator>();
+        var wake = Scenes.Add<WakeUpController>("WakeUp");
+        wake.sceneToLoad = "C2_Shack";
+        wake.useTransition = true;
+        wake.sound = new EventReference { Path = "event:/sfx/wake_up" };
+        wake.prevDay = Scenes.Add<TextMeshPro>("PrevDay", wake.transform);
+        wake.nextDay = Scenes.Add<TextMeshPro>("NextDay", wake.transform);
+        // The card holds for three seconds, then the animation's end loads the next scene.
+        var hold = Scenes.Add<GeneralTrigger>("CardTimer");
+        hold.countdown = 3f;
+        hold.OnCountdown.AddListener(wake.LoadNextScene);
     }
 
     // ---- the parts every level has ----
