@@ -1,4 +1,4 @@
-using System.Linq;
+using Platformer;
 using Audio;
 using Cinemachine;
 using Platformer.Components;
@@ -11,6 +11,12 @@ public class OverworldTests : SceneTest
 {
     public OverworldTests()
     {
+        // A level load left mid-way by an earlier test (a scene without a LevelManager) would block the next.
+        foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("loadLevelIndex", ""), ("useTransition", true), ("increaseAreasVisited", false) })
+            typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
+        QuaroRaController.inTransition = false;
+        QuaroRaController.canPause = true;
+        PlayerPartyController.cache = null;
         QuaroRaController.playerCanMove = true;
         QuaroRaController.pausedState = PausedState.None;
         QuaroRaController.mainDialogueView = null;
@@ -184,26 +190,6 @@ public class OverworldTests : SceneTest
         Assert.Equal(0, calls);
         Player.Run(0.3f);
         Assert.Equal(1, calls);
-    }
-}
-
-public class OverworldWorldTests : SceneTest
-{
-    public OverworldWorldTests()
-    {
-        QuaroRaController.playerCanMove = true;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.mainDialogueView = null;
-    }
-
-    static GameObject Find(string name) => GameObject.Find(name);
-    static BaseCharacterController3D Beat => Find("Beat").GetComponent<BaseCharacterController3D>();
-
-    static void Keys(float seconds, params string[] lines)
-    {
-        var script = InputScript.Parse(lines);
-        foreach (var e in script) e.time += Time.unscaledTime;
-        Player.Run(seconds, script);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ public static class OverworldScene
     {
         Scenes.Boot();
         var cam = Level("event:/music/overworld", out CinemachineVirtualCamera gameplayCam);
-        Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
+        Box("Ground", new Vector3(0f, -0.5f, 10f), new Vector3(60f, 1f, 80f));
         Box("Wall", new Vector3(8f, 5f, 10f), new Vector3(1f, 10f, 10f));
         Box("Pond", new Vector3(-12f, 1f, 0f), new Vector3(8f, 3f, 8f), true).gameObject.layer = LayerMask.NameToLayer("Water");
 
@@ -148,7 +148,7 @@ public static class OverworldScene
     {
         Scenes.Boot();
         Level("event:/music/menu", out CinemachineVirtualCamera gameplayCam);
-        Box("Platform", new Vector3(0f, -0.5f, 0f), new Vector3(30f, 1f, 30f));
+        Box("Platform", new Vector3(0f, -0.5f, -3f), new Vector3(30f, 1f, 40f));
         BaseCharacterController3D beat = Character("Beat", new Vector3(0f, 0f, 0f), true);
         gameplayCam.Follow = beat.transform;
         beat.gameObject.AddComponent<CharacterStatePrinter>();
@@ -172,7 +172,10 @@ public static class OverworldScene
         arrivalCam.gameObject.SetActive(false);
         var train = new GameObject("Train");
         train.SetActive(false);
-        master.animGroups.Add(new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train }, disableObjects = { master.sceneStartGroup } });
+        var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train }, disableObjects = { master.sceneStartGroup } };
+        arrival.OnVCamEnable.AddListener(() => Debug.Log("The night train pulls in"));
+        arrival.OnVCamDisable.AddListener(() => Debug.Log("The platform is quiet again"));
+        master.animGroups.Add(arrival);
         var edge = Box("PlatformEdge", new Vector3(0f, 1f, 8f), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<GeneralTrigger>();
         edge.OnEnter.AddListener(() => SceneAnimMaster.SetGroupState(0, true));
         edge.OnExit.AddListener(() => SceneAnimMaster.SetGroupState(0, false));
@@ -310,6 +313,7 @@ public sealed class CharacterStatePrinter : MonoBehaviour
 
     void LateUpdate()
     {
+        if (Time.timeSinceLevelLoad < Time.fixedDeltaTime) return;   // not yet through a physics step
         var c = GetComponent<BaseCharacterController3D>();
         string now = c.GetCharacterState() == CharacterState.Swimming ? "swimming"
             : !c.isOnStableGround ? (c.isInWallSlide ? "wall sliding" : "in the air")
