@@ -310,10 +310,13 @@ public static class OverworldScene
 public sealed class CharacterStatePrinter : MonoBehaviour
 {
     string last = "";
+    float started;
+
+    void Start() => started = Time.time;
 
     void LateUpdate()
     {
-        if (Time.timeSinceLevelLoad < Time.fixedDeltaTime) return;   // not yet through a physics step
+        if (Time.time - started < Time.fixedDeltaTime) return;   // not yet through a physics step
         var c = GetComponent<BaseCharacterController3D>();
         string now = c.GetCharacterState() == CharacterState.Swimming ? "swimming"
             : !c.isOnStableGround ? (c.isInWallSlide ? "wall sliding" : "in the air")
