@@ -20,6 +20,7 @@ public static partial class Scenes
     static partial void RegisterRhythm()
     {
         StandIn.Host.RegisterScene(RhythmStage, TrainStationRhythm);
+        StandIn.Host.RegisterScene("Tutorial", TrainStationRhythm);   // the stage of the main menu's first Play
     }
 
     static void TrainStationRhythm()
