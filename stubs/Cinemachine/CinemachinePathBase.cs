@@ -14,7 +14,6 @@ namespace Cinemachine
         protected abstract int WaypointCount { get; }
         protected abstract Vector3 LocalWaypoint(int index);
 
-        public float MinPos => 0f;
         public float MaxPos => WaypointCount < 2 ? 0f : Looped ? WaypointCount : WaypointCount - 1;
 
         public float PathLength
@@ -65,10 +64,6 @@ namespace Cinemachine
                 return transform.rotation;
             return Quaternion.LookRotation(tangent, transform.up);
         }
-
-        public Vector3 EvaluatePositionAtUnit(float pos, PositionUnits units) => EvaluatePosition(ToNativePathUnits(pos, units));
-
-        public Quaternion EvaluateOrientationAtUnit(float pos, PositionUnits units) => EvaluateOrientation(ToNativePathUnits(pos, units));
 
         // The closest point of the path to p, in native units. searchRadius < 0 searches every segment.
         public float FindClosestPoint(Vector3 p, int startSegment, int searchRadius, int stepsPerSegment)

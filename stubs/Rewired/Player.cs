@@ -130,7 +130,6 @@ namespace Rewired
             }
 
             public bool hasKeyboard => keyboard != null;
-            public bool hasMouse => mouse != null;
             public Keyboard Keyboard => keyboard;
             public Mouse Mouse => mouse;
             public IList<Joystick> Joysticks => joysticks.AsReadOnly();

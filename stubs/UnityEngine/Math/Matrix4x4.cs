@@ -56,15 +56,6 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -86,14 +77,6 @@ namespace UnityEngine
             float w = 1f / r.w;
             return new Vector3(r.x * w, r.y * w, r.z * w);
         }
-        public Vector3 MultiplyPoint3x4(Vector3 point) => new Vector3(
-            m00 * point.x + m01 * point.y + m02 * point.z + m03,
-            m10 * point.x + m11 * point.y + m12 * point.z + m13,
-            m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        public Vector3 MultiplyVector(Vector3 vector) => new Vector3(
-            m00 * vector.x + m01 * vector.y + m02 * vector.z,
-            m10 * vector.x + m11 * vector.y + m12 * vector.z,
-            m20 * vector.x + m21 * vector.y + m22 * vector.z);
 
         public static Matrix4x4 Translate(Vector3 vector)
         {
@@ -135,28 +118,6 @@ namespace UnityEngine
             m.m23 = 2f * zFar * zNear / (zNear - zFar);
             m.m32 = -1f;
             return m;
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
-        }
-
-        public float determinant
-        {
-            get
-            {
-                float[] a = ToArray();
-                float[] inv = Cofactors(a);
-                return a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
-            }
         }
 
         // Inverse by cofactors; a singular matrix gives zero, as Unity does.

@@ -65,8 +65,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-
         public static Quaternion rotation
         {
             get

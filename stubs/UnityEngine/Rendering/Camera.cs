@@ -47,12 +47,10 @@ namespace UnityEngine
 
         /// The enabled cameras on active objects.
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         /// World to camera space: the camera's position and rotation (not its scale), looking down -z.
         public Matrix4x4 worldToCameraMatrix
             => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         public Matrix4x4 projectionMatrix
         {
@@ -87,8 +85,6 @@ namespace UnityEngine
         }
         public Vector3 ScreenToViewportPoint(Vector3 position)
             => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-            => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         public static float VerticalToHorizontalFieldOfView(float verticalFieldOfView, float aspectRatio)
             => 2f * Mathf.Atan(Mathf.Tan(verticalFieldOfView * Mathf.Deg2Rad * 0.5f) * aspectRatio) * Mathf.Rad2Deg;

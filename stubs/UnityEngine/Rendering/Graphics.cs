@@ -15,7 +15,6 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawSphere(Vector3 center, float radius) { }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
         readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-        readonly HashSet<string> keywords = new HashSet<string>();
         /// The renderer whose own copy this is (see Renderer.material).
         internal Renderer owner;
 
@@ -31,7 +30,6 @@ namespace UnityEngine
             floats = new Dictionary<int, float>(source.floats);
             vectors = new Dictionary<int, Vector4>(source.vectors);
             textures = new Dictionary<int, Texture>(source.textures);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         /// The material a renderer shows when it was given none: the default shader in white.
@@ -43,7 +41,6 @@ namespace UnityEngine
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => floats.ContainsKey(nameID) || vectors.ContainsKey(nameID) || textures.ContainsKey(nameID);
@@ -72,10 +69,6 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) => textures[nameID] = value;
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => textures.TryGetValue(nameID, out Texture t) ? t : null;
-
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public partial class Shader : Object

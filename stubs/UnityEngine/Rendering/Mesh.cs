@@ -27,8 +27,6 @@ namespace UnityEngine
             bounds = source.bounds;
         }
 
-        public int vertexCount => verts.Length;
-
         /// Setting the vertices recalculates the bounds, as Unity does.
         public Vector3[] vertices
         {
@@ -50,7 +48,6 @@ namespace UnityEngine
         }
         public void SetColors(List<Color32> inColors) => cols = inColors == null ? new Color32[0] : inColors.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
 
         public Bounds bounds { get; set; }
 

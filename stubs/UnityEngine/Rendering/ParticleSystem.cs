@@ -20,7 +20,6 @@ namespace UnityEngine
         float startTime;
 
         public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
 
         public MainModule main => new MainModule(this);
 
@@ -35,8 +34,6 @@ namespace UnityEngine
             }
         }
         public bool isPaused => paused;
-        public bool isStopped => !isPlaying && !paused;
-        public bool isEmitting => isPlaying && (looping || (Time.time - startTime) * simulationSpeed < duration);
 
         void WakeIfNeeded()
         {
@@ -69,7 +66,6 @@ namespace UnityEngine
         }
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { }
-        public bool IsAlive() => isPlaying;
 
         ParticleSystem[] Systems(bool withChildren)
             => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

@@ -12,6 +12,5 @@ namespace UnityEngine.Rendering
     public static class RenderPipelineManager
     {
         public static event Action<ScriptableRenderContext, Camera[]> beginFrameRendering;
-        public static event Action<ScriptableRenderContext, Camera[]> endFrameRendering;
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         Material[] shared = new Material[0];
         Material instance;
@@ -45,22 +43,6 @@ namespace UnityEngine
                 sharedMaterial = value;
                 instance = null;
             }
-        }
-        public Material[] materials
-        {
-            get
-            {
-                if (shared.Length <= 1) return new[] { material };
-                for (int i = 0; i < shared.Length; i++)
-                    if (shared[i] == null || shared[i].owner != this)
-                    {
-                        shared[i] = shared[i] != null ? new Material(shared[i]) : Material.Blank();
-                        shared[i].owner = this;
-                    }
-                instance = shared[0];
-                return (Material[])shared.Clone();
-            }
-            set => sharedMaterials = value;
         }
     }
 

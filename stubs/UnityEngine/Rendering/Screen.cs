@@ -37,11 +37,6 @@ namespace UnityEngine
         /// The desktop's resolution.
         public static Resolution currentResolution => modes[modes.Length - 1];
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
             => fullScreenMode = fullscreenMode;
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) => SetResolution(width, height, fullscreenMode, 0);

@@ -14,7 +14,6 @@ namespace UnityEngine
         /// In pixels from the rect's bottom left corner; the centre unless created otherwise.
         public Vector2 pivot => spritePivot ?? rect.size * 0.5f;
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Rect textureRect => rect;
 
         public Bounds bounds
             => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f),

@@ -32,18 +32,6 @@ namespace UnityEngine
 
         Color[] Pixels => pixels ??= new Color[width * height];
 
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0) return new Color(0f, 0f, 0f, 0f);
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return Pixels[y * width + x];
-        }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height) return;
-            Pixels[y * width + x] = color;
-        }
         public Color[] GetPixels() => (Color[])Pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -56,11 +44,6 @@ namespace UnityEngine
             for (int row = 0; row < blockHeight; row++)
                 Array.Copy(Pixels, (y + row) * width + x, block, row * blockWidth, blockWidth);
             return block;
-        }
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != width * height) throw new ArgumentException("Array size must be at least width*height");
-            pixels = (Color[])colors.Clone();
         }
         /// Uploads the pixels to the graphics card: nothing to do here.
         public void Apply() { }
@@ -107,7 +90,6 @@ namespace UnityEngine
     public partial class RenderTexture : Texture
     {
         public int depth { get; set; }
-        public bool IsCreated() => created;
         bool created;
 
         public RenderTexture(int width, int height, int depth)
