@@ -8,15 +8,6 @@ using Xunit;
 
 public class DialogueTests : SceneTest
 {
-    public DialogueTests()
-    {
-        QuaroRaController.mainDialogueView = null;
-        QuaroRaController.currentSpeakers.Clear();
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.playerCanMove = true;
-        QuaroRaController.inMinigame = false;
-        QuaroRaController.canPause = true;
-    }
 
     static string[] Bubbles() => Object.FindObjectsOfType<SpeechBubbleController>()
         .Select(b => b.speaker.displayName + ": " + b.line.text).OrderBy(s => s).ToArray();
@@ -103,14 +94,6 @@ public class DialogueTests : SceneTest
 
 public class JournalTests : SceneTest
 {
-    public JournalTests()
-    {
-        QuaroRaController.mainDialogueView = null;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.canPause = true;
-        Time.timeScale = 1f;
-    }
-
     static void Tap(string key, float after = 0.3f) => Player.Run(after, InputScript.Parse(new[] { "0 " + key }));
 
     [Fact]

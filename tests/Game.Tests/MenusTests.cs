@@ -12,13 +12,6 @@ public class MenusTests : SceneTest
 {
     public MenusTests()
     {
-        // The loading screen's state and the game's flow are static and outlive a test.
-        foreach (var (name, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("canLoad", false), ("useTransition", true), ("loadLevelIndex", ""), ("unloadLevelIndex", "") })
-            typeof(LevelManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-        QuaroRaController.rhythmProgression = null;
-        QuaroRaController.returnFromArcade = false;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.canPause = true;
         // The scenes the menus lead to belong to other parts of the game: here they load empty.
         foreach (string scene in new[] { "Tutorial", "OpeningMemory", "TrainStationRhythm", "C2_Shack" })
             Host.RegisterScene(scene, () => { });

@@ -5,31 +5,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class MinigamesTests : SceneTest, System.IDisposable
+public class MinigamesTests : SceneTest
 {
-    public MinigamesTests() => ResetGameState();
-
-    // Re-implemented so the state these songs and scene changes leave behind is cleared for the next test too.
-    void System.IDisposable.Dispose()
-    {
-        ResetGameState();
-        Dispose();
-    }
-
-    static void ResetGameState()
-    {
-        // A scene load left half done (its target scene had no LevelManager) must not block the next one.
-        foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("loadLevelIndex", "") })
-            typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.inTransition = false;
-        QuaroRaController.playerCanMove = true;
-        QuaroRaController.rhythmProgression = null;
-        QuaroRaController.SetTimeScale(1f, 0f);   // a song's final slow motion may still be easing
-        typeof(Minigames.MinigameTeleportMaster).GetField("minigameActive", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        SetpieceBeatballFXTracker.FXTracks.Clear();
-    }
-
     static string Example(string name)
     {
         string dir = System.AppContext.BaseDirectory;

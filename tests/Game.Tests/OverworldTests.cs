@@ -9,18 +9,6 @@ using Xunit;
 
 public class OverworldTests : SceneTest
 {
-    public OverworldTests()
-    {
-        // A level load left mid-way by an earlier test (a scene without a LevelManager) would block the next.
-        foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None), ("loadLevelIndex", ""), ("useTransition", true), ("increaseAreasVisited", false) })
-            typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
-        QuaroRaController.inTransition = false;
-        QuaroRaController.canPause = true;
-        PlayerPartyController.cache = null;
-        QuaroRaController.playerCanMove = true;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.mainDialogueView = null;
-    }
 
     static GameObject Find(string name) => GameObject.Find(name);
     static BaseCharacterController3D Beat => Find("Beat").GetComponent<BaseCharacterController3D>();

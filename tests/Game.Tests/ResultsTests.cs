@@ -7,31 +7,8 @@ using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class ResultsTests : SceneTest, IDisposable
+public class ResultsTests : SceneTest
 {
-    public ResultsTests() => ResetFlow();
-
-    void IDisposable.Dispose()
-    {
-        ResetFlow();   // a load left halfway would hold the next test class's time and loads
-        Dispose();
-    }
-
-    /// No song, no load under way, nothing paused.
-    static void ResetFlow()
-    {
-        QuaroRaController.rhythmProgression = null;
-        QuaroRaController.prevFail = false;
-        QuaroRaController.returnFromArcade = false;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.inTransition = false;
-        QuaroRaController.canPause = true;
-        foreach (string name in new[] { "anim", "preload" })
-            typeof(LevelManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LevelManager.LoadState.None);
-        typeof(LevelManager).GetField("loadLevelIndex", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
-        typeof(LevelManager).GetField("useTransition", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-    }
-
     static string Active => SceneManager.GetActiveScene().name;
 
     static string TextOf(string name) => GameObject.Find(name).GetComponent<TMPro.TMP_Text>().text;

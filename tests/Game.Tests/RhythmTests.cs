@@ -18,16 +18,6 @@ public class RhythmTests : SceneTest
     public RhythmTests(ITestOutputHelper output)
     {
         this.output = output;
-        QuaroRaController.rhythmProgression = null;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.isPlayingBeatmap = false;
-        QuaroRaController.inTransition = false;
-        QuaroRaController.canPause = true;
-        QuaroRaController.SetTimeScale(1f, 0f);
-        // A test that ends in another scene leaves LevelManager's static load state behind.
-        foreach (string field in new[] { "anim", "preload" })
-            typeof(LevelManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, LevelManager.LoadState.None);
-        typeof(LevelManager).GetField("loadLevelIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, "");
     }
 
     static RhythmController Rhythm => Object.FindObjectOfType<RhythmController>();

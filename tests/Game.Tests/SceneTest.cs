@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Rewired;
 using StandIn;
 using Xunit;
 
@@ -14,12 +16,41 @@ public abstract class SceneTest : IDisposable
     {
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saveFolder);
         Host.Reset();
+        ResetGameState();
         Scenes.Register();
     }
 
     public void Dispose()
     {
         Host.Reset();
+        ResetGameState();
         if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
+    }
+
+    /// The game keeps its flow in statics that outlive a scene: a load left half done, a pause, a song's
+    /// progression or slow motion would carry into the next test.
+    static void ResetGameState()
+    {
+        foreach (var (field, value) in new (string, object)[] { ("anim", LevelManager.LoadState.None), ("preload", LevelManager.LoadState.None),
+                     ("canLoad", false), ("useTransition", true), ("loadLevelIndex", ""), ("unloadLevelIndex", ""), ("increaseAreasVisited", false) })
+            typeof(LevelManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        QuaroRaController.rhythmProgression = null;
+        QuaroRaController.isPlayingBeatmap = false;
+        QuaroRaController.returnFromArcade = false;
+        QuaroRaController.prevFail = false;
+        QuaroRaController.pausedState = PausedState.None;
+        QuaroRaController.canPause = true;
+        QuaroRaController.inTransition = false;
+        QuaroRaController.inMinigame = false;
+        QuaroRaController.playerCanMove = true;
+        QuaroRaController.mainDialogueView = null;
+        QuaroRaController.currentSpeakers.Clear();
+        QuaroRaController.currentControllerType = ControllerType.Keyboard;
+        QuaroRaController.updateKeybindText = false;
+        QuaroRaController.SetTimeScale(1f, 0f);
+        typeof(Minigames.MinigameTeleportMaster).GetField("minigameActive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        SetpieceBeatballFXTracker.FXTracks.Clear();
+        Platformer.PlayerPartyController.cache = null;
+        CircuitHighScoreController.circuitId = "";
     }
 }

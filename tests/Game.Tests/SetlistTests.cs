@@ -13,17 +13,6 @@ using Xunit;
 /// intermissions and final score; the circuit's intermission and final score.
 public class SetlistTests : SceneTest
 {
-    public SetlistTests()
-    {
-        QuaroRaController.rhythmProgression = null;
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.SetTimeScale(1f, 0f);
-        CircuitHighScoreController.circuitId = "";
-        // A test that ends in another scene leaves LevelManager's static load state behind.
-        foreach (string field in new[] { "anim", "preload" })
-            typeof(LevelManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LevelManager.LoadState.None);
-        typeof(LevelManager).GetField("loadLevelIndex", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
-    }
 
     const string Intermission = "SetlistIntermission";
 

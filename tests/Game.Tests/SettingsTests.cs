@@ -11,12 +11,6 @@ public class SettingsTests : SceneTest
 {
     const string Scene = "WhiteLabelOptionsMenu";
 
-    public SettingsTests()
-    {
-        QuaroRaController.pausedState = PausedState.None;
-        QuaroRaController.currentControllerType = ControllerType.Keyboard;
-        QuaroRaController.updateKeybindText = false;
-    }
 
     /// Presses each key for a frame, 0.1 s apart.
     static void Keys(params string[] keys)
