@@ -66,6 +66,16 @@ public static partial class Scenes
         Fill(ui);
     }
 
+    /// The loading screen every scene holds: the LevelManager with its transition animator, on a canvas of its own
+    /// unless one is given.
+    public static LevelManager LoadingScreen(Transform canvas = null)
+    {
+        var levelManager = new GameObject("LevelManager");
+        levelManager.transform.SetParent(canvas != null ? canvas : Add<Canvas>("LoadingCanvas").transform, false);
+        levelManager.AddComponent<Animator>();
+        return levelManager.AddComponent<LevelManager>();
+    }
+
     /// A new object carrying a new component.
     public static T Add<T>(string name, Transform parent = null) where T : Component
     {

@@ -19,7 +19,7 @@ public class ResultsTests : SceneTest
     {
         for (float t = 0; t < seconds && Active != scene; t += Host.FrameLength) Host.Step();
         Assert.Equal(scene, Active);
-        if (Object.FindObjectOfType<LevelManager>() == null) Scenes.Results.LoadingScreen();
+        if (Object.FindObjectOfType<LevelManager>() == null) Scenes.LoadingScreen();
         Host.Step();
     }
 
@@ -73,7 +73,7 @@ public class ResultsTests : SceneTest
     {
         Host.Load("Menu");
         Scenes.Boot();
-        Scenes.Results.LoadingScreen();
+        Scenes.LoadingScreen();
         Host.Step();
         LevelManager.LoadArcadeBeatmap("PROPERRHYTHM/Easy");
         RunUntil("OpeningMemory");

@@ -52,7 +52,7 @@ public static partial class Scenes
     static void TextLog()
     {
         Stage();
-        LevelManagerOnCanvas();
+        LoadingScreen(GameObject.FindWithTag("OverlayUI").transform);
         var runner = Runner("TextLog Runner");
         var log = runner.gameObject.AddComponent<DialogueTextLogView>();
         log.textLog = Add<TextMeshProUGUI>("Text Log", GameObject.FindWithTag("OverlayUI").transform);
@@ -271,14 +271,6 @@ public static partial class Scenes
     }
 
     /// The LevelManager under the canvas with its transition animator, for scenes that load a level.
-    static LevelManager LevelManagerOnCanvas()
-    {
-        var go = new GameObject("LevelManager");
-        go.transform.SetParent(GameObject.FindWithTag("OverlayUI").transform, false);
-        go.AddComponent<Animator>();
-        return go.AddComponent<LevelManager>();
-    }
-
     static DialogueSpeaker Speaker(string name, Vector3 position)
     {
         var speaker = Add<DialogueSpeaker>(name);

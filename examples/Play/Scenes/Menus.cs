@@ -32,7 +32,7 @@ public static partial class Scenes
             Boot();
             LoadingScreen();
             Text("Prompt", null, "PRESS ENTER");
-            Add<GoToIntro>("GoToIntro").songPreviewEvent = Event("event:/music/song_preview");
+            Add<GoToIntro>("GoToIntro").songPreviewEvent = Sound("event:/music/song_preview");
         }
 
         /// The white-label main menu: QUIT / OPTIONS / PLAY on top, ARCADE / CIRCUIT behind PLAY, the walkman song
@@ -102,15 +102,6 @@ public static partial class Scenes
         }
 
         /// The loading screen a scene holds: the LevelManager with its transition animator on a canvas.
-        static LevelManager LoadingScreen()
-        {
-            var canvas = Add<Canvas>("LoadingCanvas");
-            var levelManager = new GameObject("LevelManager");
-            levelManager.transform.SetParent(canvas.transform, false);
-            levelManager.AddComponent<Animator>();
-            return levelManager.AddComponent<LevelManager>();
-        }
-
         /// What both main menus hold under the same names: the layers and their options, the walkman, the beatmap
         /// options, the options panel, the music and sounds.
         static void Common(MonoBehaviour menu, string[] topOptions)
@@ -140,9 +131,9 @@ public static partial class Scenes
             options.gameObject.SetActive(false);   // hidden until OPTIONS
             Set(menu, "optionsMenu", options);
 
-            Set(menu, "menuMusicEvent", Event("event:/music/menu"));
-            Set(menu, "songPreviewEvent", Event("event:/music/song_preview"));
-            Set(menu, "menuTrainLoopEvent", Event("event:/music/menu_train"));
+            Set(menu, "menuMusicEvent", Sound("event:/music/menu"));
+            Set(menu, "songPreviewEvent", Sound("event:/music/song_preview"));
+            Set(menu, "menuTrainLoopEvent", Sound("event:/music/menu_train"));
             Sounds(menu);
         }
 
@@ -211,7 +202,6 @@ public static partial class Scenes
             return tmp;
         }
 
-        static EventReference Event(string path) => new EventReference { Path = path };
 
         /// Points the component's menu sound fields (menuAcceptEvent...) at the UI events of the banks (event:/ui/menu_accept...).
         static void Sounds(Component component)
@@ -220,7 +210,7 @@ public static partial class Scenes
             {
                 Match m = Regex.Match(f.Name, "^menu(Accept|Back|OptionToggle|Select|Refuse)Event$");
                 if (f.FieldType == typeof(EventReference) && m.Success)
-                    f.SetValue(component, Event("event:/ui/menu" + Regex.Replace(m.Groups[1].Value, "[A-Z]", c => "_" + c.Value.ToLowerInvariant())));
+                    f.SetValue(component, Sound("event:/ui/menu" + Regex.Replace(m.Groups[1].Value, "[A-Z]", c => "_" + c.Value.ToLowerInvariant())));
             }
         }
 

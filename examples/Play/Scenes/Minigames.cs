@@ -22,7 +22,7 @@ public static partial class Scenes
     static void BattingCage()
     {
         Boot();
-        MinigameLevelManager();
+        LoadingScreen();
         GameObject prefabs = MinigamePrefabs();
         var batting = Add<BeatballController>("BeatballController");
         batting.beatmapAsset = Resources.Load<TextAsset>("Beatmaps/BattingCage/Beatball");
@@ -41,29 +41,28 @@ public static partial class Scenes
         batting.attemptVar = "$beatball_attempted";
         batting.completedVar = "$beatball_completed";
         BeatballSounds(batting);
-        batting.song = MinigameSound("event:/music/beatball");
+        batting.song = Sound("event:/music/beatball");
         MinigameResults();
     }
 
     static void BeatballSounds(BeatballController batting)
     {
-        batting.hitEarlySFX = MinigameSound("event:/sfx/beatball/hit_early");
-        batting.hitPerfectSFX = MinigameSound("event:/sfx/beatball/hit_perfect");
-        batting.hitHomerunSFX = MinigameSound("event:/sfx/beatball/hit_homerun");
-        batting.hitLateSFX = MinigameSound("event:/sfx/beatball/hit_late");
-        batting.missSFX = MinigameSound("event:/sfx/beatball/miss");
-        batting.tickSFX = MinigameSound("event:/sfx/beatball/tick");
-        batting.fastBallSFX = MinigameSound("event:/sfx/beatball/ball_fast");
-        batting.normalBallSFX = MinigameSound("event:/sfx/beatball/ball_normal");
-        batting.slowBallSFX = MinigameSound("event:/sfx/beatball/ball_slow");
-        batting.fastBatta = MinigameSound("event:/sfx/beatball/fast_batta");
-        batting.fastSwing = MinigameSound("event:/sfx/beatball/fast_swing");
-        batting.slowClick00 = MinigameSound("event:/sfx/beatball/slow_click_0");
-        batting.slowClick01 = MinigameSound("event:/sfx/beatball/slow_click_1");
-        batting.slowClick02 = MinigameSound("event:/sfx/beatball/slow_click_2");
+        batting.hitEarlySFX = Sound("event:/sfx/beatball/hit_early");
+        batting.hitPerfectSFX = Sound("event:/sfx/beatball/hit_perfect");
+        batting.hitHomerunSFX = Sound("event:/sfx/beatball/hit_homerun");
+        batting.hitLateSFX = Sound("event:/sfx/beatball/hit_late");
+        batting.missSFX = Sound("event:/sfx/beatball/miss");
+        batting.tickSFX = Sound("event:/sfx/beatball/tick");
+        batting.fastBallSFX = Sound("event:/sfx/beatball/ball_fast");
+        batting.normalBallSFX = Sound("event:/sfx/beatball/ball_normal");
+        batting.slowBallSFX = Sound("event:/sfx/beatball/ball_slow");
+        batting.fastBatta = Sound("event:/sfx/beatball/fast_batta");
+        batting.fastSwing = Sound("event:/sfx/beatball/fast_swing");
+        batting.slowClick00 = Sound("event:/sfx/beatball/slow_click_0");
+        batting.slowClick01 = Sound("event:/sfx/beatball/slow_click_1");
+        batting.slowClick02 = Sound("event:/sfx/beatball/slow_click_2");
     }
 
-    static EventReference MinigameSound(string path) => new EventReference { Path = path };
 
     /// An inactive holder of the templates a scene instantiates (prefabs are not assets here).
     static GameObject MinigamePrefabs()
@@ -87,12 +86,6 @@ public static partial class Scenes
     }
 
     /// The scene's LevelManager (its transition animator on a canvas).
-    static void MinigameLevelManager()
-    {
-        var canvas = Add<Canvas>("LevelManager Canvas");
-        Add<LevelManager>("LevelManager", canvas.transform).gameObject.AddComponent<Animator>();
-    }
-
     /// The minigame results screen (CustomResults), hidden until the minigame ends.
     public static CustomResults MinigameResults()
     {
@@ -149,7 +142,7 @@ public static partial class Scenes
     static void SetpieceStage()
     {
         Boot();
-        MinigameLevelManager();
+        LoadingScreen();
         GameObject prefabs = MinigamePrefabs();
         Add<Camera>("Main Camera").tag = "MainCamera";
         Add<PostProcessVolume>("PostProcess").profile.AddSettings<ChromaticAberration>();
@@ -181,13 +174,13 @@ public static partial class Scenes
         parser.loadFromQuaroRa = QuaroRaController.rhythmProgression != null;
         var rhythm = parser.gameObject.AddComponent<RhythmController>();
         rhythm.playOnStart = true;
-        rhythm.fmodEvent = MinigameSound("event:/music/song");
-        rhythm.countdownStick = MinigameSound("event:/sfx/rhythm/countdown_stick");
-        rhythm.hitSFX = MinigameSound("event:/sfx/rhythm/hit");
-        rhythm.hitAssistSFX = MinigameSound("event:/sfx/rhythm/hit_assist");
-        rhythm.missSFX = MinigameSound("event:/sfx/rhythm/miss");
-        rhythm.dodgeSFX = MinigameSound("event:/sfx/rhythm/dodge");
-        rhythm.holdSFX = MinigameSound("event:/sfx/rhythm/hold");
+        rhythm.fmodEvent = Sound("event:/music/song");
+        rhythm.countdownStick = Sound("event:/sfx/rhythm/countdown_stick");
+        rhythm.hitSFX = Sound("event:/sfx/rhythm/hit");
+        rhythm.hitAssistSFX = Sound("event:/sfx/rhythm/hit_assist");
+        rhythm.missSFX = Sound("event:/sfx/rhythm/miss");
+        rhythm.dodgeSFX = Sound("event:/sfx/rhythm/dodge");
+        rhythm.holdSFX = Sound("event:/sfx/rhythm/hold");
         rhythm.notePrefabGroups = new[] { SetpieceNotes(prefabs.transform) };
         var tutorial = Add<TutorialOverlay>("Commands");
         tutorial.rhythm = rhythm;
@@ -215,8 +208,8 @@ public static partial class Scenes
         var qteUI = Add<SetpieceQTEUIController>("SetpieceQTEUI");
         qteUI.setpiece = setpiece;
         qteUI.rhythmController = rhythm;
-        qteUI.hitEvent = MinigameSound("event:/sfx/qte/hit");
-        qteUI.missEvent = MinigameSound("event:/sfx/qte/miss");
+        qteUI.hitEvent = Sound("event:/sfx/qte/hit");
+        qteUI.missEvent = Sound("event:/sfx/qte/miss");
         Fill(qteUI);
         QTEControl overlay = QTEOverlay(out GameObject pressRef, out QTERefMash mashRef);
         setpiece.qteTriggers = new[] { new SetpieceQTETriggers { index = 0 }, new SetpieceQTETriggers { index = 1 } };

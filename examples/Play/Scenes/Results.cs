@@ -26,15 +26,6 @@ public static partial class Scenes
     public static class Results
     {
         /// The loading screen a scene holds: the LevelManager with its transition animator on a canvas.
-        public static LevelManager LoadingScreen()
-        {
-            var canvas = Add<Canvas>("LoadingCanvas");
-            var levelManager = new GameObject("LevelManager");
-            levelManager.transform.SetParent(canvas.transform, false);
-            levelManager.AddComponent<Animator>();
-            return levelManager.AddComponent<LevelManager>();
-        }
-
         /// A scene of the arcade flow started on its own (not through LevelManager.LoadArcadeBeatmap) goes
         /// on with the arcade song the song select would have started.
         static void StartedOnItsOwn() => QuaroRaController.rhythmProgression ??= new Rhythm.ArcadeProgression("EMPTY DIARY/Easy");

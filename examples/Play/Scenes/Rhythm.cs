@@ -29,7 +29,7 @@ public static partial class Scenes
         // Started on its own (not through LevelManager.LoadBeatmap), the stage plays the tutorial chart
         // and returns to the main menu, as the difficulty picker's progression would.
         QuaroRaController.rhythmProgression ??= new DefaultProgression("PROPERRHYTHM/Tutorial", RhythmStage, QuaroRaController.mainMenuScene);
-        StageLevelManager();
+        LoadingScreen();
 
         var stage = new GameObject("Stage").transform;
         var prefabs = new GameObject("Prefabs");
@@ -145,15 +145,6 @@ public static partial class Scenes
     }
 
     /// The scene's LevelManager: on a canvas, with the transition animator beside it.
-    static LevelManager StageLevelManager()
-    {
-        var canvas = Add<Canvas>("LevelManagerCanvas");
-        var go = new GameObject("LevelManager");
-        go.transform.SetParent(canvas.transform, false);
-        go.AddComponent<Animator>();
-        return go.AddComponent<LevelManager>();
-    }
-
     static void PauseMenu(Transform hud)
     {
         var pause = Add<PauseMenu>("PauseMenu", hud);

@@ -226,15 +226,6 @@ public static partial class Scenes
                     new[] { Venue, Venue }, "CircuitIntermission", "ScoreScreenCircuitFinal");
         }
 
-        /// The loading screen a scene holds: the LevelManager with its transition animator on a canvas.
-        static void LoadingScreen()
-        {
-            var levelManager = new GameObject("LevelManager");
-            levelManager.transform.SetParent(Add<Canvas>("LoadingCanvas").transform, false);
-            levelManager.AddComponent<Animator>();
-            levelManager.AddComponent<LevelManager>();
-        }
-
         static SetlistAudience Audience(Transform parent)
         {
             var audience = Add<SetlistAudience>("Audience", parent);
