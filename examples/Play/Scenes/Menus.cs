@@ -195,25 +195,6 @@ public static partial class Scenes
             return cycle;
         }
 
-        static TextMeshPro Text(string name, Transform parent, string text)
-        {
-            var tmp = Add<TextMeshPro>(name, parent);
-            tmp.text = text;
-            return tmp;
-        }
-
-
-        /// Points the component's menu sound fields (menuAcceptEvent...) at the UI events of the banks (event:/ui/menu_accept...).
-        static void Sounds(Component component)
-        {
-            foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                Match m = Regex.Match(f.Name, "^menu(Accept|Back|OptionToggle|Select|Refuse)Event$");
-                if (f.FieldType == typeof(EventReference) && m.Success)
-                    f.SetValue(component, Sound("event:/ui/menu" + Regex.Replace(m.Groups[1].Value, "[A-Z]", c => "_" + c.Value.ToLowerInvariant())));
-            }
-        }
-
         static void Set(object target, string field, object value) => target.GetType().GetField(field).SetValue(target, value);
     }
 }
