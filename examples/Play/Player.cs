@@ -1,6 +1,7 @@
 // Runs the frames of the host and presses the keys of an input script at their times.
 // An input script has one event a line: the time in seconds, a KeyCode name, and optionally `down` or
-// `up` (without it, a press of one frame). A # starts a comment.
+// `up` (without it, a press of one frame); or the time, `axis:NAME` and the value the axis moves to.
+// A # starts a comment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +15,8 @@ public sealed class InputEvent
     public float time;
     public KeyCode key;
     public bool? down;   // null: press for one frame
+    public string axis;  // set: the axis moves to value
+    public float value;
 }
 
 public static class InputScript
@@ -28,6 +31,11 @@ public static class InputScript
             string line = raw.Split('#')[0].Trim();
             if (line.Length == 0) continue;
             string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (parts[1].StartsWith("axis:", StringComparison.OrdinalIgnoreCase))
+            {
+                events.Add(new InputEvent { time = float.Parse(parts[0], CultureInfo.InvariantCulture), axis = parts[1].Substring(5), value = float.Parse(parts[2], CultureInfo.InvariantCulture) });
+                continue;
+            }
             events.Add(new InputEvent
             {
                 time = float.Parse(parts[0], CultureInfo.InvariantCulture),
@@ -54,9 +62,10 @@ public static class Player
             while (pending.Count > 0 && pending.Peek().time <= Time.unscaledTime + Host.FrameLength / 2)
             {
                 InputEvent e = pending.Dequeue();
-                if (e.down == false) Host.ReleaseKey(e.key);
+                if (e.axis != null) Host.SetAxis(e.axis, e.value);
+                else if (e.down == false) Host.ReleaseKey(e.key);
                 else Host.PressKey(e.key);
-                if (e.down == null) tapped.Add(e.key);
+                if (e.axis == null && e.down == null) tapped.Add(e.key);
             }
             Host.Step();
             afterFrame?.Invoke();

@@ -84,14 +84,15 @@ public static partial class Scenes
         return go.AddComponent<T>();
     }
 
-    /// Fills the component's unset serialized references to components with new child objects carrying them.
+    /// Fills the component's unset serialized references to components with new child objects carrying them
+    /// (not hidden fields, which a scene never sets).
     public static T Fill<T>(T component) where T : Component
     {
         for (Type t = component.GetType(); t != null && t.Assembly == component.GetType().Assembly; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract) continue;
-                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector))) continue;
                 if (f.GetValue(component) is UnityEngine.Object o && o) continue;
                 var child = new GameObject(f.Name);
                 child.transform.SetParent(component.transform, false);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Rewired;
@@ -11,6 +12,8 @@ using Xunit;
 public abstract class SceneTest : IDisposable
 {
     protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    /// Exceptions the game logged (Debug.LogException); any fails the test. One uncaught in a frame fails it at once.
+    protected readonly List<Exception> logged = new List<Exception>();
 
     protected SceneTest()
     {
@@ -18,13 +21,16 @@ public abstract class SceneTest : IDisposable
         Host.Reset();
         ResetGameState();
         Scenes.Register();
+        Host.ExceptionLogged += logged.Add;
     }
 
     public void Dispose()
     {
         Host.Reset();
+        Host.ExceptionLogged -= logged.Add;
         ResetGameState();
         if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
+        Assert.Empty(logged);
     }
 
     /// The game keeps its flow in statics that outlive a scene: a load left half done, a pause, a song's

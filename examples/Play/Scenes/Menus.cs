@@ -42,8 +42,9 @@ public static partial class Scenes
             Boot();
             LoadingScreen();
             GameObject root = Inactive("MainMenu", null);
-            var menu = root.AddComponent<WhiteLabelMainMenu>();
             Transform t = root.transform;
+            var circuitAr = Cycle(t, "CircuitScrollSpeed", ScrollSpeeds);   // started with the scene, before the menu hides it
+            var menu = root.AddComponent<WhiteLabelMainMenu>();
             Common(menu, new[] { "QUIT", "OPTIONS", "PLAY" });
             menu.songs = new List<string> { "EMPTY DIARY", "PROPERRHYTHM", "Motherbound" };
 
@@ -54,7 +55,7 @@ public static partial class Scenes
             menu.ConTutorialOption = menu.PlayOption;
             menu.ConLayerParent = Layer("ConLayer", t);
             menu.circuitBeatmaps = new[] { "PROPERRHYTHM/Easy", "EMPTY DIARY/Easy" };
-            menu.circuitAr = Cycle(t, "CircuitScrollSpeed", ScrollSpeeds);
+            menu.circuitAr = circuitAr;
             menu.circuitArTitle = Text("CircuitScrollSpeedTitle", t, "SCROLL SPEED");
 
             root.AddComponent<BeatmapOptionsStorage>().beatmapOptionsMenu = menu.beatmapOptionsMenu;

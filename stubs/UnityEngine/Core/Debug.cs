@@ -14,7 +14,11 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("Error: " + Text(message));
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
+        public static void LogException(Exception exception)
+        {
+            Console.WriteLine("Exception: " + exception);
+            StandIn.Host.RaiseExceptionLogged(exception);
+        }
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
     }
 

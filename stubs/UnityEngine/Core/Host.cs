@@ -26,6 +26,8 @@ namespace StandIn
         public static event Action FrameEnded;
         /// When Reset clears the engine: stand-ins drop their static state.
         public static event Action Resetting;
+        /// When Debug.LogException logs an exception (a script's message or coroutine threw).
+        public static event Action<Exception> ExceptionLogged;
 
         public static void RegisterScene(string name, Action compose)
         {
@@ -83,5 +85,6 @@ namespace StandIn
         internal static void RaiseFixedStepped() => FixedStepped?.Invoke();
         internal static void RaiseUpdated() => Updated?.Invoke();
         internal static void RaiseFrameEnded() => FrameEnded?.Invoke();
+        internal static void RaiseExceptionLogged(Exception exception) => ExceptionLogged?.Invoke(exception);
     }
 }
