@@ -671,7 +671,7 @@ namespace Rhythm {
 			float timeHitLast = Mathf.NegativeInfinity;
 			Transform linkedTwin = null;
 
-			while (notes.Count > 0 && ((songTracker.Position >= notes.Peek().time - noteTravelMs) || freestyleParent != null)) {
+			while (notes.Count > 0 && !IsSetpieceOtherMode && ((songTracker.Position >= notes.Peek().time - noteTravelMs) || freestyleParent != null)) {
 				NoteInfo peekInfo = notes.Dequeue();
 				if (peekInfo.time == timeHitLast && peekInfo.type != NoteType.Dodge) {
 					playerAlreadyHitNote = true;
