@@ -172,7 +172,7 @@ namespace Minigames{
 			}
 		}
 		protected override void SendHitInfo( BeatballBall ball ) {
-			rhythmController.CountHit( Height.Top, new AttackInfo( ball.noteInfo.noteInfo, tracker.Position, false ) );
+			rhythmController.CountHit( Height.Top, new AttackInfo( ball.noteInfo.noteInfo, tracker.Position, false, ball.noteInfo.hitTime ) );
 		}
 		protected override void CheckMiss() {
 			if( currentBall.PastHit( position ) ) {
