@@ -89,6 +89,8 @@ namespace QTE
         private void Start()
         {
             instance = this;
+            mainColor = mainColorEditor;
+            backColor = backColorEditor;
             
             QTEGroups.Add(mashGroup);
             QTEGroups.Add(pressGroup);
