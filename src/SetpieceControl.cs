@@ -360,13 +360,14 @@ public class SetpieceControl : MonoBehaviour
 
     public void SetpieceCommandReached(CommandInfo info, GameObject obj)
     {
-        // Only lane 1 is handled: a whistle switches to minigame 0, and anything else returns to
-        // the rhythm view. Other lanes do nothing.
+        // Only lane 1 is handled: a whistle switches to minigame 0 and starts it (extra variable 1,
+        // which the beat-jump needs to toggle on), and anything else returns to the rhythm view.
+        // Other lanes do nothing.
         if (info.lane == 1) //Do minigame switch
         {
             if (info.whistle)
             {
-                SwitchToMinigame(0);
+                SwitchToMinigame(0, 1);
             }
             else
             {
