@@ -15,7 +15,7 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
-    public void BattingTutorialThenTheSongsPitchesThenTheResultsAndTheWinScene()
+    public void BattingTutorialThenTheSongsPitchesThenTheResultsCountedWithNoKeyHeldAndTheWinScene()
     {
         var script = InputScript.Read(Example("minigames-batting.txt"));
         Host.Load("BattingCage");
@@ -26,7 +26,10 @@ public class MinigamesTests : SceneTest
         Assert.True(results.canvas.activeSelf);
         Assert.Equal(3, Object.FindObjectOfType<Minigames.BeatballController>().strikes.Count(s => s.activeSelf));
 
-        Player.Run(60f, script.Where(e => e.time >= 43.5f).ToList());   // event times are since the start
+        Player.Run(45f, new System.Collections.Generic.List<InputEvent>());   // no key held: the count ends by itself
+        Assert.Equal("06915", System.Text.RegularExpressions.Regex.Match(results.totalText.text, @"\d+(?=</mspace>)").Value);
+        Assert.Equal(CustomScoreLetter.LetterIs.A, results.GetComponent<CustomScoreLetter>().score);
+        Player.Run(3f, script.Where(e => e.time >= 43.5f).ToList());   // event times are since the start
         Assert.Equal(CustomResults.ResultsState.isNull, CustomResults.State);
         Assert.Equal("C2_TrainStationNight", SceneManager.GetActiveScene().name);
         Assert.True(FileStorage.variables.GetValueDefault("$beatball_completed", false));
@@ -58,12 +61,15 @@ public class MinigamesTests : SceneTest
     {
         var script = InputScript.Read(Example("minigames-setpiece.txt"));
         Host.Load("SetpieceStage");
+        FileStorage.beatmapOptions.scrollSpeedIndex = 2;   // slower notes: the first after batting is due while the batting shows
         var rhythm = Object.FindObjectOfType<Rhythm.RhythmController>();
         var control = Object.FindObjectOfType<SetpieceControl>();
 
         RunTo(script, 11f);   // the whistle command at 6 s of the song
         Assert.True(control.MinigameOn);
         Assert.False(control.RhythmOn);
+        RunTo(script, 12.5f);   // a ball hit on time grades as a note hit on time
+        Assert.Equal("PERFECT + 016", rhythm.backAccDisplay.mid.GetParsedText());
         RunTo(script, 14.5f);   // two balls hit, then the command back to the rhythm view
         Assert.True(control.RhythmOn);
         Assert.False(control.MinigameOn);
@@ -86,19 +92,23 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
-    public void TheBeatJumpMinigameJumpsToTheNextWaypointOnEachBeat()
+    public void TheChartsCommandStartsTheBeatJumpWhichJumpsOnTheBeatOrPlainlyOffIt()
     {
-        var script = InputScript.Read(Example("minigames-setpiece.txt"));
-        Host.Load("SetpieceStage");
+        var script = InputScript.Read(Example("minigames-beat-jump.txt"));
+        Host.Load("SetpieceJumpStage");
         var jumper = Object.FindObjectOfType<Minigames.MinigameTeleportPlayer>().transform;
 
-        RunTo(script, 20f);   // B turned it on at 19.1 s
+        RunTo(script, 11f);   // the whistle command at 10.75 s
         Assert.True(Minigames.MinigameTeleportMaster.MinigameActive);
-        Assert.Equal(Vector3.zero, jumper.position);
-        RunTo(script, 21f);
         Assert.Equal(new Vector3(4f, 0f, 0f), jumper.position);
-        RunTo(script, 22f);
-        Assert.Equal(new Vector3(8f, 0f, 0f), jumper.position);
+        RunTo(script, 11.3f);   // pressed on the beat: a good jump springs to the top of its arc at once
+        Assert.True(jumper.position.y > 2f);
+        RunTo(script, 12.3f);   // a second good jump, landing on the last waypoint and looping to the first
+        Assert.Equal(Vector3.zero, jumper.position);
+        RunTo(script, 12.5f);   // pressed off the beat: a plain jump rises from the waypoint
+        Assert.InRange(jumper.position.y, 0.01f, 1f);
+        RunTo(script, 14.5f);   // the next command returns to the rhythm view
+        Assert.False(Minigames.MinigameTeleportMaster.MinigameActive);
     }
 
     [Fact]

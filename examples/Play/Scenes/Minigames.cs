@@ -15,7 +15,8 @@ public static partial class Scenes
     static partial void RegisterMinigames()
     {
         StandIn.Host.RegisterScene("BattingCage", BattingCage);
-        StandIn.Host.RegisterScene("SetpieceStage", SetpieceStage);
+        StandIn.Host.RegisterScene("SetpieceStage", () => SetpieceStage(Minigames.Type.Beatball));
+        StandIn.Host.RegisterScene("SetpieceJumpStage", () => SetpieceStage(Minigames.Type.Teleport));
     }
 
     /// The batting minigame: a tutorial (three of each ball), then the song's pitches, then the results.
@@ -129,6 +130,8 @@ public static partial class Scenes
             grade.Validate(i);
             grades.Add(grade);
         }
+        results.gameObject.AddComponent<GradePrinter>().grades = grades;
+        results.addDelayNearFinish = 0;   // the last points count up one a tick, without slowing down
         var evaluation = results.gameObject.AddComponent<CustomScoreEvaluation>();
         foreach (int score in new[] { 9000, 8000, 6500, 5000, 3500, 2000, 1000 })
             evaluation.scoreThresholds.Add(new CustomScoreEvaluation.Threshold { score = score });
@@ -136,10 +139,10 @@ public static partial class Scenes
         return results;
     }
 
-    /// The set-piece song "Curveball/Normal": rhythm notes, a pressed QTE window, the batting minigame
-    /// (whistle command to the next command), notes again, a mashed QTE window, then a cutscene. The
-    /// beat-jump minigame (B toggles it) is the set-piece's second minigame.
-    static void SetpieceStage()
+    /// The set-piece song "Curveball/Normal": rhythm notes, a pressed QTE window, the first minigame (whistle
+    /// command to the next command), notes again, a mashed QTE window, then a cutscene. SetpieceStage holds the
+    /// batting minigame first, SetpieceJumpStage the beat-jump.
+    static void SetpieceStage(Minigames.Type first)
     {
         Boot();
         LoadingScreen();
@@ -171,7 +174,6 @@ public static partial class Scenes
         Add<SpriteRenderer>("Sprite", assist.transform).gameObject.AddComponent<Animator>();
         var parser = Add<BeatmapParser>("RhythmController");
         parser.beatmapPath = "Curveball/Normal";
-        parser.loadFromQuaroRa = QuaroRaController.rhythmProgression != null;
         var rhythm = parser.gameObject.AddComponent<RhythmController>();
         rhythm.playOnStart = true;
         rhythm.fmodEvent = Sound("event:/music/song");
@@ -197,7 +199,8 @@ public static partial class Scenes
             new SetpieceScene { mode = SetpieceMode.InCombat, startTimeInSeconds = 0f },
             new SetpieceScene { mode = SetpieceMode.OutOfCombat, rootSetpieceObjectName = "Cutscene", startTimeInSeconds = 15f },
         };
-        new GameObject("Cutscene").tag = "SetpieceObject";
+        var cutscene = new GameObject("Cutscene") { tag = "SetpieceObject" };
+        Add<UnityEngine.UI.Image>("Cutscene Art", cutscene.transform);
         var sceneSwitch = Add<SetpieceController>("SetpieceController");
         sceneSwitch.setpiece = setpiece;
         sceneSwitch.rhythmController = rhythm;
@@ -236,11 +239,13 @@ public static partial class Scenes
         var batting = SetpieceBatting(rhythm, prefabs.transform, out GameObject battingCam);
         control.MinigameList.Add(new SetpieceControl.SetpieceMinigame { type = Minigames.Type.Beatball, minigameController = batting.gameObject, cam = battingCam });
         control.MinigameList.Add(new SetpieceControl.SetpieceMinigame { type = Minigames.Type.Teleport, minigameController = jump.gameObject, cam = new GameObject("Jump Camera") });
+        if (first == Minigames.Type.Teleport) control.MinigameList.Reverse();   // the chart's command starts the first
         rhythm.commandReached = new RhythmController.CommandEvent();
         rhythm.commandReached.AddListener(control.SetpieceCommandReached);
         rhythm.commandReached.AddListener(qte.RhythmCommand);
         rhythm.backAccDisplay = Add<BackgroundAccuracyDisplayboard>("Accuracy Board");
         rhythm.backAccDisplay.controller = rhythm;
+        rhythm.backAccDisplay.fadeDelay = 1f;
         rhythm.backAccDisplay.top = Add<TextMeshProUGUI>("Top Rating", rhythm.backAccDisplay.transform);
         rhythm.backAccDisplay.mid = Add<TextMeshProUGUI>("Mid Rating", rhythm.backAccDisplay.transform);
         rhythm.backAccDisplay.low = Add<TextMeshProUGUI>("Low Rating", rhythm.backAccDisplay.transform);
@@ -253,6 +258,7 @@ public static partial class Scenes
         rhythm.upNextIndicatorLeft = Add<SpriteRenderer>("Up Next Left", rhythm.transform);
         rhythm.upNextIndicatorRight = Add<SpriteRenderer>("Up Next Right", rhythm.transform);
         rhythm.scoreDisplay = Add<TextMeshProUGUI>("Score", rhythm.transform);
+        rhythm.scoreDisplay.gameObject.AddComponent<RhythmScoreDisplay>();
         rhythm.fourByThree = Add<ToggleFourByThree>("FourByThree", rhythm.transform);
         rhythm.fourByThree.gameObject.AddComponent<Animator>();
     }
@@ -268,7 +274,7 @@ public static partial class Scenes
     {
         var batting = Add<SetpieceBeatballController>("SetpieceBeatball");
         cam = new GameObject("Batting Camera");
-        batting.animator = Add<Animator>("Batter", cam.transform);
+        batting.animator = cam.AddComponent<Animator>();   // the batter shows (over the shoulder) with its camera
         batting.strikes = new GameObject[0];
         batting.baseballPrefab = Baseball(prefabs);
         batting.ballFXPrefab = Add<AnimEvents.BB_Drone_AnimEvents>("BallFX", prefabs).gameObject;
@@ -299,12 +305,14 @@ public static partial class Scenes
         teleSprite.SetActive(false);
         MinigameField<GameObject>(jumper, "teleSprite", teleSprite);
         MinigameField<Transform>(jumper, "scaleAnchor", jumper.transform);
+        jumper.gameObject.AddComponent<JumpPrinter>();
         var jump = Add<MinigameTeleportMaster>("BeatJump");
         jump.rhythmController = rhythm;
         jump.playerMotor = jumper.gameObject.AddComponent<KinematicCharacterController.KinematicCharacterMotor>();
         jump.defaultLandingAnimClip = "BeatCombatLand";
         jump.jumpArc = new MinigameTeleportMaster.JumpArc { beatPercentage = 0.8f, nullAnchor = new GameObject("Anchor").transform, jumpHeight = 2f, goodJumpSlowAnim = 0.5f, goodJumpPauseRatio = 0.4f };
         MinigameField<System.Collections.Generic.List<string>>(jump, "buttons").AddRange(new[] { "Top", "Low" });
+        MinigameField(jump, "allowLooping", true);
         var waypoints = MinigameField<System.Collections.Generic.List<MinigameTeleportMaster.WaypointData>>(jump, "teleportWaypoints");
         for (int i = 0; i < 3; i++)
         {
@@ -321,8 +329,6 @@ public static partial class Scenes
         var overlay = Add<QTEControl>("QTE Overlay");
         overlay.mainColorEditor = Color.white;
         overlay.backColorEditor = Color.gray;
-        QTEControl.mainColor = overlay.mainColorEditor;
-        QTEControl.backColor = overlay.backColorEditor;
         overlay.pressGroup = QTEGroup(overlay.transform, QTE.Type.press);
         overlay.mashGroup = QTEGroup(overlay.transform, QTE.Type.mash);
         pressRef = Add<QTERefPress>("Press Reference", overlay.transform).gameObject;
@@ -373,5 +379,39 @@ public static partial class Scenes
             ?? target.GetType().BaseType.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         if (value != null) field.SetValue(target, value);
         return (T)field.GetValue(target);
+    }
+}
+
+/// The host's view of the beat-jump minigame (not part of the game): prints the jumper's moves as a player would
+/// see them: the waypoint it stands on, and each jump, good when it leaves on the beat (the slowed jump animation).
+public sealed class JumpPrinter : MonoBehaviour
+{
+    string last = "";
+
+    void LateUpdate()
+    {
+        var master = MinigameTeleportMaster.Instance;
+        string now = !MinigameTeleportMaster.MinigameActive ? "" : master.inMovement ? "jump" : "on waypoint";
+        if (now == last) return;
+        last = now;
+        if (now == "") return;
+        if (now == "jump") now = MinigameTeleportPlayer.Instance.Anim.speed == master.jumpArc.goodJumpSlowAnim ? "good jump" : "plain jump";
+        Vector3 p = transform.position;
+        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] {name}: {now} at ({p.x:0.0}, {p.y:0.0}, {p.z:0.0})"));
+    }
+}
+
+/// The host's view of the minigame results (not part of the game): prints the grade letter once the screen draws it.
+public sealed class GradePrinter : MonoBehaviour
+{
+    public System.Collections.Generic.List<CustomScoreLetter.Grade> grades;
+    bool shown;
+
+    void LateUpdate()
+    {
+        var letter = GetComponent<CustomScoreLetter>();
+        if (shown || letter.drawStep <= 0f) return;
+        shown = true;
+        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] grade: {grades[(int)letter.score].Name}"));
     }
 }
