@@ -1,6 +1,6 @@
 // The minigame scenes: the batting cage (BeatballController with its results screen) and the set-piece
-// stage (a song whose commands switch to the batting minigame, open QTE windows and change set-piece
-// scenes; the beat-jump minigame and the QTE overlay live there too).
+// stages (a song whose commands switch to the batting minigame, or to the beat-jump in the jump stage,
+// open QTE windows and change set-piece scenes; the QTE overlay lives there too).
 using Cinemachine;
 using FMODUnity;
 using Minigames;
