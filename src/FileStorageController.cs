@@ -59,7 +59,7 @@ public class FileStorageController : MonoBehaviour
         optionsPath = Path.Combine(systemPath, SystemOptionsFilename);
         profileOrderPath = Path.Combine(profilesPath, ProfileOrderFilename);
 
-        if (Directory.Exists(systemPath))
+        if (Directory.Exists(systemPath) && File.Exists(optionsPath))
         {
             string contents = File.ReadAllText(optionsPath);
             options = JsonUtility.FromJson<SystemOptions>(contents);

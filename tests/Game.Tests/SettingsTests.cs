@@ -73,6 +73,13 @@ public class SettingsTests : SceneTest
         Assert.Equal("Second", FileStorage.profile.metadata.profileName);   // the newest profile is first in the order
         Assert.Equal(2, FileStorage.profileFolders.Count);
         Assert.False(FileStorage.variables.Contains("$met_the_band"));
+
+        Host.Reset();   // a SYSTEM folder without its options file: the defaults are written
+        string optionsFile = Path.Combine(saveFolder, "SYSTEM", "system-options.json");
+        File.Delete(optionsFile);
+        Scenes.Register();
+        Host.Load(Scene);
+        Assert.Equal(1f, JsonUtility.FromJson<SystemOptions>(File.ReadAllText(optionsFile)).musicVolume);
     }
 
     [Fact]
