@@ -34,7 +34,7 @@ public class KeybindMenu : UINavigator
         for (int x = 0; x < Conflict.conflicts.Count; x++) {
             ElementAssignmentConflictInfo conflict = Conflict.conflicts[x];
             int layout = conflict.controllerMap.layoutId;
-            if (layout == sourceLayout) {
+            if (layout == sourceLayout && conflict.controllerMap.categoryId == source.controllerMap.categoryId) {
                 foundOnAssignment = x;
                 break;
             }

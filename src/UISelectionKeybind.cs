@@ -93,7 +93,7 @@ public class UISelectionKeybind : UISelectionBase {
                 RuntimeManager.PlayOneShot(menuAcceptEvent);
                 if (controllerMap == null) return;
 
-                rewired.controllers.maps.SetAllMapsEnabled(false);
+                rewired.controllers.maps.SetAllMapsEnabled(false, ControllerType.Keyboard);
 
                 StartCoroutine(StartListeningDelayed());
 

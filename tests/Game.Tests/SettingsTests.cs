@@ -179,6 +179,13 @@ public class SettingsTests : SceneTest
         Assert.Equal("Rebinding", Text("Jump"));
         Player.Run(3f);   // the mapper gives up
         Assert.Equal(("Space", "Left Shift"), (Text("Jump"), Text("Sprint")));
+        Keys("Return");   // Jump to L, Top's key in the rhythm map: another category, added to Jump's map alone
+        Player.Run(0.1f);
+        Keys("L");
+        Assert.Equal(("L", "L"), (Text("Jump"), Text("Top")));
+        Assert.Contains("attack L / J", Text("Hint"));
+        Assert.True(Held(KeyCode.L, "Jump") && Held(KeyCode.L, "Top"));
+        Assert.True(ReInput.players.GetPlayer(0).controllers.maps.GetMap(ControllerType.Mouse, 0, "Default", "Default").enabled);   // mouse look back on
 
         Keys(Times(6, "UpArrow").Append("RightArrow").Append("Return").ToArray());   // Top 2 (F) to J, Low's first key: Top takes it
         Player.Run(0.1f);
