@@ -1,6 +1,7 @@
 using Rewired;
 using UnityEngine;
 
+[DefaultExecutionOrder(-1)] // Before QuestJournalController: the Interact that dismisses a notification must not queue it again
 public class InventoryPageNavigationController : UINavigator
 {
     public QuestJournalController questJournalController;

@@ -222,9 +222,13 @@ public class QuestJournalController : DialogueViewBase
         {
             currentQuestIndex = new WrapCounter(quests.Count);
 
+            writingRightPage = false;
+            textboxIndex = 0;
             runner.StartDialogue(currentQuest.title);
 
             // Reorganize stuff
+            Destroy(leftPage.gameObject);
+            Destroy(rightPage.gameObject);
             upcomingLeftPage.GetComponent<Transform>().SetParent(leftPageRoot, false);
             upcomingRightPage.GetComponent<Transform>().SetParent(rightPageRoot, false);
 

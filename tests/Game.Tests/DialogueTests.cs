@@ -112,8 +112,9 @@ public class JournalTests : SceneTest
         Assert.Equal("", journal.leftPage.contentText[1].text);
         FileStorage.variables.SetValue("$q_laundry_status", "completed");
         Tap("Tab");
-        Tap("Tab");   // reopened, the page is drawn again from the node
-        Assert.Equal("Done!\n", journal.leftPage.contentText[1].text);
+        Tap("Tab");   // reopened, the page is drawn again from the node, in place of the old one
+        Assert.Equal(("Quaver wants the laundry fetched.\n", "Done!\n"), (journal.leftPage.contentText[0].text, journal.leftPage.contentText[1].text));
+        Assert.Single(journal.leftPageRoot.GetComponentsInChildren<QuestPageController>());
 
         Tap("E");   // the songs tab: unlocked songs only
         Assert.True(journal.tabRoots[1].gameObject.activeInHierarchy);
@@ -129,6 +130,10 @@ public class JournalTests : SceneTest
         Tap("Return", 0.6f);   // looking at the walkman brings its notification up
         Assert.Equal(PausedState.InJournalNotification, QuaroRaController.pausedState);
         Assert.Equal("Walkman", journal.itemNotifLabel.text);
+        Tap("Return");   // dismissed, back in the journal; Tab closes it
+        Assert.Equal(PausedState.InJournal, QuaroRaController.pausedState);
+        Tap("Tab");
+        Assert.Equal(PausedState.None, QuaroRaController.pausedState);
     }
 }
 
