@@ -375,6 +375,7 @@ namespace Interactables
             {
                 if (!storedPlayerPosition.HasValue) 
                 {
+                    storedPlayerPosition = player.transform.position;
                     for (int i = 0; i < otherCharsToMove.Count; i++)
                     {
                          storedOtherCharsPositions.Add(otherCharsToMove[i].position);

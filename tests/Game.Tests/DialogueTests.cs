@@ -164,6 +164,8 @@ public class PosterQuestTests : SceneTest
         var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
         Player.Run(2.5f);   // the camera blends over to the wall on a downbeat
         Assert.True(quest.interactStarted);
+        Transform beat = GameObject.FindWithTag("Player").transform;
+        Assert.Equal(1.5f, beat.position.z);   // moved before the wall
         Assert.True(QuaroRaController.inMinigame);
         Assert.Equal("CM Posters", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         var posters = quest.node.posters;
@@ -181,8 +183,14 @@ public class PosterQuestTests : SceneTest
             Assert.False(quest.node.copaganda[i].gameObject.activeSelf);
         }
 
+        var log = new System.IO.StringWriter();
+        var stdout = System.Console.Out;
+        System.Console.SetOut(log);
         Player.Run(6f);   // the finish camera, then back to the player
+        System.Console.SetOut(stdout);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(log.ToString(), "ENDING INTERACTABLE!"));
         Assert.False(QuaroRaController.inMinigame);
+        Assert.Equal(0f, beat.position.z);   // and back where the talk began
         Assert.True(FileStorage.variables.GetValueDefault("Poster_Start_visited", false));
         Assert.Equal("CM Gameplay", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);

@@ -65,8 +65,9 @@ public static partial class Scenes
     }
 
     /// Beat by a wall to put posters up on, the overworld music running (100 bpm, a downbeat every 1.2 s): Interact
-    /// starts Quaver's line; when it ends the poster quest takes the camera, and Top or Low on each downbeat smacks
-    /// the next poster up and tears a copaganda sheet down; after the last the camera returns and Quaver remarks.
+    /// starts Quaver's line; when it ends the poster quest takes the camera and Beat stands before the wall, and Top or
+    /// Low on each downbeat smacks the next poster up and tears a copaganda sheet down; after the last the camera and
+    /// Beat return and Quaver remarks.
     static void PosterQuest()
     {
         Transform prefabs = Stage();
@@ -99,6 +100,8 @@ public static partial class Scenes
         var quest = Add<Minigames.PosterQuest.PosterQuestController>("PosterQuest");
         quest.transform.position = new Vector3(0f, 1f, 3f);
         quest.useSpeakerFollowOverride = false;
+        quest.repositionTargetTransforms.Add(Child("Stand", quest.transform));
+        quest.repositionTargetTransforms[0].localPosition = new Vector3(0f, -1f, -1.5f);
         quest.dialogueTrigger = start;
         quest.nextTriggerSuccess = done;
         quest.cameraOverride = Add<Interactables.InteractCameraOverride>("CameraOverride", quest.transform);
@@ -120,7 +123,6 @@ public static partial class Scenes
             quest.node.posters.Add(poster);
             quest.node.copaganda.Add(Add<Minigames.PosterQuest.PosterQuestCopaganda>("Copaganda " + (i + 1), quest.transform));
         }
-        quest.gameObject.SetActive(false);
         start.interactable = quest;
         posterView.GetComponent<DialogueRunner>().onDialogueComplete.AddListener(start.StartInteractable);
     }

@@ -119,6 +119,7 @@ namespace Minigames.PosterQuest
             {
                 finishCamActive = false;
                 isFinished = false;
+                interactStarted = false;
                 RuntimeManager.PlayOneShot(closeEvent);
                 finishBurstEffect.gameObject.SetActive(true);
                 finishBurstEffect.Play();
