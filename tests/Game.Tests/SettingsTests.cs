@@ -138,6 +138,15 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
+    public void TheOffsetWizardButtonLoadsTheWizard()
+    {
+        Host.Load(Scene);
+        Keys(Times(4, "DownArrow").Prepend("RightArrow").Prepend("RightArrow").Append("Return").ToArray());
+        Player.Run(2.5f);
+        Assert.Equal("OffsetWizard", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void AKeyRebindsThroughTheInputMapperShowsInTextsAndIsKeptAfterAQuit()
     {
         Host.Load(Scene);

@@ -1,7 +1,7 @@
 // Settings and saves: the options menu (WhiteLabelOptionsMenu over SystemOptions) with its controller presets and
 // keybind panels (KeybindMenu, UISelectionKeybind). The game opens it as a panel of the main menu scene
 // (WhiteLabelMainMenu.optionsMenu, MainMenuController.optionsMenu), never as a scene of its own; OptionsMenu()
-// composes that panel, and the scene "WhiteLabelOptionsMenu" (named after the menu class) holds it alone.
+// composes that panel, and the scene "WhiteLabelOptionsMenu" (named after the menu class) holds it with its LevelManager.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +16,7 @@ public static partial class Scenes
 {
     static partial void RegisterSettings()
     {
-        Host.RegisterScene("WhiteLabelOptionsMenu", () => { Boot(); OptionsMenu(); });
+        Host.RegisterScene("WhiteLabelOptionsMenu", () => { Boot(); LoadingScreen(); OptionsMenu(); });
     }
 
     static readonly string[] OffOn = { "Off", "On" };
