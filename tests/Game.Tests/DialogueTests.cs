@@ -112,8 +112,9 @@ public class JournalTests : SceneTest
         Assert.Equal("", journal.leftPage.contentText[1].text);
         FileStorage.variables.SetValue("$q_laundry_status", "completed");
         Tap("Tab");
-        Tap("Tab");   // reopened, the page is drawn again from the node
-        Assert.Equal("Done!\n", journal.leftPage.contentText[1].text);
+        Tap("Tab");   // reopened, the page is drawn again from the node, in place of the old one
+        Assert.Equal(("Quaver wants the laundry fetched.\n", "Done!\n"), (journal.leftPage.contentText[0].text, journal.leftPage.contentText[1].text));
+        Assert.Single(journal.leftPageRoot.GetComponentsInChildren<QuestPageController>());
 
         Tap("E");   // the songs tab: unlocked songs only
         Assert.True(journal.tabRoots[1].gameObject.activeInHierarchy);
@@ -129,6 +130,10 @@ public class JournalTests : SceneTest
         Tap("Return", 0.6f);   // looking at the walkman brings its notification up
         Assert.Equal(PausedState.InJournalNotification, QuaroRaController.pausedState);
         Assert.Equal("Walkman", journal.itemNotifLabel.text);
+        Tap("Return");   // dismissed, back in the journal; Tab closes it
+        Assert.Equal(PausedState.InJournal, QuaroRaController.pausedState);
+        Tap("Tab");
+        Assert.Equal(PausedState.None, QuaroRaController.pausedState);
     }
 }
 
@@ -159,6 +164,8 @@ public class PosterQuestTests : SceneTest
         var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
         Player.Run(2.5f);   // the camera blends over to the wall on a downbeat
         Assert.True(quest.interactStarted);
+        Transform beat = GameObject.FindWithTag("Player").transform;
+        Assert.Equal(1.5f, beat.position.z);   // moved before the wall
         Assert.True(QuaroRaController.inMinigame);
         Assert.Equal("CM Posters", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         var posters = quest.node.posters;
@@ -176,8 +183,14 @@ public class PosterQuestTests : SceneTest
             Assert.False(quest.node.copaganda[i].gameObject.activeSelf);
         }
 
+        var log = new System.IO.StringWriter();
+        var stdout = System.Console.Out;
+        System.Console.SetOut(log);
         Player.Run(6f);   // the finish camera, then back to the player
+        System.Console.SetOut(stdout);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(log.ToString(), "ENDING INTERACTABLE!"));
         Assert.False(QuaroRaController.inMinigame);
+        Assert.Equal(0f, beat.position.z);   // and back where the talk began
         Assert.True(FileStorage.variables.GetValueDefault("Poster_Start_visited", false));
         Assert.Equal("CM Gameplay", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);

@@ -73,6 +73,13 @@ public class SettingsTests : SceneTest
         Assert.Equal("Second", FileStorage.profile.metadata.profileName);   // the newest profile is first in the order
         Assert.Equal(2, FileStorage.profileFolders.Count);
         Assert.False(FileStorage.variables.Contains("$met_the_band"));
+
+        Host.Reset();   // a SYSTEM folder without its options file: the defaults are written
+        string optionsFile = Path.Combine(saveFolder, "SYSTEM", "system-options.json");
+        File.Delete(optionsFile);
+        Scenes.Register();
+        Host.Load(Scene);
+        Assert.Equal(1f, JsonUtility.FromJson<SystemOptions>(File.ReadAllText(optionsFile)).musicVolume);
     }
 
     [Fact]
@@ -131,6 +138,15 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
+    public void TheOffsetWizardButtonLoadsTheWizard()
+    {
+        Host.Load(Scene);
+        Keys(Times(4, "DownArrow").Prepend("RightArrow").Prepend("RightArrow").Append("Return").ToArray());
+        Player.Run(2.5f);
+        Assert.Equal("OffsetWizard", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void AKeyRebindsThroughTheInputMapperShowsInTextsAndIsKeptAfterAQuit()
     {
         Host.Load(Scene);
@@ -172,6 +188,13 @@ public class SettingsTests : SceneTest
         Assert.Equal("Rebinding", Text("Jump"));
         Player.Run(3f);   // the mapper gives up
         Assert.Equal(("Space", "Left Shift"), (Text("Jump"), Text("Sprint")));
+        Keys("Return");   // Jump to L, Top's key in the rhythm map: another category, added to Jump's map alone
+        Player.Run(0.1f);
+        Keys("L");
+        Assert.Equal(("L", "L"), (Text("Jump"), Text("Top")));
+        Assert.Contains("attack L / J", Text("Hint"));
+        Assert.True(Held(KeyCode.L, "Jump") && Held(KeyCode.L, "Top"));
+        Assert.True(ReInput.players.GetPlayer(0).controllers.maps.GetMap(ControllerType.Mouse, 0, "Default", "Default").enabled);   // mouse look back on
 
         Keys(Times(6, "UpArrow").Append("RightArrow").Append("Return").ToArray());   // Top 2 (F) to J, Low's first key: Top takes it
         Player.Run(0.1f);
