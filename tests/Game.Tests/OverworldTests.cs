@@ -49,6 +49,13 @@ public class OverworldTests : SceneTest
         Assert.True(top > 1f, "jumped to " + top);
         Assert.True(Beat.isOnStableGround);
 
+        // Facing east, then turning round to walk west, Beat stays upright and on his line.
+        float line = Beat.transform.position.z;
+        Hold("D", 1.5f);
+        Hold("A", 0.6f);
+        Assert.True(Vector3.Angle(Beat.transform.up, Vector3.up) < 1f, "tilted to " + Beat.transform.up);
+        Assert.InRange(Beat.transform.position.z, line - 0.1f, line + 0.1f);
+
         // West into the pond: the head goes under and Beat swims.
         Beat.SetPosition(new Vector3(-6f, 0f, 0f));
         Hold("A", 1f);

@@ -81,8 +81,9 @@ namespace UnityEngine
             Vector3 axis = Cross(da, db);
             if (axis.sqrMagnitude < kEpsilon * kEpsilon)
             {
-                // Opposite directions: turn about any axis perpendicular to a.
-                axis = Cross(da, Math.Abs(da.x) < 0.9f ? right : up);
+                // Opposite directions: turn about the axis perpendicular to a nearest the vertical (level vectors stay level).
+                axis = up - da * da.y;
+                if (axis.sqrMagnitude < kEpsilon) axis = right;
             }
             float angle = (float)Math.Acos(dot) * Mathf.Rad2Deg;
             return Quaternion.AngleAxis(angle * t, axis) * da * length;
