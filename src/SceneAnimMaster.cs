@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Yarn.Unity;
 
 
 public abstract class SceneAnimMaster : MonoBehaviour
@@ -50,6 +51,7 @@ public abstract class SceneAnimMaster : MonoBehaviour
     public List<AnimGroup> animGroups = new List<AnimGroup>();
     public static List<AnimGroup> Groups {get {return Instance.animGroups; } } 
 
+    [YarnCommand("set_group_state")]
     static public void SetGroupState(int i, bool state)
     {
         if(Groups == null) return;
@@ -62,6 +64,7 @@ public abstract class SceneAnimMaster : MonoBehaviour
         Groups[i].SetState(state);
     }
 
+    [YarnCommand("anim_command")]
     static public void AnimCommand(int i, string command)
     {
         Instance.HandleCommand(i, command);

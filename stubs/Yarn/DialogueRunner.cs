@@ -1,12 +1,13 @@
 // Stand-in for Yarn Spinner's Unity integration: runs a node of the YarnProject, handing lines and
 // options to the dialogue views at once, keeping variables in the VariableStorageBehaviour and
-// dispatching <<commands>> to the handlers added with AddCommandHandler (arguments converted to the
-// handler's parameter types). A line moves on when a view calls ReadyForNextLine and every view has
+// dispatching <<commands>> to the handlers added with AddCommandHandler or, else, to the static methods
+// marked [YarnCommand] (arguments converted to the handler's parameter types). A line moves on when a view calls ReadyForNextLine and every view has
 // dismissed it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
@@ -29,6 +30,7 @@ namespace Yarn.Unity
         }
 
         private readonly Dictionary<string, (int argumentCount, Func<string[], Action> bind)> commandHandlers = new Dictionary<string, (int, Func<string[], Action>)>();
+        private static Dictionary<string, MethodInfo> staticCommands;
         private readonly Stack<Frame> frames = new Stack<Frame>();
         private bool executing;
         private bool waiting;
@@ -88,7 +90,7 @@ namespace Yarn.Unity
         {
             Register(commandName, 1, args =>
             {
-                T1 a1 = Convert<T1>(args[0]);
+                T1 a1 = (T1)Convert(args[0], typeof(T1));
                 return () => handler(a1);
             });
         }
@@ -97,8 +99,8 @@ namespace Yarn.Unity
         {
             Register(commandName, 2, args =>
             {
-                T1 a1 = Convert<T1>(args[0]);
-                T2 a2 = Convert<T2>(args[1]);
+                T1 a1 = (T1)Convert(args[0], typeof(T1));
+                T2 a2 = (T2)Convert(args[1], typeof(T2));
                 return () => handler(a1, a2);
             });
         }
@@ -113,15 +115,37 @@ namespace Yarn.Unity
             commandHandlers[commandName] = (argumentCount, bind);
         }
 
-        private static T Convert<T>(string argument)
+        private static object Convert(string argument, System.Type type)
         {
-            if (typeof(T) == typeof(string))
-                return (T)(object)argument;
-            if (typeof(T) == typeof(bool))
-                return (T)(object)bool.Parse(argument);
-            if (typeof(T).IsEnum)
-                return (T)Enum.Parse(typeof(T), argument, true);
-            return (T)System.Convert.ChangeType(argument, typeof(T), CultureInfo.InvariantCulture);
+            if (type == typeof(string))
+                return argument;
+            if (type == typeof(bool))
+                return bool.Parse(argument);
+            if (type.IsEnum)
+                return Enum.Parse(type, argument, true);
+            return System.Convert.ChangeType(argument, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A static method marked [YarnCommand(name)] in an assembly that uses Yarn, as a handler.</summary>
+        private static bool TryStaticCommand(string name, out (int argumentCount, Func<string[], Action> bind) handler)
+        {
+            string yarn = typeof(YarnCommandAttribute).Assembly.GetName().Name;
+            staticCommands ??= AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == yarn))
+                .SelectMany(a => a.GetTypes())
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(m => m.IsDefined(typeof(YarnCommandAttribute)))
+                .ToDictionary(m => m.GetCustomAttribute<YarnCommandAttribute>().Name);
+            handler = default;
+            if (!staticCommands.TryGetValue(name, out MethodInfo method))
+                return false;
+            ParameterInfo[] parameters = method.GetParameters();
+            handler = (parameters.Length, args =>
+            {
+                object[] values = parameters.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+                return () => method.Invoke(null, BindingFlags.DoNotWrapExceptions, null, values, null);
+            });
+            return true;
         }
 
         private void Run()
@@ -317,7 +341,7 @@ namespace Yarn.Unity
             var words = SplitArguments(text);
             if (words.Count == 0)
                 return;
-            if (!commandHandlers.TryGetValue(words[0], out var handler))
+            if (!commandHandlers.TryGetValue(words[0], out var handler) && !TryStaticCommand(words[0], out handler))
             {
                 Debug.LogWarning($"No command handler for <<{text}>>");
                 return;

@@ -285,16 +285,19 @@ public class OverworldTests : SceneTest
         Player.Run(2f);
         Assert.NotNull(Find("Radio"));
 
-        Host.Load("C2_TrainStationNight");
-        Player.Run(0.1f);
-        Beat.SetPosition(new Vector3(0f, 0f, 7.5f));   // onto the platform edge
-        Player.Run(0.5f);
+        // By the road to the station and onto the platform edge: the arrival dialogue switches the group on and its
+        // sceneStarted command hides the crowd; walking back, the departure switches it off.
+        Beat.SetPosition(new Vector3(0f, 0f, 22f));
+        Keys(3f, "0 W down", "0.4 W up");
+        Beat.SetPosition(new Vector3(0f, 0f, 5f));
+        Keys(0.5f, "0 W down", "0.3 W up");
         Assert.NotNull(Find("Train"));
         Assert.Null(Find("WaitingCrowd"));
-        Assert.Equal("CM TrainArrival", Object.FindObjectOfType<CinemachineBrain>().ActiveVirtualCamera.VirtualCameraGameObject.name);
+        var brain = Object.FindObjectOfType<CinemachineBrain>();
+        Assert.Equal("CM TrainArrival", brain.ActiveVirtualCamera.VirtualCameraGameObject.name);
         Beat.SetPosition(new Vector3(0f, 0f, 0f));
         Player.Run(0.5f);
         Assert.Null(Find("Train"));
-        Assert.NotNull(Find("WaitingCrowd"));
+        Assert.Equal("CM Gameplay", brain.ActiveVirtualCamera.VirtualCameraGameObject.name);
     }
 }

@@ -14,6 +14,7 @@ using Platformer.Components;
 using TMPro;
 using StandIn;
 using UnityEngine;
+using Yarn.Unity;
 
 public static partial class Scenes
 {
@@ -165,20 +166,34 @@ public static class OverworldScene
         back.iconAsset = Scenes.Add<InteractIcon>("InteractIconAsset");
         back.iconAsset.gameObject.SetActive(false);
 
-        // The station master's groups: the arrival shot with the train, switched on by walking onto the platform edge.
+        // The station master's groups: the arrival shot with the train, a shot meant to take over from the spawn's cut.
         var master = Scenes.Add<BackstageAnimMaster>("StationAnimMaster");
         master.sceneStartGroup = new GameObject("WaitingCrowd");
-        var arrivalCam = VirtualCamera("CM TrainArrival", new Vector3(10f, 4f, 0f), Quaternion.Euler(10f, -90f, 0f), 10);
+        var arrivalCam = VirtualCamera("CM TrainArrival", new Vector3(10f, 4f, 0f), Quaternion.Euler(10f, -90f, 0f), 20);
         arrivalCam.gameObject.SetActive(false);
         var train = new GameObject("Train");
         train.SetActive(false);
-        var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train }, disableObjects = { master.sceneStartGroup } };
+        var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train } };
         arrival.OnVCamEnable.AddListener(() => Debug.Log("The night train pulls in"));
         arrival.OnVCamDisable.AddListener(() => Debug.Log("The platform is quiet again"));
         master.animGroups.Add(arrival);
-        var edge = Box("PlatformEdge", new Vector3(0f, 1f, 8f), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<GeneralTrigger>();
-        edge.OnEnter.AddListener(() => SceneAnimMaster.SetGroupState(0, true));
-        edge.OnExit.AddListener(() => SceneAnimMaster.SetGroupState(0, false));
+        // The arrival is a dialogue of the station's: walking onto the platform edge starts it (once); it hands on to
+        // the departure, which walking back onto the platform starts.
+        var runner = Scenes.Add<DialogueRunner>("StationRunner");
+        runner.yarnProject = ScriptableObject.CreateInstance<YarnProject>();
+        runner.yarnProject.sourceScripts = new[] { Resources.Load<TextAsset>("Dialogue/Station") };
+        runner.variableStorage = Scenes.Boot().GetComponent<DialogueVariableStorageController>();
+        DialogueTrigger Cutscene(string node, float z)
+        {
+            var trigger = Box(node, new Vector3(0f, 1f, z), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<DialogueTrigger>();
+            trigger.startNode = node;
+            trigger.startOnEnter = trigger.setVisitedAutomatically = true;
+            trigger.dialogueRunner = runner;
+            return trigger;
+        }
+        var departure = Cutscene("Station_Departure", 0f);
+        departure.gameObject.SetActive(false);
+        Cutscene("Station_Arrival", 8f).nextTriggerInChain = departure;
 
         // The station announcement: the train is called at 2 s into it.
         var announcer = Scenes.Add<StudioEventEmitter>("Announcer");
