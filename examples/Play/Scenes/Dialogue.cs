@@ -126,7 +126,9 @@ public static partial class Scenes
     }
 
     /// The visual components, each on an object of its own: camera bob, wobbles, jitters, billboards, look-at,
-    /// rotate, a flickering lamp, a UI marquee and wiggle, a smoke ring burst after a second, film and gate jitter.
+    /// rotate and its match, a flickering lamp, UI marquee, wiggle, slide-in, fade-out, mask, text match and
+    /// vignette, a double-faced mesh, a reflection, an item shown; after a second a smoke ring, a
+    /// shader burst, GUI particles, the slide-in and a looping flare; film and gate jitter, hue cycle, culling and aspect on the camera.
     static void Visuals()
     {
         Stage();
@@ -144,7 +146,10 @@ public static partial class Scenes
         lookAt.transform.position = new Vector3(3f, 0f, 0f);
         lookAt.target = bob.transform;
         Add<Rotate>("Rotate");
+        SetField(Add<RotationMatch3D>("RotationMatch"), "target", GameObject.Find("Rotate").transform);
+        Add<ScoreDisplayScribble>("Scribble");
         var lamp = Add<Light>("Lamp").gameObject.AddComponent<LightFlickerEffect>();
+        lamp.gameObject.AddComponent<RTPostProcessing.CustomShadowResolution>();
         lamp.minIntensity = 0.2f;
         lamp.litRatio = 0.5f;
 
@@ -156,6 +161,45 @@ public static partial class Scenes
         marquee.moveSpeed = 100f;
         marquee.xMin = -300f;
         Add<UITransformWiggle3D>("Wiggle", canvas);
+        canvas.gameObject.AddComponent<CanvasScaler>();
+        canvas.gameObject.AddComponent<UIPreserveHorizontalAspect>();
+        Add<Mask>("Mask", canvas).gameObject.AddComponent<UIMaskUpdate>();
+        var slide = Add<UISlideInBounce>("SlideIn", canvas);
+        slide.startingOffset = new Vector2(0f, -300f);
+        slide.duration = 1f;
+        slide.easeType = DG.Tweening.Ease.OutBounce;
+        Add<UIFadeOutOnInput>("Hint", canvas).direction = UIFadeOutOnInput.FadeInDirection.BOTTOM;
+        Add<CutsceneVignette>("Vignette", canvas).disabledScale = 0.1f;
+        var matching = Add<UITextMatching>("TextMatching", canvas);
+        var title = Add<TextMeshProUGUI>("Title", canvas);
+        title.text = "VISUALS";
+        matching.matchAndTargets.Add(new UITextMatching.MatchAndTarget { match = title, target = Add<TextMeshProUGUI>("TitleShadow", canvas) });
+
+        var item = Add<ItemShowController>("ItemShow", canvas);
+        item.itemTransform = Add<SpriteRenderer>("Item", item.transform).transform;
+        item.length = 4f;
+        var anim = Add<Animator>("Anim");
+        anim.gameObject.SetActive(false);
+        anim.gameObject.AddComponent<OnEnablePlayAnim>().clip = "Spin";
+        anim.gameObject.SetActive(true);
+
+        var flare = Add<MeshRenderer>("Flare").gameObject.AddComponent<FXFlareControl>();
+        flare.values = new List<FXShaderControl.Values>
+        {
+            new FXShaderControl.Values { relativeScale = 1f, color = Color.white, scale = Vector3.one },
+            new FXShaderControl.Values { color = Color.clear, scale = Vector3.one * 2f },
+        };
+        flare.disabled = new FXShaderControl.Values();
+        flare.loop = true;
+
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one }, uv = new Vector2[4], normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
+        Add<MeshFilter>("DoubleFace").sharedMesh = mesh;
+        GameObject.Find("DoubleFace").AddComponent<GenerateDoubleFaceOnStart>();
+        var reflection = Add<MeshRenderer>("Reflection").gameObject.AddComponent<LaundromatReflectionSync>();
+        reflection.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Reflection"));
+        reflection.beatRenderer = Add<SpriteRenderer>("BeatSprite", reflection.transform);
+        reflection.quaverRenderer = Add<SpriteRenderer>("QuaverSprite", reflection.transform);
+        reflection.beatRenderer.sprite = reflection.quaverRenderer.sprite = Resources.Load<Sprite>("UI/InteractIcon");
 
         var smoke = Add<SmokeRingController>("SmokeRing");
         var ring = Add<SmokeRingShaderInstance>("Ring", smoke.transform);
@@ -171,11 +215,48 @@ public static partial class Scenes
         burst.countdown = 1f;
         burst.OnCountdown.AddListener(smoke.Play);
 
+        // The shader bursts: the manager readies its group, which plays on the countdown; so do the GUI particles.
+        var bursts = Add<ShaderControl.ShaderBurstManager>("Bursts");
+        var group = Add<ShaderControl.BurstGroupController>("BurstGroup", bursts.transform);
+        Transform anchor = Child("Anchor", group.transform);
+        var effect = new ShaderControl.BurstGroupController.EffectInstance { renderer = Add<MeshRenderer>("BurstMesh", Child("BurstEffect", anchor)) };
+        var curve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        group.settings = effect.tracker.settings = new ShaderControl.BurstGroupController.AnimationOptions
+        {
+            groups = { new ShaderControl.BurstGroupController.AnimationOptions.GroupDuration { end = 1f } }, color = Color.yellow, progressMinMax = new Vector2(0f, 1f),
+            scaleCurve = curve, yDriftCurve = curve, scaleDriftCurve = curve, disappearTimingCurve = curve, disappearDriftCurve = curve,
+        };
+        SetField(group, "rotationAnchor", anchor);
+        SetField(group, "effects", new List<ShaderControl.BurstGroupController.EffectInstance> { effect });
+        SetField(group, "options", new List<ShaderControl.BurstOptions> { new ShaderControl.BurstOptions { cutouts = new[] { new ShaderControl.CutoutSettings(), new ShaderControl.CutoutSettings(), new ShaderControl.CutoutSettings(), new ShaderControl.CutoutSettings() } } });
+        bursts.burstGroups.Add(group);
+        burst.OnCountdown.AddListener(group.Play);
+        var particles = Add<GUIParticleEffects>("GUIParticles");
+        for (int i = 0; i < 3; i++)
+        {
+            var system = Add<ParticleSystem>("Particles " + (i + 1), particles.transform);
+            var main = system.main;
+            main.playOnAwake = main.loop = false;
+            main.duration = 0.5f;
+            main.startLifetime = 0.5f;
+            (i == 0 ? particles.bursts : particles.randomBursts).Add(system);
+        }
+        particles.manualSeed.Add(particles.bursts[0]);
+        burst.OnCountdown.AddListener(particles.PlayEffects);
+        burst.OnCountdown.AddListener(slide.BounceIn);
+        burst.OnCountdown.AddListener(flare.Play);
+
         var post = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>("PostFX");
         post.profile.AddSettings<UnityEngine.Rendering.PostProcessing.Bloom>().intensity.value = 1f;
+        post.profile.AddSettings<UnityEngine.Rendering.PostProcessing.ColorGrading>();
         post.gameObject.AddComponent<FilmJitter>();
-        Camera.main.gameObject.AddComponent<VHS_Effect>()._verticalOffset = 0.01f;
-        Camera.main.gameObject.AddComponent<GateJitter>();
+        post.gameObject.AddComponent<lsd>();
+        GameObject cam = Camera.main.gameObject;
+        cam.AddComponent<VHS_Effect>()._verticalOffset = 0.01f;
+        cam.AddComponent<GateJitter>();
+        cam.AddComponent<Postprocessing>();
+        cam.AddComponent<DisableFrustrumCulling>();
+        cam.AddComponent<PreserveHorizontalAspect>();
     }
 
     static void SetField(object target, string name, object value)

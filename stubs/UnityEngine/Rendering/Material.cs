@@ -3,6 +3,7 @@
 // Property ids come from Shader.PropertyToID. Shaders are blank placeholders found by name.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -69,6 +70,11 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) => textures[nameID] = value;
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => textures.TryGetValue(nameID, out Texture t) ? t : null;
+
+        /// The names of the properties of that type set on the material (colours count as vectors, ints as floats).
+        public string[] GetPropertyNames(MaterialPropertyType type)
+            => (type == MaterialPropertyType.Texture ? textures.Keys : type == MaterialPropertyType.Vector ? vectors.Keys
+                : type == MaterialPropertyType.Float ? floats.Keys : Enumerable.Empty<int>()).Select(Shader.NameOf).ToArray();
     }
 
     public partial class Shader : Object
@@ -86,6 +92,11 @@ namespace UnityEngine
             }
         }
 
+        internal static string NameOf(int id)
+        {
+            lock (ids) return ids.First(p => p.Value == id).Key;
+        }
+
         /// A blank placeholder shader by that name (no shader code exists here).
         public static Shader Find(string name)
         {
@@ -94,4 +105,6 @@ namespace UnityEngine
             return s;
         }
     }
+
+    public enum MaterialPropertyType { Float, Int, Vector, Matrix, Texture }
 }
