@@ -1,6 +1,7 @@
 // Runs the frames of the host and presses the keys of an input script at their times.
 // An input script has one event a line: the time in seconds, a KeyCode name, and optionally `down` or
-// `up` (without it, a press of one frame); or the time, `axis:NAME` and the value the axis moves to.
+// `up` (without it, a press of one frame); or the time, `axis:NAME` (such as `axis:Mouse X`) and the value the
+// axis moves to.
 // A # starts a comment.
 using System;
 using System.Collections.Generic;
@@ -33,7 +34,7 @@ public static class InputScript
             string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (parts[1].StartsWith("axis:", StringComparison.OrdinalIgnoreCase))
             {
-                events.Add(new InputEvent { time = float.Parse(parts[0], CultureInfo.InvariantCulture), axis = parts[1].Substring(5), value = float.Parse(parts[2], CultureInfo.InvariantCulture) });
+                events.Add(new InputEvent { time = float.Parse(parts[0], CultureInfo.InvariantCulture), axis = string.Join(" ", parts, 1, parts.Length - 2).Substring(5), value = float.Parse(parts[^1], CultureInfo.InvariantCulture) });
                 continue;
             }
             events.Add(new InputEvent

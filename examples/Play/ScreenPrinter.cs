@@ -1,5 +1,5 @@
 // Prints what is on screen whenever it changes, one line each, rounded: the images (sprite and alpha) and texts of
-// the active UI, the live camera and each blend finishing, the sun, fog and what the time of day shows, and in the
+// the active UI, the live camera and each blend finishing, the characters in view, the sun, fog and what the time of day shows, and in the
 // Visuals scene what each visual component drives (at most once a second each).
 using System;
 using System.Collections.Generic;
@@ -16,8 +16,13 @@ using static System.FormattableString;
 public sealed class ScreenPrinter
 {
     readonly Dictionary<string, (string text, float time)> last = new Dictionary<string, (string, float)>();
+    bool loaded;   // a scene loaded in this frame: its objects start in the next
 
-    public ScreenPrinter() => GetCinemachineBlendState.onCameraBlendFinished += () => Console.WriteLine(Invariant($"[{Time.unscaledTime:0.00}] camera blend finished"));
+    public ScreenPrinter()
+    {
+        GetCinemachineBlendState.onCameraBlendFinished += () => Console.WriteLine(Invariant($"[{Time.unscaledTime:0.00}] camera blend finished"));
+        SceneManager.sceneLoaded += (scene, mode) => loaded = true;
+    }
 
     public static string Describe()
     {
@@ -39,7 +44,7 @@ public sealed class ScreenPrinter
     public static string Describe(GameObject go)
     {
         Transform t = go.transform;
-        var parts = new List<string> { $"position {V(t.localPosition)} rotation {V(t.localEulerAngles, "0")} scale {V(t.localScale)}" };
+        var parts = new List<string> { $"position {V(t.localPosition)} rotation {Angles(t.localEulerAngles)} scale {V(t.localScale)}" };
         foreach (Component c in go.GetComponents<Component>())
             parts.Add(c switch
             {
@@ -66,16 +71,21 @@ public sealed class ScreenPrinter
     public static string V(Vector4 v, string format = "0.0")
         => "(" + string.Join(", ", new[] { v.x, v.y, v.z, v.w }.Take(v.w == 0f ? 3 : 4).Select(x => x.ToString(format, System.Globalization.CultureInfo.InvariantCulture))) + ")";
 
+    static string Angles(Vector3 e) => V(new Vector3(Mathf.Round(e.x) % 360f, Mathf.Round(e.y) % 360f, Mathf.Round(e.z) % 360f), "0");
+
     public void Print()
     {
-        Line("screen", Describe(), 0f);
+        if (loaded && !(loaded = false)) return;
+        Line("screen", Describe());
         var brain = UnityEngine.Object.FindObjectOfType<CinemachineBrain>();
-        if (brain != null) Line("live camera", brain.ActiveVirtualCamera?.VirtualCameraGameObject.name ?? "none", 0f);
+        if (brain != null) Line("live camera", $"{brain.ActiveVirtualCamera?.VirtualCameraGameObject.name ?? "none"} facing {Angles(brain.transform.eulerAngles)}", 0.5f);
+        var characters = UnityEngine.Object.FindObjectsOfType<Platformer.Components.BaseCharacterController3D>().Select(c => c.name).OrderBy(n => n);
+        if (characters.Any()) Line("characters", string.Join(", ", characters));
         var sun = UnityEngine.Object.FindObjectOfType<DayNightSystem>();
         if (sun != null)
         {
             var shown = sun.days.SelectMany(d => d.timeSlots).SelectMany(s => s.dependentObjects).Distinct().Where(o => o != null && o.activeInHierarchy);
-            Line("sun", Invariant($"{Describe(sun.gameObject)}, fog {RenderSettings.fogDensity:0.000}, showing {string.Join(", ", shown.Select(o => o.name).DefaultIfEmpty("nothing"))}"), 0f);
+            Line("sun", Invariant($"{Describe(sun.gameObject)}, fog {RenderSettings.fogDensity:0.000}, showing {string.Join(", ", shown.Select(o => o.name).DefaultIfEmpty("nothing"))}"));
         }
         if (SceneManager.GetActiveScene().name != "Visuals") return;
         foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
@@ -88,6 +98,6 @@ public sealed class ScreenPrinter
     {
         if (last.TryGetValue(key, out var was) && (now == was.text || Time.unscaledTime - was.time < every)) return;
         last[key] = (now, Time.unscaledTime);
-        Console.WriteLine(Invariant($"[{Time.unscaledTime:0.00}] {key}: {now}"));
+        Console.WriteLine(Invariant($"[{Time.unscaledTime:0.00}] {key}: {now.Replace('\n', ' ')}"));
     }
 }

@@ -40,7 +40,6 @@ public static class OverworldScene
 
         BaseCharacterController3D beat = Character("Beat", new Vector3(0f, 0f, 0f), true);
         gameplayCam.Follow = beat.transform;
-        beat.gameObject.AddComponent<CharacterStatePrinter>();
 
         // The party: Quaver follows Beat, Clef walks the path by the porch, Treble is away.
         var party = Scenes.Add<PlayerPartyController>("Party");
@@ -152,7 +151,6 @@ public static class OverworldScene
         Box("Platform", new Vector3(0f, -0.5f, -3f), new Vector3(30f, 1f, 40f));
         BaseCharacterController3D beat = Character("Beat", new Vector3(0f, 0f, 0f), true);
         gameplayCam.Follow = beat.transform;
-        beat.gameObject.AddComponent<CharacterStatePrinter>();
         Scenes.Add<LevelSpawnPoints>("SpawnPoints").spawnpoints = new[]
         {
             new SpawnPoint { name = "Road", position = new Vector3(0f, 0f, -8f), direction = 0f, virtualCamera = gameplayCam },
@@ -169,6 +167,7 @@ public static class OverworldScene
         // The station master's groups: the arrival shot with the train, a shot meant to take over from the spawn's cut.
         var master = Scenes.Add<BackstageAnimMaster>("StationAnimMaster");
         master.sceneStartGroup = new GameObject("WaitingCrowd");
+        Character("Commuter", new Vector3(3f, 0f, 6f), false).transform.SetParent(master.sceneStartGroup.transform, true);
         var arrivalCam = VirtualCamera("CM TrainArrival", new Vector3(10f, 4f, 0f), Quaternion.Euler(10f, -90f, 0f), 20);
         arrivalCam.gameObject.SetActive(false);
         var train = new GameObject("Train");
@@ -275,6 +274,7 @@ public static class OverworldScene
         controller.coyoteTime = 0.1f;
         controller.reverseCoyoteTime = 0.1f;
         go.AddComponent<DialogueSpeaker>();
+        go.AddComponent<CharacterStatePrinter>();
         if (player)
         {
             go.tag = "Player";
@@ -320,7 +320,7 @@ public static class OverworldScene
     }
 }
 
-/// The host's view of the player character (not part of the game): prints where the character is whenever its
+/// The host's view of a character (not part of the game): prints where the character is whenever its
 /// movement state changes (walking, sprinting, crouching, in the air, swimming), as a player would see it.
 public sealed class CharacterStatePrinter : MonoBehaviour
 {
@@ -339,7 +339,6 @@ public sealed class CharacterStatePrinter : MonoBehaviour
             : c.playerInputVector.sqrMagnitude > 0f ? "walking" : "standing";
         if (now == last) return;
         last = now;
-        Vector3 p = transform.position;
-        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] {name}: {now} at ({p.x:0.0}, {p.y:0.0}, {p.z:0.0})"));
+        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] {name}: {now} at {ScreenPrinter.V(transform.position)}"));
     }
 }
