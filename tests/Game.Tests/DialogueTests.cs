@@ -202,11 +202,16 @@ public class VisualsTests : SceneTest
         var samples = new System.Collections.Generic.List<(Vector3 bob, Vector3 wobble, Vector3 jitter, float lamp, float bloom, float ring)>();
         var bloom = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.settings.OfType<UnityEngine.Rendering.PostProcessing.Bloom>().Single();
         var ring = Find("Ring");
+        var hue = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.settings.OfType<UnityEngine.Rendering.PostProcessing.ColorGrading>().Single().hueShift;
+        var burst = ShaderControl.ShaderManager.instance.burstGroups[0].GetComponentInChildren<Renderer>(true);
+        var shown = new System.Collections.Generic.List<(float burst, float flare, bool particles, float slide, float hint, float item, float hue)>();
         for (int i = 0; i < 40; i++)
         {
             Player.Run(0.05f);
             samples.Add((Find("Bob").localPosition, Find("Wobble").position, Find("Jitter").localEulerAngles,
                 Object.FindObjectOfType<Light>().intensity, bloom.intensity.value, ring.localScale.x));
+            shown.Add((burst.sharedMaterial?.GetFloat("_EntranceMask") ?? 0f, Find("Flare").localScale.x,
+                Find("Particles 1").GetComponent<ParticleSystem>().isPlaying, Find("SlideIn").localPosition.y, Find("Hint").localPosition.y, Find("Item").localPosition.y, hue.value));
         }
         Assert.True(samples.Select(s => s.bob).Distinct().Count() > 30);   // bobs every frame
         Assert.InRange(samples.Max(s => s.bob.y), 1.3f, 1.5f);
@@ -228,5 +233,31 @@ public class VisualsTests : SceneTest
         Assert.InRange(Object.FindObjectOfType<VHS_Effect>()._verticalOffset, 0.0014f, 0.0016f);
         Assert.Contains(Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "NOW PLAYING");
         Assert.NotEqual(Vector3.zero, Find("Wiggle").localEulerAngles);
+
+        // The shader burst, flare, GUI particles and slide-in play on the countdown; the hint slides away for its
+        // first three seconds, the item rises into view, the hue cycles.
+        Assert.Equal(1f, shown.Max(s => s.burst));
+        Assert.Equal(0f, shown.First().flare);
+        Assert.True(shown.Max(s => s.flare) > 1f);
+        Assert.True(shown.Any(s => s.particles) && !shown.First().particles);
+        Assert.Equal((-300f, 0f), (shown.First().slide, shown.Last().slide));
+        Assert.True(shown.Min(s => s.hint) < -500f);
+        Assert.Equal(0f, shown.Max(s => s.item), 1);
+        Assert.True(shown.Select(s => s.hue).Distinct().Count() > 30);
+        // What the rest set once: the vignette's scale, the match, the culling box, the doubled mesh, the reflection's
+        // texture, the copied text, the animation started on enable.
+        Assert.Equal(0.1f, Find("Vignette").localScale.y, 3);
+        Assert.Equal(Find("Rotate").rotation, Find("RotationMatch").rotation);
+        Assert.True(Camera.main.cullingMatrix.m00 < 0.001f);
+        Assert.Equal(8, Find("DoubleFace").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Same(Find("BeatSprite").GetComponent<SpriteRenderer>().sprite.texture, Find("Reflection").GetComponent<Renderer>().sharedMaterial.GetTexture("_BeatTex"));
+        Assert.Equal("VISUALS", Find("TitleShadow").GetComponent<TMPro.TMP_Text>().text);
+        Assert.True(Find("Anim").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Spin"));
+
+        // A screen narrower than 16:9 widens the camera's view and matches the canvas to the height.
+        Camera.main.aspect = 4f / 3f;
+        Player.Run(0.05f);
+        Assert.True(Camera.main.fieldOfView > 70f);
+        Assert.Equal(1f, Find("Overlay UI").GetComponent<UnityEngine.UI.CanvasScaler>().matchWidthOrHeight);
     }
 }
