@@ -1,6 +1,6 @@
 // Prints what is on screen whenever it changes, one line each, rounded: the images (sprite and alpha) and texts of
-// the active UI, the live camera and each blend finishing, the characters in view, the sun, fog and what the time of day shows, and in the
-// Visuals scene what each visual component drives (at most once a second each).
+// the active UI, the live camera and each blend finishing, the characters in view, the sun, fog and what the time
+// of day shows, and in the Visuals scene what each visual component drives (at most once a second each).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,7 +41,7 @@ public sealed class ScreenPrinter
     }
 
     /// What an object shows: where it is, and what its light, material, camera, effects, mesh and animation show.
-    public static string Describe(GameObject go)
+    static string Describe(GameObject go)
     {
         Transform t = go.transform;
         var parts = new List<string> { $"position {V(t.localPosition)} rotation {Angles(t.localEulerAngles)} scale {V(t.localScale)}" };
@@ -75,7 +75,11 @@ public sealed class ScreenPrinter
 
     public void Print()
     {
-        if (loaded && !(loaded = false)) return;
+        if (loaded)
+        {
+            loaded = false;
+            return;
+        }
         Line("screen", Describe());
         var brain = UnityEngine.Object.FindObjectOfType<CinemachineBrain>();
         if (brain != null) Line("live camera", $"{brain.ActiveVirtualCamera?.VirtualCameraGameObject.name ?? "none"} facing {Angles(brain.transform.eulerAngles)}", 0.5f);

@@ -127,8 +127,8 @@ public static partial class Scenes
 
     /// The visual components, each on an object of its own: camera bob, wobbles, jitters, billboards, look-at,
     /// rotate and its match, a flickering lamp, UI marquee, wiggle, slide-in, fade-out, mask, text match and
-    /// vignette, a double-faced mesh, a reflection, an item shown; after a second a smoke ring, a
-    /// shader burst, GUI particles, the slide-in and a looping flare; film and gate jitter, hue cycle, culling and aspect on the camera.
+    /// vignette, a double-faced mesh, a reflection, an item shown; after a second a smoke ring, a shader burst,
+    /// GUI particles, the slide-in and a looping flare; film and gate jitter, hue cycle, culling and aspect.
     static void Visuals()
     {
         Stage();
@@ -145,8 +145,8 @@ public static partial class Scenes
         var lookAt = Add<LookAt>("LookAt");
         lookAt.transform.position = new Vector3(3f, 0f, 0f);
         lookAt.target = bob.transform;
-        Add<Rotate>("Rotate");
-        SetField(Add<RotationMatch3D>("RotationMatch"), "target", GameObject.Find("Rotate").transform);
+        var rotate = Add<Rotate>("Rotate");
+        SetField(Add<RotationMatch3D>("RotationMatch"), "target", rotate.transform);
         Add<ScoreDisplayScribble>("Scribble");
         var lamp = Add<Light>("Lamp").gameObject.AddComponent<LightFlickerEffect>();
         lamp.gameObject.AddComponent<RTPostProcessing.CustomShadowResolution>();
@@ -179,7 +179,7 @@ public static partial class Scenes
         item.itemTransform = Add<SpriteRenderer>("Item", item.transform).transform;
         item.length = 4f;
         var anim = Add<Animator>("Anim");
-        anim.gameObject.SetActive(false);
+        anim.gameObject.SetActive(false);   // set up before it is enabled, as a scene loads it
         anim.gameObject.AddComponent<OnEnablePlayAnim>().clip = "Spin";
         anim.gameObject.SetActive(true);
 
@@ -192,9 +192,9 @@ public static partial class Scenes
         flare.disabled = new FXShaderControl.Values();
         flare.loop = true;
 
-        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one }, uv = new Vector2[4], normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
-        Add<MeshFilter>("DoubleFace").sharedMesh = mesh;
-        GameObject.Find("DoubleFace").AddComponent<GenerateDoubleFaceOnStart>();
+        var quad = Add<MeshFilter>("DoubleFace");
+        quad.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one }, uv = new Vector2[4], normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
+        quad.gameObject.AddComponent<GenerateDoubleFaceOnStart>();
         var reflection = Add<MeshRenderer>("Reflection").gameObject.AddComponent<LaundromatReflectionSync>();
         reflection.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Reflection"));
         reflection.beatRenderer = Add<SpriteRenderer>("BeatSprite", reflection.transform);
