@@ -14,6 +14,7 @@ using Platformer.Components;
 using TMPro;
 using StandIn;
 using UnityEngine;
+using Yarn.Unity;
 
 public static partial class Scenes
 {
@@ -39,7 +40,6 @@ public static class OverworldScene
 
         BaseCharacterController3D beat = Character("Beat", new Vector3(0f, 0f, 0f), true);
         gameplayCam.Follow = beat.transform;
-        beat.gameObject.AddComponent<CharacterStatePrinter>();
 
         // The party: Quaver follows Beat, Clef walks the path by the porch, Treble is away.
         var party = Scenes.Add<PlayerPartyController>("Party");
@@ -151,7 +151,6 @@ public static class OverworldScene
         Box("Platform", new Vector3(0f, -0.5f, -3f), new Vector3(30f, 1f, 40f));
         BaseCharacterController3D beat = Character("Beat", new Vector3(0f, 0f, 0f), true);
         gameplayCam.Follow = beat.transform;
-        beat.gameObject.AddComponent<CharacterStatePrinter>();
         Scenes.Add<LevelSpawnPoints>("SpawnPoints").spawnpoints = new[]
         {
             new SpawnPoint { name = "Road", position = new Vector3(0f, 0f, -8f), direction = 0f, virtualCamera = gameplayCam },
@@ -165,20 +164,35 @@ public static class OverworldScene
         back.iconAsset = Scenes.Add<InteractIcon>("InteractIconAsset");
         back.iconAsset.gameObject.SetActive(false);
 
-        // The station master's groups: the arrival shot with the train, switched on by walking onto the platform edge.
+        // The station master's groups: the arrival shot with the train, a shot meant to take over from the spawn's cut.
         var master = Scenes.Add<BackstageAnimMaster>("StationAnimMaster");
         master.sceneStartGroup = new GameObject("WaitingCrowd");
-        var arrivalCam = VirtualCamera("CM TrainArrival", new Vector3(10f, 4f, 0f), Quaternion.Euler(10f, -90f, 0f), 10);
+        Character("Commuter", new Vector3(3f, 0f, 6f), false).transform.SetParent(master.sceneStartGroup.transform, true);
+        var arrivalCam = VirtualCamera("CM TrainArrival", new Vector3(10f, 4f, 0f), Quaternion.Euler(10f, -90f, 0f), 20);
         arrivalCam.gameObject.SetActive(false);
         var train = new GameObject("Train");
         train.SetActive(false);
-        var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train }, disableObjects = { master.sceneStartGroup } };
+        var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train } };
         arrival.OnVCamEnable.AddListener(() => Debug.Log("The night train pulls in"));
         arrival.OnVCamDisable.AddListener(() => Debug.Log("The platform is quiet again"));
         master.animGroups.Add(arrival);
-        var edge = Box("PlatformEdge", new Vector3(0f, 1f, 8f), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<GeneralTrigger>();
-        edge.OnEnter.AddListener(() => SceneAnimMaster.SetGroupState(0, true));
-        edge.OnExit.AddListener(() => SceneAnimMaster.SetGroupState(0, false));
+        // The arrival is a dialogue of the station's: walking onto the platform edge starts it (once); it hands on to
+        // the departure, which walking back onto the platform starts.
+        var runner = Scenes.Add<DialogueRunner>("StationRunner");
+        runner.yarnProject = ScriptableObject.CreateInstance<YarnProject>();
+        runner.yarnProject.sourceScripts = new[] { Resources.Load<TextAsset>("Dialogue/Station") };
+        runner.variableStorage = Scenes.Boot().GetComponent<DialogueVariableStorageController>();
+        DialogueTrigger Cutscene(string node, float z)
+        {
+            var trigger = Box(node, new Vector3(0f, 1f, z), new Vector3(10f, 3f, 2f), true).gameObject.AddComponent<DialogueTrigger>();
+            trigger.startNode = node;
+            trigger.startOnEnter = trigger.setVisitedAutomatically = true;
+            trigger.dialogueRunner = runner;
+            return trigger;
+        }
+        var departure = Cutscene("Station_Departure", 0f);
+        departure.gameObject.SetActive(false);
+        Cutscene("Station_Arrival", 8f).nextTriggerInChain = departure;
 
         // The station announcement: the train is called at 2 s into it.
         var announcer = Scenes.Add<StudioEventEmitter>("Announcer");
@@ -260,6 +274,7 @@ public static class OverworldScene
         controller.coyoteTime = 0.1f;
         controller.reverseCoyoteTime = 0.1f;
         go.AddComponent<DialogueSpeaker>();
+        go.AddComponent<CharacterStatePrinter>();
         if (player)
         {
             go.tag = "Player";
@@ -305,7 +320,7 @@ public static class OverworldScene
     }
 }
 
-/// The host's view of the player character (not part of the game): prints where the character is whenever its
+/// The host's view of a character (not part of the game): prints where the character is whenever its
 /// movement state changes (walking, sprinting, crouching, in the air, swimming), as a player would see it.
 public sealed class CharacterStatePrinter : MonoBehaviour
 {
@@ -324,7 +339,6 @@ public sealed class CharacterStatePrinter : MonoBehaviour
             : c.playerInputVector.sqrMagnitude > 0f ? "walking" : "standing";
         if (now == last) return;
         last = now;
-        Vector3 p = transform.position;
-        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] {name}: {now} at ({p.x:0.0}, {p.y:0.0}, {p.z:0.0})"));
+        System.Console.WriteLine(System.FormattableString.Invariant($"[{Time.unscaledTime:0.00}] {name}: {now} at {ScreenPrinter.V(transform.position)}"));
     }
 }
