@@ -271,6 +271,7 @@ public class LevelManager : MonoBehaviour {
             if (setTime >= 0) {
                 FileStorage.variables.SetValue("$current_time", setTime);
             }
+            FileStorage.profile.SaveVariables();   // now: the story menu keeps no controller to save them later
 
             increaseAreasVisited = shouldIncreaseAreasVisited;
 

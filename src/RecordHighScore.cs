@@ -104,7 +104,7 @@ public class RecordHighScore : MonoBehaviour
         sent = true;
         
 
-        using (StreamWriter outputFile = new StreamWriter("C:/Users/Public/highscores.txt", true))
+        using (StreamWriter outputFile = new StreamWriter(Path.Combine(Application.persistentDataPath, "highscores.txt"), true))
         {
             outputFile.WriteLine(string.Format("{0} email: {1}", score, email));
         }

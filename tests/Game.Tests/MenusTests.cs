@@ -13,7 +13,7 @@ public class MenusTests : SceneTest
     public MenusTests()
     {
         // The scenes the menus lead to belong to other parts of the game: here they load empty.
-        foreach (string scene in new[] { "Tutorial", "OpeningMemory", "TrainStationRhythm", "C2_Shack" })
+        foreach (string scene in new[] { "OpeningMemory", "TrainStationRhythm" })
             Host.RegisterScene(scene, () => { });
     }
 
@@ -50,7 +50,7 @@ public class MenusTests : SceneTest
     }
 
     [Fact]
-    public void TheFirstPlayRunsTheTutorialChartOnAFreshProgress()
+    public void TheFirstPlayRunsTheTutorialChartThenThePracticeRoomLeadsBackToTheSongSelect()
     {
         Host.Load("C2_MainMenu");
         FileStorage.variables.currentScene = "C2_TrainStationNight";
@@ -63,6 +63,15 @@ public class MenusTests : SceneTest
         Assert.Equal("C2_Shack", FileStorage.variables.currentScene);   // progress reset
         Assert.False(FileStorage.variables.GetSongUnlockedState("Motherbound"));
         Assert.Equal("Tutorial", Active);
+
+        QuaroRaController.SetAssistMode(1);   // the whole chart played
+        Run(40f);
+        Assert.Equal("PracticeRoomWalkaround", Active);
+        Assert.True(FileStorage.variables.playedTutorial);
+
+        Run(6f, "0.5 A down", "0.75 A up", "2 Return", "3 Return", "5 Return");   // the door: talk, read on; then PLAY
+        Assert.Contains("a1_tutorial", File.ReadAllLines(Path.Combine(saveFolder, "steam_achievements.txt")));
+        Assert.Equal(WhiteLabelMainMenu.MenuState.MODES, Find<WhiteLabelMainMenu>().menuState);
     }
 
     [Fact]
@@ -81,7 +90,9 @@ public class MenusTests : SceneTest
         Preview(menu).getPlaybackState(out PLAYBACK_STATE state);
         Assert.Equal(PLAYBACK_STATE.PLAYING, state);
 
-        Run(1f, "0 LeftArrow");   // back past the locked Motherbound
+        Run(1f, "0 LeftArrow");   // back past the locked Motherbound to the last story song
+        Assert.Equal("Waiting", menu.SongNameA.text);
+        Run(2f, "0 RightArrow", "1 RightArrow");
         Assert.Equal(("PROPERRHYTHM", "812345 POINTS! 95.12%"), (menu.SongNameA.text, menu.HighScoreA.text));
 
         Run(1f, "0 UpArrow");     // the other side of the cassette: the next difficulty
@@ -142,8 +153,8 @@ public class MenusTests : SceneTest
         Assert.Equal("DEMO_MainMenu", Active);
 
         Run(1.5f, "0 Return");
-        Assert.Equal("C2_Shack", Active);
-        Assert.Equal(2, FileStorage.variables.currentSpawn);
+        Assert.Equal("C2_Shack", Active);   // the story scene, its own QuaroRa loading the profile
+        Assert.Equal((2, "Normal"), (FileStorage.variables.currentSpawn, FileStorage.variables.difficulty));
     }
 
     [Fact]

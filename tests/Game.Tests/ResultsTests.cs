@@ -160,7 +160,8 @@ public class ResultsTests : SceneTest
 
         Run(0.2f, "0 Return");
         RunUntil(QuaroRaController.mainMenuScene);
-        Assert.Equal((-Mathf.Round(late) + 11) / 1000f, FileStorage.options.rhythmTrackerPositionOffset, 5);
+        string saved = File.ReadAllText(Path.Combine(saveFolder, "SYSTEM", "system-options.json"));   // what the next run loads
+        Assert.Equal((-Mathf.Round(late) + 11) / 1000f, JsonUtility.FromJson<SystemOptions>(saved).rhythmTrackerPositionOffset, 5);
     }
 
     [Fact]
@@ -171,12 +172,13 @@ public class ResultsTests : SceneTest
         RunUntil("DEMO_MainMenu", 3f);
 
         Host.Load("DEMO_RecordHighScore");
-        QuaroRaController.prevMiss = 2;
+        (QuaroRaController.prevScore, QuaroRaController.prevMiss) = (5000, 2);
         Run(2.5f, "0.5 UpArrow", "0.6 A", "0.7 B");   // up: into the email box
         Assert.Equal("ab", Object.FindObjectOfType<TMPro.TMP_InputField>().text);
         Assert.EndsWith("MISS: 2", TextOf("statistics"));
-        Run(0.5f, "0 Return", "0.2 Return");   // leave the box, then "no thanks"
+        Run(0.8f, "0 Return", "0.2 LeftArrow", "0.5 Return");   // leave the box, then SUBMIT: the score and email recorded
         RunUntil("DEMO_LevelSelect");
+        Assert.Equal("5000 email: ab", File.ReadAllText(Path.Combine(saveFolder, "highscores.txt")).Trim());
 
         Host.Load("DEMO_CloseGame");
         Run(1f, "0.5 Space");   // too early: the prompt is not shown yet

@@ -117,7 +117,7 @@ public class RhythmTests : SceneTest
         Player.Run(songStart + 2.5f, AtChart("2400 J"));   // the low enemy arrives at 2000; Top is the wrong button
         var rhythm = Rhythm;
         Assert.True(rhythm.showingTutorial);
-        Assert.Contains("hit the enemy on the ground", Text("promptDisplay"));
+        Assert.Equal("Press K or D to hit the enemy on the ground", Text("promptDisplay"));   // the keys bound to Low
         Assert.InRange(rhythm.songTracker.Position, 2000f, 2150f);   // slowed to a stop just past the note
         Assert.Equal(0, rhythm.score.hitCount);
 
@@ -125,6 +125,21 @@ public class RhythmTests : SceneTest
         Assert.False(rhythm.showingTutorial);
         Assert.Equal(1, rhythm.score.hitCount);
         Assert.True(rhythm.songTracker.Position > 2500f);
+    }
+
+    [Fact]
+    public void ThePracticeRoomJukeboxPlaysTheFamiliarChartOfThePickedDifficultyThenTheRoomComesBack()
+    {
+        Host.Load("PracticeRoomWalkaround");
+        QuaroRaController.SetAssistMode(1);
+        // Walk to the jukebox, talk, read on, pick the third option (Easy).
+        Player.Run(8f, FromNow("0.5 D down", "0.75 D up", "2 Return", "3 Return", "3.5 Return", "4.5 E", "5 E", "6 Return"));
+        Assert.Equal("Familiar/Easy", QuaroRaController.rhythmProgression.GetBeatmapPath());
+        Assert.Equal("PracticeRoomRhythm", SceneManager.GetActiveScene().name);
+
+        Player.Run(18.5f);   // count-in, the 10 s song, then back
+        Assert.Equal(4, QuaroRaController.prevPerfect);
+        Assert.Equal("PracticeRoomWalkaround", SceneManager.GetActiveScene().name);
     }
 
     [Fact]

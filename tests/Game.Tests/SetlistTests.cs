@@ -65,7 +65,7 @@ public class SetlistTests : SceneTest
 
         Press("RightArrow", "Return", "RightArrow", "Return");     // start the show? yes
         Player.Run(1.5f);
-        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal(Scenes.Shows.Venue, Active);
         var show = Assert.IsType<SetlistProgression>(QuaroRaController.rhythmProgression);
         Assert.Equal(new[] { "PROPERRHYTHM/Easy", "Mirror/Easy", "EMPTY DIARY/Easy" }, show.beatmapPaths);
         Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
@@ -86,7 +86,7 @@ public class SetlistTests : SceneTest
         Assert.Equal("200000", Text("scoreTextMesh"));
         Press("Return");
         Player.Run(1.5f);
-        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal(Scenes.Shows.Venue, Active);
         Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
 
         SongEnds(300000, 40);                        // hurt: a break heals to full before the next song
@@ -100,7 +100,7 @@ public class SetlistTests : SceneTest
         Assert.InRange(show.health, 60, 90);
         Player.Run(7f);
         Assert.Equal((100, 0f), (show.health, show.hype));
-        Assert.Equal("TrainStationRhythm", Active);
+        Assert.Equal(Scenes.Shows.Venue, Active);
         Assert.Equal("Mirror/Easy", show.GetBeatmapPath());
 
         show.audiencePoints = 10;

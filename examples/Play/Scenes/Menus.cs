@@ -19,6 +19,39 @@ public static partial class Scenes
         Host.RegisterScene(QuaroRaController.mainMenuScene, Menus.WhiteLabelMain);
         Host.RegisterScene("DEMO_MainMenu", Menus.StoryMain);
         Host.RegisterScene("DEMO_LevelSelect", Menus.DifficultyPicker);
+        Host.RegisterScene("PracticeRoomWalkaround", PracticeRoom);
+    }
+
+    /// The practice room the tutorial song ends in: Beat on a floor between two spots, each a button on Interact
+    /// once its dialogue is read: the jukebox plays the practice song at the difficulty picked ($songDifficulty),
+    /// the door goes back to the main menu.
+    static void PracticeRoom()
+    {
+        Boot();
+        OverworldScene.Level("event:/music/menu", out Cinemachine.CinemachineVirtualCamera gameplayCam);
+        Add<Canvas>("Overlay UI").tag = "OverlayUI";
+        var prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        OverworldScene.Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(12f, 1f, 12f));
+        gameplayCam.Follow = OverworldScene.Character("Beat", Vector3.zero, true).transform;
+        Add<Platformer.LevelSpawnPoints>("SpawnPoints").spawnpoints = new[] { new Platformer.Components.SpawnPoint { name = "Middle", virtualCamera = gameplayCam } };
+        InteractIcon icon = InteractIconPrefab(prefabs);
+
+        var song = Spot("Jukebox", new Vector3(2f, 0f, 0f), icon, prefabs).gameObject.AddComponent<GoToPracticeSong>();
+        song.storage = Boot().GetComponent<DialogueVariableStorageController>();
+        song.GetComponent<Yarn.Unity.DialogueRunner>().onDialogueComplete.AddListener(song.GoBaby);
+        var menu = Spot("Door", new Vector3(-2f, 0f, 0f), icon, prefabs).gameObject.AddComponent<GoToMainMenu>();
+        menu.GetComponent<Yarn.Unity.DialogueRunner>().onDialogueComplete.AddListener(menu.GoBaby);
+    }
+
+    /// A spot of the practice room: a speaker with its talk area, its node on a runner of its own.
+    static Yarn.Unity.DialogueRunner Spot(string name, Vector3 position, InteractIcon icon, Transform prefabs)
+    {
+        DialogueSpeechBubbleView view = SpeechBubbles(name, prefabs);
+        var runner = view.GetComponent<Yarn.Unity.DialogueRunner>();
+        runner.yarnProject.sourceScripts = new[] { Resources.Load<TextAsset>("Dialogue/PracticeRoom") };
+        Trigger("PracticeRoom_" + name, Speaker(name, position).transform, view, icon);
+        return runner;
     }
 
     public static class Menus
@@ -46,7 +79,7 @@ public static partial class Scenes
             var circuitAr = Cycle(t, "CircuitScrollSpeed", ScrollSpeeds);   // started with the scene, before the menu hides it
             var menu = root.AddComponent<WhiteLabelMainMenu>();
             Common(menu, new[] { "QUIT", "OPTIONS", "PLAY" });
-            menu.songs = new List<string> { "EMPTY DIARY", "PROPERRHYTHM", "Motherbound" };
+            menu.songs = new List<string> { "EMPTY DIARY", "PROPERRHYTHM", "Mirror", "FOREVER NOW", "Waiting", "Motherbound" };   // the story songs
 
             menu.isTournamentActive = true;
             menu.playLayerOptions = new UISelectionBase[] { Button(menu.playLayerParent, "ARCADE"), Button(menu.playLayerParent, "CIRCUIT") };
@@ -128,14 +161,12 @@ public static partial class Scenes
             };
             Set(menu, "Walkman", walkman);
             Set(menu, "beatmapOptionsMenu", BeatmapOptions(t));
-            WhiteLabelOptionsMenu options = OptionsMenu(t);
-            options.gameObject.SetActive(false);   // hidden until OPTIONS
-            Set(menu, "optionsMenu", options);
+            Set(menu, "optionsMenu", OptionsMenu(t));   // the menu's Start hides it until OPTIONS
 
+            Sounds(menu);
             Set(menu, "menuMusicEvent", Sound("event:/music/menu"));
             Set(menu, "songPreviewEvent", Sound("event:/music/song_preview"));
             Set(menu, "menuTrainLoopEvent", Sound("event:/music/menu_train"));
-            Sounds(menu);
         }
 
         /// The beatmap options under the walkman's closed case (hidden until then): assist, song speed, scroll

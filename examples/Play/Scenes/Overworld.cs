@@ -213,7 +213,7 @@ public static class OverworldScene
 
     /// The level's persistent parts: the camera with the brain, the gameplay virtual camera, the level manager
     /// (its transition canvas) and the music.
-    static Camera Level(string music, out CinemachineVirtualCamera gameplayCam)
+    internal static Camera Level(string music, out CinemachineVirtualCamera gameplayCam)
     {
         var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
         var camera = cameraObject.AddComponent<Camera>();
@@ -243,7 +243,7 @@ public static class OverworldScene
 
     /// A character on the motor: the player (tag "Player", read from the input) or a party member (led by
     /// its navigation).
-    static BaseCharacterController3D Character(string name, Vector3 position, bool player)
+    internal static BaseCharacterController3D Character(string name, Vector3 position, bool player)
     {
         var go = new GameObject(name);
         go.transform.position = position;
@@ -281,7 +281,7 @@ public static class OverworldScene
         return controller;
     }
 
-    static BoxCollider Box(string name, Vector3 center, Vector3 size, bool trigger = false)
+    internal static BoxCollider Box(string name, Vector3 center, Vector3 size, bool trigger = false)
     {
         var box = Scenes.Add<BoxCollider>(name);
         box.transform.position = center;

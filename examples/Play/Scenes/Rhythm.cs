@@ -19,11 +19,14 @@ public static partial class Scenes
 
     static partial void RegisterRhythm()
     {
-        StandIn.Host.RegisterScene(RhythmStage, TrainStationRhythm);
-        StandIn.Host.RegisterScene("Tutorial", TrainStationRhythm);   // the stage of the main menu's first Play
+        StandIn.Host.RegisterScene(RhythmStage, () => TrainStationRhythm());
+        // The stage of the main menu's first Play, which marks the tutorial played at its end.
+        StandIn.Host.RegisterScene("Tutorial", () => TrainStationRhythm().setVariableWhenFinished = "played_tutorial");
+        // The practice room's stage, which goes back to the room at the song's end.
+        StandIn.Host.RegisterScene("PracticeRoomRhythm", () => TrainStationRhythm().loadLevelWhenFinished = "PracticeRoomWalkaround");
     }
 
-    static void TrainStationRhythm()
+    static RhythmController TrainStationRhythm()
     {
         Boot();
         // Started on its own (not through LevelManager.LoadBeatmap), the stage plays the tutorial chart
@@ -124,6 +127,7 @@ public static partial class Scenes
         var tutorial = Add<TutorialOverlay>("Tutorial", hud);
         tutorial.rhythm = rhythm;
         Fill(tutorial);
+        tutorial.promptDisplay.gameObject.AddComponent<KeybindTextReplace>();   // the prompts name keys
         tutorial.defaultNoteTop = Prompt("Press [TOP] to hit the flying enemy");
         tutorial.defaultNoteLow = Prompt("Press [LOW] to hit the enemy on the ground");
         tutorial.twinNotes = Prompt("Press [TOP] and [LOW] together to hit both");
@@ -142,6 +146,7 @@ public static partial class Scenes
         rhythm.commandReached.AddListener(rhythm.TutorialCommandReached);
 
         PauseMenu(hud);
+        return rhythm;
     }
 
     /// The scene's LevelManager: on a canvas, with the transition animator beside it.

@@ -1,7 +1,7 @@
 // Setlist and circuit modes. The setlist builder ("DOTD_Shack", where a show's Back returns): a timeline of
 // five rows, the story's song list, a block's move / remove options and the start prompt, in front of the
-// camera. A show plays each song on its venue, the rhythm stage ("TrainStationRhythm", composed in Rhythm.cs);
-// while a show runs, the venue gets its audience and hype meter as it loads. Between songs the intermission
+// camera. A show plays each song on its venue ("SetlistVenue"): the rhythm stage (composed in Rhythm.cs) with the
+// audience and the hype meter. Between songs the intermission
 // ("SetlistIntermission": take a break / continue the show, health, scores), after the last song the final
 // score screen ("SetlistScoreScreen"). The circuit: the intermission between its stages ("CircuitIntermission")
 // and its final score with the tournament scores file ("ScoreScreenCircuitFinal").
@@ -12,7 +12,6 @@ using StandIn;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -24,13 +23,12 @@ public static partial class Scenes
         Host.RegisterScene(Shows.ScoreScene, Shows.ScoreScreen);
         Host.RegisterScene("CircuitIntermission", Shows.CircuitIntermission);
         Host.RegisterScene("ScoreScreenCircuitFinal", Shows.CircuitFinal);
-        SceneManager.sceneLoaded -= Shows.VenueLoaded;
-        SceneManager.sceneLoaded += Shows.VenueLoaded;
+        Host.RegisterScene(Shows.Venue, Shows.VenueStage);
     }
 
     public static class Shows
     {
-        public const string Venue = "TrainStationRhythm";
+        public const string Venue = "SetlistVenue";
         public const string IntermissionScene = "SetlistIntermission";
         public const string ScoreScene = "SetlistScoreScreen";
 
@@ -155,14 +153,13 @@ public static partial class Scenes
             screen.continueText.enabled = false;
         }
 
-        /// The rhythm stage playing a show's song holds the venue's audience, which jumps on the beat, and the
+        /// The venue: the rhythm stage playing a show's song, with the audience, which jumps on the beat, and the
         /// hype meter: accurate hits fill it, when full the audience is hyped up (no damage, audience points).
-        public static void VenueLoaded(Scene scene, LoadSceneMode mode)
+        public static void VenueStage()
         {
-            var rhythm = Object.FindObjectOfType<RhythmController>();
-            if (scene.name != Venue || !(QuaroRaController.rhythmProgression is SetlistProgression) || rhythm == null)
-                return;
-
+            Boot();
+            Show();
+            RhythmController rhythm = TrainStationRhythm();
             var venue = new GameObject("Venue");
             venue.SetActive(false);
             var audience = Audience(venue.transform);
@@ -223,7 +220,7 @@ public static partial class Scenes
         {
             if (!(QuaroRaController.rhythmProgression is CircuitProgression))
                 QuaroRaController.rhythmProgression = new CircuitProgression(new[] { "PROPERRHYTHM/Easy", "EMPTY DIARY/Easy" },
-                    new[] { Venue, Venue }, "CircuitIntermission", "ScoreScreenCircuitFinal");
+                    new[] { RhythmStage, RhythmStage }, "CircuitIntermission", "ScoreScreenCircuitFinal");
         }
 
         static SetlistAudience Audience(Transform parent)
