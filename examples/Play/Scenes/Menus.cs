@@ -1,7 +1,8 @@
 // Menus: the title screen ("Intro"), the white-label main menu ("C2_MainMenu", QuaroRaController.mainMenuScene) with
 // its walkman song select and beatmap options, the story main menu ("DEMO_MainMenu", where the demo kiosk returns)
-// and the difficulty picker ("DEMO_LevelSelect"). Each holds the loading screen (LevelManager) that carries a
-// LevelManager.LoadLevel to the next scene.
+// the difficulty picker ("DEMO_LevelSelect") and the practice room the first Play's tutorial song ends in
+// ("PracticeRoomWalkaround"). Each holds the loading screen (LevelManager) that carries a LevelManager.LoadLevel
+// to the next scene.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

@@ -1,7 +1,8 @@
 // The rhythm battle stage "TrainStationRhythm" (the stage the BeatmapIndex names for PROPERRHYTHM): the
 // RhythmController with its chart parser, the player and assist characters, the camera, note prefabs as
 // templates under an inactive holder, score billboards, the set-piece controller, the HUD, the tutorial
-// overlay, the game-over overlay, the pause menu and the scene's LevelManager.
+// overlay, the game-over overlay, the pause menu and the scene's LevelManager. The same stage is the main menu's
+// tutorial ("Tutorial") and the practice room's ("PracticeRoomRhythm").
 using System;
 using System.Collections.Generic;
 using System.Reflection;

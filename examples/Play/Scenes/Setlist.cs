@@ -1,10 +1,10 @@
 // Setlist and circuit modes. The setlist builder ("DOTD_Shack", where a show's Back returns): a timeline of
 // five rows, the story's song list, a block's move / remove options and the start prompt, in front of the
-// camera. A show plays each song on its venue ("SetlistVenue"): the rhythm stage (composed in Rhythm.cs) with the
-// audience and the hype meter. Between songs the intermission
-// ("SetlistIntermission": take a break / continue the show, health, scores), after the last song the final
-// score screen ("SetlistScoreScreen"). The circuit: the intermission between its stages ("CircuitIntermission")
-// and its final score with the tournament scores file ("ScoreScreenCircuitFinal").
+// camera. A show plays each song on its venue ("SetlistVenue"): the rhythm stage (composed in Rhythm.cs) with
+// the audience and the hype meter. Between songs the intermission ("SetlistIntermission": take a break /
+// continue the show, health, scores), after the last song the final score screen ("SetlistScoreScreen"). The
+// circuit: the intermission between its stages ("CircuitIntermission") and its final score with the tournament
+// scores file ("ScoreScreenCircuitFinal").
 using System.Collections.Generic;
 using FMODUnity;
 using Rhythm;
