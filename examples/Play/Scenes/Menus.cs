@@ -28,7 +28,7 @@ public static partial class Scenes
     /// the door goes back to the main menu.
     static void PracticeRoom()
     {
-        Boot();
+        GameObject quaroRa = Boot();
         OverworldScene.Level("event:/music/menu", out Cinemachine.CinemachineVirtualCamera gameplayCam);
         Add<Canvas>("Overlay UI").tag = "OverlayUI";
         var prefabs = new GameObject("Prefabs").transform;
@@ -39,7 +39,7 @@ public static partial class Scenes
         InteractIcon icon = InteractIconPrefab(prefabs);
 
         var song = Spot("Jukebox", new Vector3(2f, 0f, 0f), icon, prefabs).gameObject.AddComponent<GoToPracticeSong>();
-        song.storage = Boot().GetComponent<DialogueVariableStorageController>();
+        song.storage = quaroRa.GetComponent<DialogueVariableStorageController>();
         song.GetComponent<Yarn.Unity.DialogueRunner>().onDialogueComplete.AddListener(song.GoBaby);
         var menu = Spot("Door", new Vector3(-2f, 0f, 0f), icon, prefabs).gameObject.AddComponent<GoToMainMenu>();
         menu.GetComponent<Yarn.Unity.DialogueRunner>().onDialogueComplete.AddListener(menu.GoBaby);
