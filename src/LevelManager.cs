@@ -271,7 +271,7 @@ public class LevelManager : MonoBehaviour {
             if (setTime >= 0) {
                 FileStorage.variables.SetValue("$current_time", setTime);
             }
-            FileStorage.profile.SaveVariables();   // now: the story menu keeps no controller to save them later
+            FileStorage.profile.SaveVariables();   // at once: the story menu's QuaroRa destroys itself and saves nothing later
 
             increaseAreasVisited = shouldIncreaseAreasVisited;
 
