@@ -167,7 +167,7 @@ public class OverworldTests : SceneTest
         var lamp = Find("PorchLamp").GetComponent<Light>();
         int pulses = 0;
         float last = lamp.intensity;
-        Player.Run(9.5f, null, () => { if (lamp.intensity != last) { pulses++; last = lamp.intensity; } });
+        Player.Run(9.5f, null, () => { if (lamp.intensity != last && lamp.intensity == 2f) pulses++; last = lamp.intensity; });
         Assert.Equal(0.6f, FMODEventController.secondsPerBeat, 3);
         Assert.Equal(1.2f, FMODEventController.secondsPerDownbeat, 3);
         Assert.Equal(4, FMODEventController.currentBar);

@@ -90,8 +90,9 @@ public static class OverworldScene
         bounce.boingSFX = new EventReference { Path = "event:/sfx/boing" };
 
         var mailbox = Box("MailboxTrigger", new Vector3(4f, 1f, 0f), new Vector3(2f, 3f, 2f), true).gameObject.AddComponent<GeneralTrigger>();
-        mailbox.OnEnter.AddListener(() => Debug.Log("Beat checks the mailbox"));
-        mailbox.OnExit.AddListener(() => Debug.Log("Beat leaves the mailbox"));
+        GameObject mailboxNote = Sign("MailboxNote", "CHECK THE MAILBOX");
+        mailbox.OnEnter.AddListener(() => mailboxNote.SetActive(true));
+        mailbox.OnExit.AddListener(() => mailboxNote.SetActive(false));
 
         // A cart on a loop carries the platform across the yard.
         var track = Scenes.Add<CinemachineSmoothPath>("CartTrack");
@@ -118,15 +119,19 @@ public static class OverworldScene
         bird.flyingAnim = "BirdFly";
         bird.flapSFX = new EventReference { Path = "event:/sfx/flap" };
 
-        // The beat pulses the porch light on every downbeat and the chorus marker lights the sign.
+        // The beat pulses the porch light up on every downbeat and down on the upbeat; the verse marker lights the sign.
         var lamp = Scenes.Add<Light>("PorchLamp");
         var pulse = Scenes.Add<FMODEventTrigger>("DownbeatPulse");
         SetField(pulse, "triggerOn", 1);   // OnDownbeat
-        SetField(pulse, "unityEvent", Event(() => lamp.intensity = lamp.intensity > 1f ? 1f : 2f));
+        SetField(pulse, "unityEvent", Event(() => lamp.intensity = 2f));
+        var dim = Scenes.Add<FMODEventTrigger>("UpbeatDim");
+        SetField(dim, "triggerOn", 2);     // OnUpbeat
+        SetField(dim, "unityEvent", Event(() => lamp.intensity = 1f));
+        GameObject radioSign = Sign("RadioSign", "ON AIR");
         var chorus = Scenes.Add<FMODEventTrigger>("VerseSign");
         SetField(chorus, "triggerOn", 4);  // OnMarker
         SetField(chorus, "markerName", "Verse");
-        SetField(chorus, "unityEvent", Event(() => Debug.Log("The radio sign lights up for the verse")));
+        SetField(chorus, "unityEvent", Event(() => radioSign.SetActive(true)));
 
         var sun = Scenes.Add<DayNightSystem>("Sun");
         sun.weather = new List<Weather>
@@ -173,8 +178,6 @@ public static class OverworldScene
         var train = new GameObject("Train");
         train.SetActive(false);
         var arrival = new SceneAnimMaster.AnimGroup { vcam = arrivalCam.gameObject, OnVCamEnable = new UnityEngine.Events.UnityEvent(), OnVCamDisable = new UnityEngine.Events.UnityEvent(), enableObjects = { train } };
-        arrival.OnVCamEnable.AddListener(() => Debug.Log("The night train pulls in"));
-        arrival.OnVCamDisable.AddListener(() => Debug.Log("The platform is quiet again"));
         master.animGroups.Add(arrival);
         // The arrival is a dialogue of the station's: walking onto the platform edge starts it (once); it hands on to
         // the departure, which walking back onto the platform starts.
@@ -202,7 +205,8 @@ public static class OverworldScene
         call.emitter = announcer;
         call.timelinePos = 2000f;
         call.canTriggerEvent = true;
-        call.unityEvent.AddListener(() => Debug.Log("Now arriving: the night train"));
+        GameObject board = Sign("ArrivalsBoard", "NOW ARRIVING: THE NIGHT TRAIN");
+        call.unityEvent.AddListener(() => board.SetActive(true));
     }
 
     /// The wake-up card between days (a dialogue loads it by name): the old and new day, then back to the shack.
@@ -303,6 +307,15 @@ public static class OverworldScene
         box.size = size;
         box.isTrigger = trigger;
         return box;
+    }
+
+    /// A sign in the level, switched off: a text that shows while its object is active.
+    static GameObject Sign(string name, string text)
+    {
+        var sign = Scenes.Add<TextMeshPro>(name);
+        sign.text = text;
+        sign.gameObject.SetActive(false);
+        return sign.gameObject;
     }
 
     static UnityEngine.Events.UnityEvent Event(UnityEngine.Events.UnityAction action)
