@@ -211,9 +211,9 @@ public class CustomResults : MonoBehaviour
 
                 if (percentAchieved >= nearFinishPercent)
                 {
-                    float closeness = (int)(1.0f - ((percentAchieved - nearFinishPercent) / (1f - nearFinishPercent)));
+                    float closeness = 1.0f - ((percentAchieved - nearFinishPercent) / (1f - nearFinishPercent));
                     int closeInt = (int)(add * closeness);
-                    add = Mathf.Clamp(closeInt, 1, 99999);
+                    add = Mathf.Clamp(closeInt * mathsign, 1, 99999) * mathsign;
                 }
 
                 displayItemScore += add;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -224,5 +225,26 @@ public class ResultsTests : SceneTest
         Assert.Equal(CustomResults.ResultsState.isStarted, CustomResults.State);
         Run(0.1f, "0 Return");   // then any button closes it
         Assert.Equal(CustomResults.ResultsState.isFinished, CustomResults.State);
+    }
+
+    [Fact]
+    public void MinigameResultsSlowDownOverTheLastPointsAndCountAPenaltyDown()
+    {
+        Host.Load("Minigame");
+        Scenes.Boot();
+        var results = Scenes.MinigameResults();
+        Host.Step();
+        CustomResults.AddScore("Hits", 1000);
+        CustomResults.AddScore("Penalty", -20);
+        CustomResults.AddScore("Bonus", 20);
+        CustomResults.ScreenStart();
+        var shown = new System.Collections.Generic.List<int>();
+        Player.Run(10f, null, () => shown.Add(int.Parse(System.Text.RegularExpressions.Regex.Match(results.totalText.text, @"\d+(?=</mspace>)").Value)));
+
+        int nearEnd = shown.FindIndex(t => t >= 950);   // the last 5% of the total
+        Assert.True(shown.Skip(nearEnd).First(t => t > shown[nearEnd]) - shown[nearEnd] > 1);   // smaller steps, not one point a tick
+        Assert.Equal(1000, shown.Max());   // the penalty counts down from the total, to 980
+        Assert.Contains(980, shown);
+        Assert.Equal(1000, shown.Last());
     }
 }

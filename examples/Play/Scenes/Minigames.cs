@@ -131,7 +131,7 @@ public static partial class Scenes
             grades.Add(grade);
         }
         results.gameObject.AddComponent<GradePrinter>().grades = grades;
-        results.addDelayNearFinish = 0;   // the last points count up one a tick, without slowing down
+        results.addDelayNearFinish = 0;   // the last points count up in shrinking steps, with no wait added between them
         var evaluation = results.gameObject.AddComponent<CustomScoreEvaluation>();
         foreach (int score in new[] { 9000, 8000, 6500, 5000, 3500, 2000, 1000 })
             evaluation.scoreThresholds.Add(new CustomScoreEvaluation.Threshold { score = score });
