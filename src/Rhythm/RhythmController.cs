@@ -277,6 +277,7 @@ namespace Rhythm {
 
 		private bool isPlaying;
 		private bool isFinished;
+		private bool isCompleted;
 		/// <summary>
 		/// true when tutorial window is on screen
 		/// </summary>
@@ -533,10 +534,13 @@ namespace Rhythm {
 			QuaroRaController.prevSongDiff = parser.beatmap.metadata.version;
 
 			if (song.over && !song.isPlaying) {
-				onComplete.Invoke();
+				if (!isCompleted) {
+					onComplete.Invoke();
 
-				if (setVariableWhenFinished.Length > 0) {
-					FileStorage.variables.SetValue(MakeVarName(setVariableWhenFinished), true);
+					if (setVariableWhenFinished.Length > 0) {
+						FileStorage.variables.SetValue(MakeVarName(setVariableWhenFinished), true);
+					}
+					isCompleted = true;
 				}
 			
 				if (waitBeforePausingSeconds <= 0f) {
@@ -568,12 +572,14 @@ namespace Rhythm {
 				if (song.gameOver) {
 					waitBeforePausingSeconds -= Time.unscaledDeltaTime;
 
-					if (waitBeforePausingSeconds <= 0f) {
+					if (waitBeforePausingSeconds <= 0f && !isFinished) {
 						if (QuaroRaController.rhythmProgression is SetlistProgression) {
 							((SetlistProgression)QuaroRaController.rhythmProgression).Finish((int)score.totalScore, 0);
 						} else {
 							QuaroRaController.rhythmProgression?.Finish(loadLevelWhenFinished);
 						}
+
+						isFinished = true;
 					}
 				}
 			}

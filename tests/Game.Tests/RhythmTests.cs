@@ -43,6 +43,8 @@ public class RhythmTests : SceneTest
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetAssistMode(1);
         var countdown = new List<string> { "" };
+        int completions = 0;
+        Rhythm.onComplete.AddListener(() => completions++);
         Player.Run(31f, null, () => { if (Text("Countdown") != countdown.Last()) countdown.Add(Text("Countdown")); });
         var rhythm = Rhythm;
 
@@ -58,6 +60,7 @@ public class RhythmTests : SceneTest
         Assert.Equal((int)rhythm.score.totalScore, QuaroRaController.prevScore);
         Assert.Equal(18, QuaroRaController.prevPerfect);
         Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(1, completions);
     }
 
     [Fact]
@@ -89,15 +92,31 @@ public class RhythmTests : SceneTest
         Assert.False(Rhythm.song.gameOver);
         Assert.Equal(1f, Time.timeScale);
 
+        var progression = new CountedProgression();
+        QuaroRaController.rhythmProgression = progression;
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetNoFail(0);
         Player.Run(songStart + 23f, AtChart(script));
         Assert.True(Rhythm.song.gameOver);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("GAME OVER", Text("textFront"));
-        Player.Run(3f);   // three seconds of game over, then the progression finishes
+        Player.Run(3f);   // three seconds of game over, then the progression finishes, once
         Assert.True(QuaroRaController.prevFail);
         Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(1, progression.finishes);
+    }
+
+    /// The stage's own progression, counting the calls of its Finish.
+    class CountedProgression : IProgression
+    {
+        readonly IProgression stage = new DefaultProgression("PROPERRHYTHM/Tutorial", Scenes.RhythmStage, QuaroRaController.mainMenuScene);
+        public int finishes;
+        public string GetBeatmapPath() => stage.GetBeatmapPath();
+        public string GetSongName() => stage.GetSongName();
+        public string GetDifficulty() => stage.GetDifficulty();
+        public void Finish(string sceneIndex) { finishes++; stage.Finish(sceneIndex); }
+        public void Retry() => stage.Retry();
+        public void Back() => stage.Back();
     }
 
     [Fact]
