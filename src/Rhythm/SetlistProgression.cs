@@ -73,6 +73,10 @@ namespace Rhythm
         public void Retry()
         {
             index = 0;
+            health = 100;
+            hype = 0f;
+            audiencePoints = 0;
+            System.Array.Clear(scores, 0, scores.Length);
             LevelManager.LoadLevel(venueSceneName);
         }
 

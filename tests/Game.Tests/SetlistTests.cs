@@ -115,6 +115,28 @@ public class SetlistTests : SceneTest
     }
 
     [Fact]
+    public void RestartingTheShowFromItsPauseMenuStartsItAfresh()
+    {
+        Host.Load("DOTD_Shack");
+        Press("Return", "Return", "DownArrow", "Return", "Return", "DownArrow", "Return", "Return");   // EMPTY DIARY, PROPERRHYTHM, Mirror
+        Press("RightArrow", "Return", "RightArrow", "Return");
+        Player.Run(1.5f);
+        var show = (SetlistProgression)QuaroRaController.rhythmProgression;
+        show.hype = 50f;
+        show.audiencePoints = 10;
+        SongEnds(200000, 40);
+        Press("RightArrow", "Return");               // continue the show, hurt, to its song
+        Player.Run(6f);
+        Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
+
+        Press("Escape", "Return");                   // pause, restart: the first song, at full health
+        Player.Run(1.5f);
+        Assert.Equal("EMPTY DIARY/Easy", show.GetBeatmapPath());
+        Assert.Equal((100, 0f, 0, 0), (show.health, show.hype, show.audiencePoints, show.scores[0]));
+        Assert.Equal(100f, Find<RhythmController>().song.health);
+    }
+
+    [Fact]
     public void AccurateHitsFillTheHypeMeterUntilTheAudienceIsHypedUp()
     {
         Host.Load("DOTD_Shack");
