@@ -85,7 +85,7 @@ namespace Rhythm
             }
             if (setpiece.qteTime < 0.0f)
             {
-                if (setpiece.qteIndex >= 0 && !setpiece.qteTriggers[setpiece.qteIndex].wasCalled && !setpiece.wasQteSuccessfullyHit)
+                if (setpiece.qteIndex >= 0 && wasButtonOnScreen && !setpiece.wasQteSuccessfullyHit)
                 {
                     RuntimeManager.PlayOneShot(missEvent);
                 }

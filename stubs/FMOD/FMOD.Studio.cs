@@ -1,7 +1,7 @@
 // Stand-in for the FMOD Studio API (namespace FMOD.Studio): the studio system (audio table,
 // global parameters), event instances whose timeline runs in the stand-in's mixer (Mixer.cs),
-// buses, callbacks and their marshalled property structs. Calls on an invalid handle return an
-// error result and never throw.
+// event descriptions, buses, callbacks and their marshalled property structs. Calls on an
+// invalid handle return an error result and never throw.
 using System;
 using System.Runtime.InteropServices;
 
@@ -215,6 +215,19 @@ namespace FMOD.Studio
             if (s == null) return RESULT.ERR_INVALID_HANDLE;
             if (s.Group == IntPtr.Zero) return RESULT.ERR_STUDIO_NOT_LOADED;
             group = new ChannelGroup(s.Group); return RESULT.OK;
+        }
+    }
+
+    /// An event of the table: how many of its instances exist (a one-shot until it stops).
+    public struct EventDescription
+    {
+        public string path;
+
+        public EventDescription(string eventPath) { path = eventPath; }
+
+        public RESULT getInstanceCount(out int count)
+        {
+            count = Mixer.CountInstances(path); return RESULT.OK;
         }
     }
 

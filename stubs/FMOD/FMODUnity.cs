@@ -1,6 +1,6 @@
 // Stand-in for the FMOD for Unity integration (namespace FMODUnity): event references by path,
-// the RuntimeManager (instances, one-shots, buses, the studio and core systems) and the
-// StudioEventEmitter component. Events and buses come from Resources/FMOD/banks.txt; an unknown
+// the RuntimeManager (instances, one-shots, event descriptions, buses, the studio and core systems)
+// and the StudioEventEmitter component. Events and buses come from Resources/FMOD/banks.txt; an unknown
 // path gives an invalid instance or bus (and one warning), as FMOD finds no such event.
 using System;
 using FMOD;
@@ -54,6 +54,8 @@ namespace FMODUnity
             var state = Mixer.Get<Mixer.InstanceState>(instance.handle);
             if (state != null) state.AttachedTo = transform;
         }
+
+        public static EventDescription GetEventDescription(EventReference eventReference) => new EventDescription(eventReference.Path);
 
         public static Bus GetBus(string path)
         {

@@ -238,6 +238,8 @@ namespace FMOD
 
         static readonly List<InstanceState> instances = new List<InstanceState>();
 
+        public static int CountInstances(string path) => instances.FindAll(i => i.Event.Path == path).Count;
+
         public class InstanceState
         {
             public IntPtr Handle;

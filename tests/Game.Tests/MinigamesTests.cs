@@ -136,6 +136,19 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
+    public void AQTEWindowLeftUnpressedSoundsTheMissOnceWhetherOrNotItHasATrigger()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt")).Where(e => e.time < 8.75f || e.time > 9.5f).ToList();
+        Host.Load("SetpieceStage");
+        var setpiece = Object.FindObjectOfType<Rhythm.Setpiece>();
+        setpiece.qteTriggers = new[] { setpiece.qteTriggers[0] };   // the mashed window has no trigger
+        var miss = FMODUnity.RuntimeManager.GetEventDescription(Object.FindObjectOfType<Rhythm.SetpieceQTEUIController>().missEvent);
+        int misses = 0, sounding = 0;
+        Player.Run(20f, script, () => { miss.getInstanceCount(out int count); misses += System.Math.Max(0, count - sounding); sounding = count; });
+        Assert.Equal(1, misses);   // the pressed window, left alone; the mashed one was mashed
+    }
+
+    [Fact]
     public void AQTEPressBeforeThePromptFillsFailsAndSoDoesAMashThatFallsShort()
     {
         var script = InputScript.Read(Example("minigames-setpiece.txt"));
