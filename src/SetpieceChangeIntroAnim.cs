@@ -15,7 +15,7 @@ public class SetpieceChangeIntroAnim : MonoBehaviour
     void Start()
     {
         animator = GetComponent<Animator>();
-        // Start resets the index, so a SetIndex call made before Start is discarded.
+        // Start resets the index, so a SetIndex call made before Start plays on the first enable only.
         usingIndex = -1;
     }
 
@@ -23,6 +23,7 @@ public class SetpieceChangeIntroAnim : MonoBehaviour
     {
         if (usingIndex >= 0 && usingIndex < animNames.Count)
         {
+            animator = GetComponent<Animator>();
             animator.Play(animNames[usingIndex]);
         }
     }

@@ -136,6 +136,21 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
+    public void ASetpieceIntroPickedWhileHiddenPlaysWhenFirstShown()
+    {
+        Host.Load("Setpiece");   // the intro sits in a set-piece's scene
+        var intro = new GameObject("Intro");
+        intro.SetActive(false);
+        var animator = intro.AddComponent<Animator>();
+        var change = intro.AddComponent<SetpieceChangeIntroAnim>();
+        ((System.Collections.Generic.List<string>)typeof(SetpieceChangeIntroAnim).GetField("animNames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(change)).AddRange(new[] { "IntroLeft", "IntroRight" });
+        change.SetIndex(1);
+        intro.SetActive(true);
+        Host.Step();
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("IntroRight"));
+    }
+
+    [Fact]
     public void AQTEWindowLeftUnpressedSoundsTheMissOnceWhetherOrNotItHasATrigger()
     {
         var script = InputScript.Read(Example("minigames-setpiece.txt")).Where(e => e.time < 8.75f || e.time > 9.5f).ToList();
