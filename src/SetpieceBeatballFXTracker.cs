@@ -32,6 +32,7 @@ public class SetpieceBeatballFXTracker : MonoBehaviour
     
     public static GameObject IndexExists(int index)
     {
+        FXTracks.RemoveAll(t => t.obj == null);   // effects destroyed since, by a scene change or cleanup
         foreach (FXTrack t in FXTracks)
         {
             
@@ -45,7 +46,7 @@ public class SetpieceBeatballFXTracker : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the first object registered for an index is kept; later registrations for the same
+    /// Only the first object registered for an index is kept while it exists; later registrations for the same
     /// index are ignored.
     /// </summary>
     public static void SetTrack(GameObject obj, int index)

@@ -92,6 +92,16 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
+    public void AnEffectTheBattingCageLeftBehindDoesNotKeepTheSetpiecesOwnOn()
+    {
+        Host.Load("BattingCage");
+        Player.Run(30f, InputScript.Read(Example("minigames-batting.txt")).Where(e => e.time < 30f).ToList());   // the first pitch's effect is up
+        Host.Load("SetpieceStage");
+        Player.Run(14.5f);   // the batting section: each ball's effect is switched off as the ball comes
+        Assert.Empty(SetpieceBeatballFXTracker.FXTracks);
+    }
+
+    [Fact]
     public void TheChartsCommandStartsTheBeatJumpWhichJumpsOnTheBeatOrPlainlyOffIt()
     {
         var script = InputScript.Read(Example("minigames-beat-jump.txt"));
