@@ -118,7 +118,7 @@ public class SetlistIntermissionHealthDisplayController : MonoBehaviour
             }
         }
 
-        topHealthBar.transform.localScale = new Vector3((health - (health > 10f ? 10f : 0f)) / 100f + (health != 0 ? 0.1f : 0f), 1f, 1f);
+        topHealthBar.transform.localScale = new Vector3((health > 10f ? health - 10f : 0f) / 100f + (health != 0 ? 0.1f : 0f), 1f, 1f);
         float t = 1f - health * 0.01f - (health != 0 ? 0.1f : 0f);
         heartbreak.Play("HeartbeatHeartbreak", 0, t);
         if (topHealthBar.transform.localScale == backHealthBar.transform.localScale)

@@ -51,7 +51,7 @@ namespace Rhythm
         void SetTextAndScale()
         {
             healthCounter.text = controller.song.health.ToString();
-            topHealthBar.transform.localScale = new Vector3((controller.song.health - (controller.song.health > 10f ? 10f : 0f)) / 100f + (controller.song.health != 0f ? 0.1f : 0f), 1f, 1f);
+            topHealthBar.transform.localScale = new Vector3((controller.song.health > 10f ? controller.song.health - 10f : 0f) / 100f + (controller.song.health != 0f ? 0.1f : 0f), 1f, 1f);
 
             heartbreak.Play("HeartbeatHeartbreak", 0, 1f - controller.song.health * 0.01f - (controller.song.health != 0f ? 0.1f : 0f));
         }

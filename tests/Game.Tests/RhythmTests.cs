@@ -87,7 +87,10 @@ public class RhythmTests : SceneTest
         string[] script = { "2000 K", "5000 J" };
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetNoFail(1);
-        Player.Run(songStart + 23f, AtChart(script));
+        var bar = new SortedDictionary<float, float>();   // the health bar's width at each health
+        Player.Run(songStart + 23f, AtChart(script), () => bar[Rhythm.song.health] = GameObject.Find("topHealthBar").transform.localScale.x);
+        Assert.Equal(bar.Values.OrderBy(w => w), bar.Values);   // never wider at a lower health
+        Assert.True(bar[10f] < bar[20f]);
         Assert.Equal(0f, Rhythm.song.health);
         Assert.False(Rhythm.song.gameOver);
         Assert.Equal(1f, Time.timeScale);
