@@ -94,7 +94,7 @@ namespace Rhythm
             {
                 video.Play();
             }
-            else
+            else if (playOnSongStart)
             {
                 video.Pause();
             }

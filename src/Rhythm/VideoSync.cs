@@ -11,7 +11,7 @@ namespace Rhythm
         VideoPlayer video;
         public bool slowdownForSongEnd;
         private bool reachedEnd;
-        void onEnable()
+        void OnEnable()
         {
             video.loopPointReached += LoopPoint;
         }
@@ -20,7 +20,7 @@ namespace Rhythm
             video.loopPointReached -= LoopPoint;
         }
     
-        void Start()
+        void Awake()
         {
             reachedEnd = false;
             video = GetComponent<VideoPlayer>();

@@ -123,6 +123,25 @@ public class RhythmTests : SceneTest
     }
 
     [Fact]
+    public void AStageVideoNotTiedToTheSongPlaysAndTheSongsVideoHoldsAtItsEnd()
+    {
+        Host.Load(Scenes.RhythmStage);
+        var masks = Scenes.Add<RhythmStencilMasks>("Masks");
+        masks.controller = Rhythm;
+        masks.videoClip = new UnityEngine.Video.VideoClip { length = 60 };
+        Scenes.Fill(masks);
+        var video = Scenes.Add<UnityEngine.Video.VideoPlayer>("SongVideo");
+        video.clip = new UnityEngine.Video.VideoClip { length = 6 };   // shorter than the song
+        video.gameObject.AddComponent<VideoSync>().controller = Rhythm;
+        var prompts = AtChart("2000 K", "5000 J");
+
+        Player.Run(2f);
+        Assert.True(masks.video.isPlaying);   // during the count-in
+        Player.Run(songStart + 8f, prompts);   // the song's video plays from the song's start to its own end
+        Assert.False(video.isPlaying);
+    }
+
+    [Fact]
     public void SongSpeedSetsTheTimeScale()
     {
         Host.Load(Scenes.RhythmStage);

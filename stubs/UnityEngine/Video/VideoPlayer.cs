@@ -20,7 +20,7 @@ namespace UnityEngine.Video
         public bool playOnAwake { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
         double time;
-        bool isPlaying;
+        public bool isPlaying { get; private set; }
 
         /// Plays from where it was paused; a clip that had played to its end starts again.
         public void Play()
