@@ -33,8 +33,8 @@ namespace Rhythm
             if (controller == null)
                 controller = FindObjectOfType<RhythmController>();
 
-            initPosition = transform.position;
-            uiPosition = transform.position;
+            initPosition = rootTransform != null ? transform.position - rootTransform.position : transform.position;
+            uiPosition = initPosition;
         }
 
         // Update is called once per frame

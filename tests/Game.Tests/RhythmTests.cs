@@ -142,6 +142,20 @@ public class RhythmTests : SceneTest
     }
 
     [Fact]
+    public void AUiTrackHeldOnEveryAxisStaysWhereItIsUnderItsRoot()
+    {
+        Host.Load(Scenes.RhythmStage);
+        var root = new GameObject("Root").transform;
+        root.position = new Vector3(10f, 0f, 0f);
+        var track = Scenes.Add<RhythmUiTrack>("Track", root);
+        track.transform.localPosition = new Vector3(1f, 2f, 3f);
+        track.rootTransform = root;
+        track.constX = track.constY = track.constZ = true;
+        Player.Run(1f);
+        Assert.Equal(new Vector3(11f, 2f, 3f), track.transform.position);
+    }
+
+    [Fact]
     public void SongSpeedSetsTheTimeScale()
     {
         Host.Load(Scenes.RhythmStage);
