@@ -333,9 +333,12 @@ namespace Rhythm
             var handle = GCHandle.Alloc(new PlayInfo(source, key), GCHandleType.Normal);
             instance.setUserData(GCHandle.ToIntPtr(handle));
 
-            var callback = new EVENT_CALLBACK(MusicEventCallback);
+            callback ??= new EVENT_CALLBACK(MusicEventCallback);
             instance.setCallback(callback, FMOD.Studio.EVENT_CALLBACK_TYPE.ALL);
         }
+
+        // One for every instance, kept here: native code calls it for as long as an instance lives.
+        private static EVENT_CALLBACK callback;
 
         [MonoPInvokeCallback(typeof(EVENT_CALLBACK))]
         private static FMOD.RESULT MusicEventCallback(FMOD.Studio.EVENT_CALLBACK_TYPE type, System.IntPtr instancePtr, System.IntPtr parameterPtr)
