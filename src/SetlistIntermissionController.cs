@@ -54,7 +54,7 @@ public class SetlistIntermissionController : MonoBehaviour {
                     rhythmCamera.cameraPositionTarget = rhythmCameraPositionTargetDuringBreak;
 
                     progression.health++;
-                    healTime = 0;
+                    healTime -= 1;
                 }
 
                 if(progression.health >= 100) {

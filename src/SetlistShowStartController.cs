@@ -30,6 +30,7 @@ public class SetlistShowStartController : MonoBehaviour
                     displayName = def.title,
                     displayArtistName = def.description,
                 };
+                songs[i] = song.name;
 
                 Debug.Log(songs[i]);
             }

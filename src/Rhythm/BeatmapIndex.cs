@@ -66,6 +66,7 @@ namespace Rhythm {
             /// when saved.
             /// </summary>
             public void OnBeforeSerialize() {
+                if (_beatmaps == null) return;   // a new song, not yet built from its list
                 beatmaps.Clear();
                 foreach (var pair in _beatmaps) {
                     beatmaps.Add(pair.Value);
@@ -131,6 +132,7 @@ namespace Rhythm {
         }
 
         public void OnBeforeSerialize() {
+            if (_songs == null) return;   // a new index, not yet built from its lists
             songs.Clear();
             foreach (var pair in _songs) {
                 songs.Add(pair.Value);

@@ -170,7 +170,7 @@ namespace Rhythm
             chromaticAbberationIntensity = 10 * chromaticAbberationAmount;
             vhs._verticalOffset = 0.5f * chromaticAbberationAmount;
 
-            for (float count = duration; count > 0; count -= Time.fixedDeltaTime)
+            for (float count = duration; count > 0; count -= Time.unscaledDeltaTime)
             {
                 shakeOffset = Random.insideUnitCircle * amount;
                 yield return new WaitForEndOfFrame();
