@@ -92,6 +92,16 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
+    public void AnEffectTheBattingCageLeftBehindDoesNotKeepTheSetpiecesOwnOn()
+    {
+        Host.Load("BattingCage");
+        Player.Run(30f, InputScript.Read(Example("minigames-batting.txt")).Where(e => e.time < 30f).ToList());   // the first pitch's effect is up
+        Host.Load("SetpieceStage");
+        Player.Run(14.5f);   // the batting section: each ball's effect is switched off as the ball comes
+        Assert.Empty(SetpieceBeatballFXTracker.FXTracks);
+    }
+
+    [Fact]
     public void TheChartsCommandStartsTheBeatJumpWhichJumpsOnTheBeatOrPlainlyOffIt()
     {
         var script = InputScript.Read(Example("minigames-beat-jump.txt"));
@@ -133,6 +143,34 @@ public class MinigamesTests : SceneTest
         Assert.Equal((2, 0), (successes, failures));
         Assert.True(setpiece.qteTriggers[1].wasCalled);
         Assert.False(overlay.mashGroup.activeSelf);
+    }
+
+    [Fact]
+    public void ASetpieceIntroPickedWhileHiddenPlaysWhenFirstShown()
+    {
+        Host.Load("Setpiece");   // the intro sits in a set-piece's scene
+        var intro = new GameObject("Intro");
+        intro.SetActive(false);
+        var animator = intro.AddComponent<Animator>();
+        var change = intro.AddComponent<SetpieceChangeIntroAnim>();
+        ((System.Collections.Generic.List<string>)typeof(SetpieceChangeIntroAnim).GetField("animNames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(change)).AddRange(new[] { "IntroLeft", "IntroRight" });
+        change.SetIndex(1);
+        intro.SetActive(true);
+        Host.Step();
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("IntroRight"));
+    }
+
+    [Fact]
+    public void AQTEWindowLeftUnpressedSoundsTheMissOnceWhetherOrNotItHasATrigger()
+    {
+        var script = InputScript.Read(Example("minigames-setpiece.txt")).Where(e => e.time < 8.75f || e.time > 9.5f).ToList();
+        Host.Load("SetpieceStage");
+        var setpiece = Object.FindObjectOfType<Rhythm.Setpiece>();
+        setpiece.qteTriggers = new[] { setpiece.qteTriggers[0] };   // the mashed window has no trigger
+        var miss = FMODUnity.RuntimeManager.GetEventDescription(Object.FindObjectOfType<Rhythm.SetpieceQTEUIController>().missEvent);
+        int misses = 0, sounding = 0;
+        Player.Run(20f, script, () => { miss.getInstanceCount(out int count); misses += System.Math.Max(0, count - sounding); sounding = count; });
+        Assert.Equal(1, misses);   // the pressed window, left alone; the mashed one was mashed
     }
 
     [Fact]

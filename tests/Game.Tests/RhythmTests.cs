@@ -43,6 +43,8 @@ public class RhythmTests : SceneTest
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetAssistMode(1);
         var countdown = new List<string> { "" };
+        int completions = 0;
+        Rhythm.onComplete.AddListener(() => completions++);
         Player.Run(31f, null, () => { if (Text("Countdown") != countdown.Last()) countdown.Add(Text("Countdown")); });
         var rhythm = Rhythm;
 
@@ -58,6 +60,7 @@ public class RhythmTests : SceneTest
         Assert.Equal((int)rhythm.score.totalScore, QuaroRaController.prevScore);
         Assert.Equal(18, QuaroRaController.prevPerfect);
         Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(1, completions);
     }
 
     [Fact]
@@ -84,20 +87,72 @@ public class RhythmTests : SceneTest
         string[] script = { "2000 K", "5000 J" };
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetNoFail(1);
-        Player.Run(songStart + 23f, AtChart(script));
+        var bar = new SortedDictionary<float, float>();   // the health bar's width at each health
+        Player.Run(songStart + 23f, AtChart(script), () => bar[Rhythm.song.health] = GameObject.Find("topHealthBar").transform.localScale.x);
+        Assert.Equal(bar.Values.OrderBy(w => w), bar.Values);   // never wider at a lower health
+        Assert.True(bar[10f] < bar[20f]);
         Assert.Equal(0f, Rhythm.song.health);
         Assert.False(Rhythm.song.gameOver);
         Assert.Equal(1f, Time.timeScale);
 
+        var progression = new CountedProgression();
+        QuaroRaController.rhythmProgression = progression;
         Host.Load(Scenes.RhythmStage);
         QuaroRaController.SetNoFail(0);
         Player.Run(songStart + 23f, AtChart(script));
         Assert.True(Rhythm.song.gameOver);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("GAME OVER", Text("textFront"));
-        Player.Run(3f);   // three seconds of game over, then the progression finishes
+        Player.Run(3f);   // three seconds of game over, then the progression finishes, once
         Assert.True(QuaroRaController.prevFail);
         Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(1, progression.finishes);
+    }
+
+    /// The stage's own progression, counting the calls of its Finish.
+    class CountedProgression : IProgression
+    {
+        readonly IProgression stage = new DefaultProgression("PROPERRHYTHM/Tutorial", Scenes.RhythmStage, QuaroRaController.mainMenuScene);
+        public int finishes;
+        public string GetBeatmapPath() => stage.GetBeatmapPath();
+        public string GetSongName() => stage.GetSongName();
+        public string GetDifficulty() => stage.GetDifficulty();
+        public void Finish(string sceneIndex) { finishes++; stage.Finish(sceneIndex); }
+        public void Retry() => stage.Retry();
+        public void Back() => stage.Back();
+    }
+
+    [Fact]
+    public void AStageVideoNotTiedToTheSongPlaysAndTheSongsVideoHoldsAtItsEnd()
+    {
+        Host.Load(Scenes.RhythmStage);
+        var masks = Scenes.Add<RhythmStencilMasks>("Masks");
+        masks.controller = Rhythm;
+        masks.videoClip = new UnityEngine.Video.VideoClip { length = 60 };
+        Scenes.Fill(masks);
+        var video = Scenes.Add<UnityEngine.Video.VideoPlayer>("SongVideo");
+        video.clip = new UnityEngine.Video.VideoClip { length = 6 };   // shorter than the song
+        video.gameObject.AddComponent<VideoSync>().controller = Rhythm;
+        var prompts = AtChart("2000 K", "5000 J");
+
+        Player.Run(2f);
+        Assert.True(masks.video.isPlaying);   // during the count-in
+        Player.Run(songStart + 8f, prompts);   // the song's video plays from the song's start to its own end
+        Assert.False(video.isPlaying);
+    }
+
+    [Fact]
+    public void AUiTrackHeldOnEveryAxisStaysWhereItIsUnderItsRoot()
+    {
+        Host.Load(Scenes.RhythmStage);
+        var root = new GameObject("Root").transform;
+        root.position = new Vector3(10f, 0f, 0f);
+        var track = Scenes.Add<RhythmUiTrack>("Track", root);
+        track.transform.localPosition = new Vector3(1f, 2f, 3f);
+        track.rootTransform = root;
+        track.constX = track.constY = track.constZ = true;
+        Player.Run(1f);
+        Assert.Equal(new Vector3(11f, 2f, 3f), track.transform.position);
     }
 
     [Fact]
