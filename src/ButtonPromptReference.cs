@@ -31,6 +31,6 @@ public class ButtonPromptReference : MonoBehaviour
 
         this.transform.rotation = Quaternion.identity;
         this.transform.LookAt(Camera.main.transform);
-        this.transform.Rotate(this.transform.up, 180);
+        this.transform.Rotate(this.transform.up, 180, Space.World);
     }
 }

@@ -25,9 +25,9 @@ public class GUIParticleEffects : MonoBehaviour
 
 
         // Rerolls until the index differs from the previous pick, so the same random burst is not
-        // played twice running.
+        // played twice running (a single burst plays every time).
         var rndm = Random.Range(0, randomBursts.Count);
-        while (rndm == lastRandomBurst)
+        while (rndm == lastRandomBurst && randomBursts.Count > 1)
         {
             rndm = Random.Range(0, randomBursts.Count);
         }

@@ -50,6 +50,7 @@ namespace AnimEvents
 
         public void Begin()
         {
+            ended = false;
             Setup();
             Reset();
         }
@@ -140,6 +141,11 @@ namespace AnimEvents
 
         void Reset()
         {
+            if (burst == null)
+            {
+                return;
+            }
+
             burst.Reset();
         }
 

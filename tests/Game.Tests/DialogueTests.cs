@@ -273,4 +273,29 @@ public class VisualsTests : SceneTest
         Assert.True(Camera.main.fieldOfView > 70f);
         Assert.Equal(1f, Find("Overlay UI").GetComponent<UnityEngine.UI.CanvasScaler>().matchWidthOrHeight);
     }
+
+    [Fact]
+    public void ALoneRandomParticleBurstReplaysTheButtonPromptFacesAwayAndABurstBegunAgainEnds()
+    {
+        Host.Load("Visuals");
+        var particles = Object.FindObjectOfType<GUIParticleEffects>();
+        particles.randomBursts.RemoveAt(1);   // a single random burst
+        var played = System.Threading.Tasks.Task.Run(() => { particles.PlayEffects(); particles.PlayEffects(); });
+        Assert.True(played.Wait(5000));   // no endless reroll
+
+        var prompt = Scenes.Add<ButtonPromptReference>("Prompt");   // the camera looks 10 degrees down
+        Player.Run(0.05f);
+        Assert.True(Vector3.Angle(prompt.transform.forward, Camera.main.transform.forward) < 0.1f);
+
+        var burst = ShaderControl.ShaderManager.instance.burstGroups[0];
+        var drone = Scenes.Add<AnimEvents.BB_Drone_AnimEvents>("Drone");
+        drone.destroyOnEnd = false;
+        typeof(AnimEvents.BB_Drone_AnimEvents).GetField("burst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(drone, burst);
+        drone.Begin();
+        drone.End();
+        burst.gameObject.SetActive(true);   // shown again on the next flight
+        drone.Begin();
+        drone.End();
+        Assert.False(burst.gameObject.activeSelf);
+    }
 }
