@@ -39,13 +39,13 @@ public class KeybindTextReplace : MonoBehaviour
                 else {
                     text.text = ogText;
                 }
-                prevControllerType = controller.type;
+                prevControllerType = QuaroRaController.currentControllerType;
                 Regex regexp = new Regex(@"(?<=<c>)([^\s].*?[^\s])(?=</c>)", RegexOptions.Singleline);
 
                 foreach (Match m in regexp.Matches(text.text)) //extract things for each instance found
                 {
                     string all = m.Groups[0].Value;
-                    if (all != "") {
+                    if (all != "" && controllerMaps != null) {
                         string[] split = all.Split('|');
                         bool alt = false;
                         int axisRange = 0;
@@ -117,13 +117,13 @@ public class KeybindTextReplace : MonoBehaviour
                 else {
                     textUi.text = ogText;
                 }
-                prevControllerType = controller.type;
+                prevControllerType = QuaroRaController.currentControllerType;
                 Regex regexp = new Regex(@"(?<=<c>)([^\s].*?[^\s])(?=</c>)", RegexOptions.Singleline);
 
                 foreach (Match m in regexp.Matches(textUi.text)) //extract things for each instance found
                 {
                     string all = m.Groups[0].Value;
-                    if (all != "") {
+                    if (all != "" && controllerMaps != null) {
                         string[] split = all.Split('|');
                         bool alt = false;
                         int axisRange = 0;

@@ -70,6 +70,9 @@ public class UISelectionKeybind : UISelectionBase {
     public override void Refresh() {
         FileStorage.options.SetAndApplyKeyboardLayoutIndex(5);
         int i = (int)keymapIndex;
+        actionElementMap = null;
+        actionElementMapId = -1;
+        if (controllerMap == null) return;
         foreach (ActionElementMap elementMap in controllerMap.ElementMapsWithAction(actionId)) {
             if (elementMap.ShowInField(actionRange)) {
                 if (i != 0) {
@@ -82,7 +85,7 @@ public class UISelectionKeybind : UISelectionBase {
                 }
             }
         }
-        setting.text = actionElementMap.elementIdentifierName;
+        setting.text = actionElementMap != null ? actionElementMap.elementIdentifierName : "None";
         QuaroRaController.updateKeybindText = true;
         base.Refresh();
     }

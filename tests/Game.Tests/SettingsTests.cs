@@ -209,6 +209,42 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
+    public void AnUnboundSecondKeyShowsNoneAndRebindingItAddsAKey()
+    {
+        Host.Load(Scene);
+        var keybinds = Object.FindObjectOfType<KeybindMenu>();
+        var jump2 = Scenes.Add<UISelectionKeybind>("Jump 2", keybinds.transform);   // a second Jump key, none bound
+        (jump2.menu, jump2.actionId, jump2.actionRange, jump2.category, jump2.keymapIndex) = (keybinds, RewiredConsts.Action.JUMP, AxisRange.Positive, "Default", KeymapIndex.Secondary);
+        jump2.setting = Scenes.Add<TextMeshPro>("Jump 2", jump2.transform);
+        keybinds.columns[1].rows.Add(jump2);
+        Keys(Times(5, "DownArrow").Prepend("RightArrow").Prepend("RightArrow").Append("Return").Concat(new[] { "DownArrow", "DownArrow", "Return" }).ToArray());
+        Assert.Equal(("Space", "None"), (Text("Jump"), Text("Jump 2")));
+
+        Keys("RightArrow", "DownArrow", "DownArrow", "Return");
+        Player.Run(0.1f);
+        Keys("B");
+        Assert.Equal(("Space", "B"), (Text("Jump"), Text("Jump 2")));
+        Assert.True(Held(KeyCode.Space, "Jump") && Held(KeyCode.B, "Jump"));
+    }
+
+    [Fact]
+    public void TextsNamingKeysStandAGamepadBackUnderAnotherId()
+    {
+        Host.Load(Scene);
+        var prompt = Scenes.Add<TextMeshProUGUI>("Prompt");
+        prompt.text = "<c>Top</c> to hit";
+        prompt.gameObject.AddComponent<KeybindTextReplace>();
+        Joystick gamepad = ReInput.players.GetPlayer(0).controllers.Joysticks[0];
+        typeof(Controller).GetProperty("id").SetValue(gamepad, 1);   // reconnected: Rewired numbers it anew
+        Keys("JoystickButton9", "JoystickButton9");
+        Assert.Equal(ControllerType.Joystick, QuaroRaController.currentControllerType);
+
+        Keys("DownArrow", "UpArrow");   // the keyboard again
+        Assert.Contains("attack J / K", Text("Hint"));
+        Assert.Equal("J to hit", prompt.text);
+    }
+
+    [Fact]
     public void AchievementsAreWrittenToTheSteamFileAndKeptAcrossStarts()
     {
         Host.Load(Scene);
