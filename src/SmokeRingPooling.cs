@@ -67,7 +67,8 @@ public class SmokeRingPooling : MonoBehaviour {
 
 		if (!playerTransform && findPlayer) {
 			GameObject obj = GameObject.FindGameObjectWithTag("Player");
-			playerTransform = obj.transform;
+			if (obj != null)
+				playerTransform = obj.transform;
 		}
 
 		//Clear all queues

@@ -96,6 +96,7 @@ public class MinigamesTests : SceneTest
     {
         var script = InputScript.Read(Example("minigames-beat-jump.txt"));
         Host.Load("SetpieceJumpStage");
+        Object.FindObjectOfType<SmokeRingPooling>().findPlayer = true;   // as by default: no object here is tagged Player
         var jumper = Object.FindObjectOfType<Minigames.MinigameTeleportPlayer>().transform;
 
         RunTo(script, 11f);   // the whistle command at 10.75 s
