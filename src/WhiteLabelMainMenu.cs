@@ -237,33 +237,6 @@ public class WhiteLabelMainMenu : MonoBehaviour
         Debug.Log("Menu state: " + menuState.ToString() + " Returned from arcade: " + QuaroRaController.returnFromArcade.ToString());
 
         selectionInc = new WrapCounter(3, 2);
-        if (QuaroRaController.returnFromArcade)
-        {
-            QuaroRaController.returnFromArcade = false;
-
-            ChooseCamera(levelSelectCam);
-            menuState = MenuState.LEVELSELECT;
-
-            while (!FileStorage.variables.GetSongUnlockedState(selectedSong, true))
-            {
-                string prevDifficulty = selectedDifficulty;
-                songsInc.Incr(true);
-                UpdateDifficulties(prevDifficulty);
-            }
-
-            DOTween.To(GetMenuMusicVolume, SetMenuMusicVolume, 0f, 1f);
-            DOTween.To(GetTrainLoopVolume, SetTrainLoopVolume, 0.1f, 1f);
-
-            if (walkmanSideA)
-            {
-                Walkman.Play("WalkmanTransitionToLevelSelectA");
-            }
-            else
-            {
-                Walkman.Play("WalkmanTransitionToLevelSelectB");
-            }
-        }
-
         UpdateTopLevelTooltips();
 
         beatmapIndex = BeatmapIndex.defaultIndex;
@@ -303,6 +276,33 @@ public class WhiteLabelMainMenu : MonoBehaviour
             songsInc = new WrapCounter(songs.Count, songStartingIndex);
             difficulties = new List<string>(beatmapIndex.DifficultiesBySong(selectedSong));
             diffInc = new WrapCounter(difficulties.Count, diffStartingIndex);
+        }
+
+        if (QuaroRaController.returnFromArcade)
+        {
+            QuaroRaController.returnFromArcade = false;
+
+            ChooseCamera(levelSelectCam);
+            menuState = MenuState.LEVELSELECT;
+
+            while (!FileStorage.variables.GetSongUnlockedState(selectedSong, true))
+            {
+                string prevDifficulty = selectedDifficulty;
+                songsInc.Incr(true);
+                UpdateDifficulties(prevDifficulty);
+            }
+
+            DOTween.To(GetMenuMusicVolume, SetMenuMusicVolume, 0f, 1f);
+            DOTween.To(GetTrainLoopVolume, SetTrainLoopVolume, 0.1f, 1f);
+
+            if (walkmanSideA)
+            {
+                Walkman.Play("WalkmanTransitionToLevelSelectA");
+            }
+            else
+            {
+                Walkman.Play("WalkmanTransitionToLevelSelectB");
+            }
         }
 
         BeatmapParser.ParseBeatmap(beatmapIndex, selectedBeatmapPath, out beatmapInfo, out beatmap, out songName);

@@ -105,6 +105,20 @@ public class MenusTests : SceneTest
     }
 
     [Fact]
+    public void BackFromAnArcadeSongTheSongSelectOpensOnIt()
+    {
+        Host.Load("C2_MainMenu");
+        FileStorage.variables.playedTutorial = true;
+        FileStorage.variables.LockSong("EMPTY DIARY", false);   // the first of the menu's songs locked
+        QuaroRaController.rhythmProgression = new ArcadeProgression("Mirror/Easy");
+        QuaroRaController.returnFromArcade = true;   // as the score screen leaves them
+        Host.Load("C2_MainMenu");
+        Run(1f);
+        var menu = Find<WhiteLabelMainMenu>();
+        Assert.Equal((WhiteLabelMainMenu.MenuState.LEVELSELECT, "Mirror"), (menu.menuState, menu.SongNameA.text));
+    }
+
+    [Fact]
     public void CircuitModeClearsTheModifiersAndRunsItsCharts()
     {
         Host.Load("C2_MainMenu");
