@@ -4,8 +4,8 @@
  * FMOD as user data, and registers BeatEventCallback for timeline beats and markers. The callback
  * fills in the info and raises the static beat events. This scene component's Update and
  * FixedUpdate give each beat to whichever loop runs first, and fade the music in whenever the
- * event is silent. Stop and Pause fade out through the channel group's fade points, and Stop also
- * frees the handle.
+ * event is silent and not stopped. Stop and Pause fade out through the channel group's fade points,
+ * and Stop also frees the handle.
  */
 using FMOD.Studio;
 using FMODUnity;
@@ -222,6 +222,8 @@ namespace Audio
             instance.release();
             if (eventHandle.IsAllocated)
                 eventHandle.Free();
+            // The next event starts unpaused.
+            paused = false;
         }
 
         /// <summary>
@@ -354,10 +356,12 @@ namespace Audio
 
         /// <summary>
         /// Statics outlive scenes, so the scene's controller resets the shared info, the pause flag
-        /// and the fade lengths when it starts.
+        /// and the fade lengths when it starts, unless an event attached before then still holds them.
         /// </summary>
         void Start()
         {
+            if (eventHandle.IsAllocated)
+                return;
             eventInfo = new FMODEventInfo();
             paused = false;
             fo = 2f;
@@ -382,8 +386,9 @@ namespace Audio
                 float au;
                 cg.getAudibility(out au);
                 // Any frame with zero audibility lays a fresh 0-to-1 ramp over fi seconds. This is
-                // how both a newly started event and an unpaused one fade in.
-                if (au == 0f)
+                // how both a newly started event and an unpaused one fade in. A stopped event, whose
+                // handle Stop has freed, is left to its fade-out.
+                if (au == 0f && eventHandle.IsAllocated)
                 {
                     CreateFadeIn(instance, fi);
                 }

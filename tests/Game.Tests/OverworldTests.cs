@@ -188,6 +188,31 @@ public class OverworldTests : SceneTest
     }
 
     [Fact]
+    public void MusicPlayedBeforeTheControllerStartsOrAfterAStopIsTrackedAndAStopHolds()
+    {
+        var music = new FMODUnity.EventReference { Path = "event:/music/overworld" };
+        Host.Load("Empty");
+        FMODEventController.Play(music);   // another script's, before the scene's controller starts
+        Scenes.Add<FMODEventController>("FMODEventController");
+        Player.Run(2f);
+        Assert.Equal(0.6f, FMODEventController.secondsPerBeat, 3);
+
+        BackgroundMusicController.Stop(false);   // at once, with no fade
+        Player.Run(0.5f);
+        Assert.False(FMODEventController.hasValidEvent);
+
+        FMODEventController.Play(music);
+        BackgroundMusicController.Pause();   // as a level without music of its own does
+        Player.Run(2.5f);
+        BackgroundMusicController.Stop(true);
+        FMODEventController.Play(music);   // the next music
+        int beats = 0;
+        Player.Run(3f, null, () => { if (FMODEventController.updateBeat != BeatType.NONE) beats++; });
+        Assert.InRange(FMODEventController.totalTimeElapsed, 2.5f, 3.5f);
+        Assert.True(beats > 0);
+    }
+
+    [Fact]
     public void QuaverFollowsClefWalksHisPathAndTheSpawnPointPlacesTheFollowerBehindBeat()
     {
         Host.Load("C2_Shack");
