@@ -14,6 +14,8 @@ public static class TransitionCoverupCommand
 
         // Starts the clip at its midpoint, normalized time 0.5, rather than at the beginning.
         animator.Play("Transition", -1, 0.5f);
+        // The state info describes the played state from the next frame on.
+        yield return null;
         Debug.Log($"Close Transition: {animator.GetCurrentAnimatorStateInfo(0).length}");
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length + .02f);
     }
@@ -23,6 +25,7 @@ public static class TransitionCoverupCommand
         var animator = GetTransitionAnimator();
 
         animator.Play("TransitionAway");
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length + .02f);
     }
 
