@@ -13,7 +13,7 @@ public class DeleteOnAnimEnd : MonoBehaviour
         if (randomizeSize)
         {
             Transform rt = transform;
-            rt.localScale *= new Vector2(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f));
+            rt.localScale = Vector3.Scale(rt.localScale, new Vector3(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f), 1));
         }
 
         if (randomizeOrientation)
@@ -27,7 +27,7 @@ public class DeleteOnAnimEnd : MonoBehaviour
             else
             {
                 Transform rt = transform;
-                rt.localScale *= new Vector2(Mathf.Sign(Random.Range(-1, 1)), 1);
+                rt.localScale = Vector3.Scale(rt.localScale, new Vector3(Mathf.Sign(Random.Range(-1, 1)), 1, 1));
             }
         }
     }

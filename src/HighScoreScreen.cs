@@ -80,6 +80,8 @@ public class HighScoreScreen : MonoBehaviour
     {
         if(reset)
             backTimer = 30f;
+        else
+            backTimer -= Time.deltaTime;
         
         if(Mathf.Abs(rewired.GetAxisRaw("Horizontal")) != 1 && Mathf.Abs(rewired.GetAxisRaw("Vertical")) != 1)
             reset = false;

@@ -112,6 +112,7 @@ public class KeybindMenu : UINavigator
     {
         inputMapper.Stop();
         inputMapper.RemoveAllEventListeners();
+        resetKeybinds.AfterPress -= ResetKeybindsPress;
     }
     public void StartListening() {
         UISelectionKeybind current = (UISelectionKeybind)getCurrentElement();

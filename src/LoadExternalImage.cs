@@ -9,6 +9,8 @@ public class LoadExternalImage : MonoBehaviour
     [Tooltip("Example: /../../Screencaps/Filename.jpg")]
     public string path = "";
 
+    Sprite loaded;
+
     void OnEnable()
     {
         StartCoroutine(LoadImage());
@@ -22,6 +24,11 @@ public class LoadExternalImage : MonoBehaviour
                 Texture2D tex = new Texture2D(2,2);
                 tex.LoadImage(uwr.downloadHandler.data);
                 Sprite s = Sprite.Create(tex, new Rect(0,0,tex.width,tex.height), new Vector2(.5f,.5f));
+                if(loaded != null) {
+                    Destroy(loaded.texture);
+                    Destroy(loaded);
+                }
+                loaded = s;
 
                 if(TryGetComponent(out SpriteRenderer r)) {
                     r.sprite = s;

@@ -147,6 +147,10 @@ public class SmokeRingShaderInstance : MonoBehaviour {
 			a = values[debugPreviewRange.x];
 			b = null;
 		}
+		else if (isDebug) {
+			a = values[debugPreviewRange.x];
+			b = values[debugPreviewRange.y];
+		}
 		if (useDistortion) {
 			Vector4 distortOffset = rend.material.GetVector("_DistortTextureOffset");
 			distortOffset += (Vector4)(distortionScrollSpeed / 1000.0f * Time.timeScale);

@@ -76,6 +76,12 @@ namespace ShaderControl
 
         private void Start()
         {
+            // The trackers read the group's settings, as OnValidate links them in the editor
+            foreach (var effect in effects)
+            {
+                effect.tracker.settings = settings;
+            }
+
             if (Application.isPlaying)
             {
                 effectsOn = true;
