@@ -121,7 +121,7 @@ public class CameraOperator : MonoBehaviour
                 {
                     _cameraAutoAlignDelay -= Time.unscaledDeltaTime;
                     autoAlign = Mathf.Clamp01(1 - _cameraAutoAlignDelay) * Vector3.Normalize(new Vector2(rewired.GetAxis("Horizontal"), rewired.GetAxis("Vertical"))).x * 70 * Time.unscaledDeltaTime;
-                    autoAlign *= Vector3.Distance(_offsetFollow.position, _follow.position) / (Time.deltaTime * 10f);
+                    autoAlign *= Time.deltaTime > 0 ? Vector3.Distance(_offsetFollow.position, _follow.position) / (Time.deltaTime * 10f) : 0;
                 }
                 else
                 {
@@ -228,13 +228,14 @@ public class CameraOperator : MonoBehaviour
             if (cutsceneOverride || brain.ActiveVirtualCamera.Priority <= 15)
             {
                 SetNextBlend(new CinemachineBlendDefinition(blend, time));
-                _lensSettings = vCam.m_Lens;
-                _lookat = vCam.m_LookAt;
-                _follow = vCam.m_Follow;
-                SetOffsetLookatTarget(_lookat);
-                SetOffsetFollowTarget(_follow);
-                CheckCinemachineExtensions();
             }
+            // the new vCam is cached even under a live cutscene camera, so a later restore writes its own values back
+            _lensSettings = vCam.m_Lens;
+            _lookat = vCam.m_LookAt;
+            _follow = vCam.m_Follow;
+            SetOffsetLookatTarget(_lookat);
+            SetOffsetFollowTarget(_follow);
+            CheckCinemachineExtensions();
         }
         else
         {

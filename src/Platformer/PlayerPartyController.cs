@@ -120,7 +120,7 @@ namespace Platformer {
 		}
 
 		public static bool TryRefreshFollowers() {
-			if(cache == null) cache = Resources.FindObjectsOfTypeAll<PlayerPartyController>();
+			cache = FindObjectsOfType<PlayerPartyController>(true);
 			if(cache.Length == 0) return false;
 			foreach(var member in cache) {
 				member.SetCurrentFollower(FileStorage.variables.follower);

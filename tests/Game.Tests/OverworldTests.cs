@@ -93,6 +93,67 @@ public class OverworldTests : SceneTest
     }
 
     [Fact]
+    public void AShortHopStopsAtTheMinimumHeightAlongTheCharactersUpAndLettingGoOfCrouchUnderSprintStandsUp()
+    {
+        Host.Load("C2_Shack");
+        Player.Run(1f);
+        Keys(0.5f, "0 LeftControl down", "0.1 LeftShift down", "0.3 LeftControl up");
+        Assert.Equal(2f, Beat.GetComponent<CapsuleCollider>().height);
+        Assert.Equal(GroundMovementState.Sprinting, Beat.GetGroundMovementState());
+        Keys(0.1f, "0 LeftShift up");
+
+        // A tap on the downbeat (full speed) is cut to the minimum height, set by the field or by SetJumpHeight.
+        float Hop()
+        {
+            while (FMODEventController.downbeatProgress < 0.9f) Player.Run(0.02f);
+            float start = Beat.transform.position.y, top = start;
+            Keys(1.6f, () => top = Mathf.Max(top, Beat.transform.position.y), "0 Space down", "0.05 Space up");
+            return top - start;
+        }
+        Beat.minJumpHeight = 2f;
+        Beat.ResetJumpHeight();
+        Assert.InRange(Hop(), 1.8f, 3f);   // maxJumpHeight is 4
+        Beat.minJumpHeight = 1f;
+        Beat.SetJumpHeight(Beat.maxJumpHeight, 2f, Beat.timeToTop);
+        Assert.InRange(Hop(), 1.8f, 3f);
+
+        // With gravity sideways the cut works along Beat's up (+x): thrown that way fast, letting go of jump stops him short.
+        Beat.SetPosition(new Vector3(0f, 30f, 40f));
+        Beat.SetGravityDirection(Vector3.right);
+        Keys(0.3f, "0 Space down");
+        float from = Beat.transform.position.x, furthest = from;
+        Beat.SetVelocity(Vector3.right * 40f);
+        Keys(1f, () => furthest = Mathf.Max(furthest, Beat.transform.position.x), "0.05 Space up");
+        Assert.InRange(furthest - from, 0f, 5f);
+    }
+
+    [Fact]
+    public void TheCameraStaysWholeWhilePausedAndEachCameraKeepsItsOwnTargetsUnderACutsceneCamera()
+    {
+        Host.Load("C2_Shack");
+        var gameplay = Find("CM Gameplay").GetComponent<CinemachineVirtualCamera>();
+        gameplay.gameObject.AddComponent<Cinemachine3rdPersonFollow>();
+        Player.Run(0.2f);
+        Time.timeScale = 0f;
+        Player.Run(0.1f);
+        Time.timeScale = 1f;
+        Quaternion follow = Find("_CameraOperatorOffsetFollowTarget").transform.rotation;
+        Assert.False(float.IsNaN(follow.x + follow.y + follow.z + follow.w), "follow target turned to " + follow);
+
+        // Under a live cutscene camera the porch camera is set up; once the cutscene ends, going back restores its own targets.
+        var porch = Find("CM Porch").GetComponent<CinemachineVirtualCamera>();
+        var cutscene = new GameObject("CM Cutscene").AddComponent<CinemachineVirtualCamera>();
+        cutscene.Priority = 20;
+        Player.Run(0.1f);
+        CameraOperator.CameraTween(porch);
+        cutscene.gameObject.SetActive(false);
+        Player.Run(0.1f);
+        CameraOperator.CameraTween(gameplay);
+        Player.Run(0.1f);
+        Assert.Null(porch.Follow);
+    }
+
+    [Fact]
     public void WalkingOntoTheRoadLoadsTheStationAndInteractingBringsBeatBackAtTheRoadSpawn()
     {
         Host.Load("C2_Shack");
@@ -205,6 +266,7 @@ public class OverworldTests : SceneTest
         FileStorage.variables.follower = "Quaver";
         Host.Load("C2_TrainStationNight");
         Player.Run(0.1f);
+        Assert.False(PlayerPartyController.TryRefreshFollowers());   // the shack's party is gone
         LevelManager.LoadLevel("C2_Shack", 1);
         Player.Run(2f);
         // (the two capsules touch, so they settle a little apart)

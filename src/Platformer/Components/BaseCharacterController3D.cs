@@ -255,7 +255,8 @@ namespace Platformer.Components
               {
                 shouldBeSprinting = true;
 
-                if (!isSprinting)
+                // a crouch that is still held or blocked by a ceiling keeps its shrunk capsule until it stands up
+                if (!isSprinting && !isCrouching)
                 {
                   SetSprinting();
                 }
@@ -638,7 +639,7 @@ namespace Platformer.Components
               // To allow falling faster, data-drive this take on Celeste by
               // slowing down movement completely at some point OR adding a component
               // which applies upwards force or something.
-              if (jumpCanceled && Vector3.Project(currentVelocity, motor.CharacterUp).y > minJumpVelocity)
+              if (jumpCanceled && Vector3.Dot(currentVelocity, motor.CharacterUp) > minJumpVelocity)
               {
                 currentVelocity -= (Vector3.Project(currentVelocity, motor.CharacterUp) - (motor.CharacterUp * minJumpVelocity));
               }
@@ -650,7 +651,7 @@ namespace Platformer.Components
               currentVelocity *= (1f / (1f + (airFriction * deltaTime)));
 
               // Limit the wall slide speed.
-              if (canWallJump && Vector3.Project(currentVelocity, motor.CharacterUp).y < -maxWallSlideSpeed)
+              if (canWallJump && Vector3.Dot(currentVelocity, motor.CharacterUp) < -maxWallSlideSpeed)
               {
                 isInWallSlide = true;
                 currentVelocity -= (Vector3.Project(currentVelocity, motor.CharacterUp) + (motor.CharacterUp * maxWallSlideSpeed));
@@ -1068,7 +1069,7 @@ namespace Platformer.Components
                 {
                   NavMeshHit hit;
                   int mask = 1 << NavMesh.GetAreaFromName("Crouch");
-                  if (NavMesh.Raycast(transform.position, -gravDir * motor.Capsule.height * 2, out hit, mask))
+                  if (NavMesh.Raycast(transform.position, transform.position - gravDir * motor.Capsule.height * 2, out hit, mask))
                   {
                     autoNavShouldCrouch = true;
                   }
@@ -1142,7 +1143,7 @@ namespace Platformer.Components
 
       gravity = -(2 * maxHeight) / Mathf.Pow(syncedTime, 2) * gravDir;
       maxJumpVelocity = gravity.magnitude * syncedTime;
-      minJumpVelocity = Mathf.Sqrt(2 * gravity.magnitude) * minHeight;
+      minJumpVelocity = Mathf.Sqrt(2 * gravity.magnitude * minHeight);
     }
 
     public void SetGravityDirection(Vector3 gravityDir)
@@ -1163,7 +1164,7 @@ namespace Platformer.Components
 
       gravity = -(2 * maxJumpHeight) / Mathf.Pow(syncedTime, 2) * gravDir;
       maxJumpVelocity = gravity.magnitude * syncedTime;
-      minJumpVelocity = Mathf.Sqrt(2 * gravity.magnitude) * minJumpHeight;
+      minJumpVelocity = Mathf.Sqrt(2 * gravity.magnitude * minJumpHeight);
     }
 
     public void ResetNavMeshCorners()

@@ -116,6 +116,7 @@ namespace Platformer.Components {
 
 			bool lastValidPath = validPath;
 			NavMeshPath lastPath = navMeshPath;
+			navMeshPath = new NavMeshPath();
 
 			int fullPathMask = 0;
 
