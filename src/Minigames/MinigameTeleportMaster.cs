@@ -120,8 +120,8 @@ namespace Minigames {
 				float timeElapsedSinceBeat = Time.time - lastBeat;
 				if( timeElapsedSinceBeat < jumpArc.beatLength / 2 )         // if we are in the first half of the movement we want to time ourselves based on the last beat
 				if( timeElapsedSinceBeat <= leniency / 1000f ) return true;
-				if( timeElapsedSinceBeat > jumpArc.beatLength )
-				if( jumpArc.beatLength - timeElapsedSinceBeat <= leniency / 1000f ) return true;
+				if( timeElapsedSinceBeat >= jumpArc.beatLength / 2 )		// in the second half we time ourselves based on the next beat
+				if( Mathf.Abs( jumpArc.beatLength - timeElapsedSinceBeat ) <= leniency / 1000f ) return true;
 				return false;
 			}
 		}

@@ -58,8 +58,8 @@ namespace Minigames {
 		}
 		public void Jump( bool isAttack, int specific ) {
 			string clip = "BeatCombatJumpFastUp";
-			if( isAttack && specific < 0 ) clip = "BeatCombatAttack0" + ( UnityEngine.Random.Range( 0, 10 ) + 1 ).ToString();
-			else if( isAttack && specific > 0 ) clip = "BeatCombatAttack0" + specific.ToString();
+			if( isAttack && specific < 0 ) clip = "BeatCombatAttack" + ( UnityEngine.Random.Range( 0, 10 ) + 1 ).ToString( "00" );
+			else if( isAttack && specific > 0 ) clip = "BeatCombatAttack" + specific.ToString( "00" );
 			Anim.Play( clip );
 		}
 		public void Land() {

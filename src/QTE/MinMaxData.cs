@@ -50,6 +50,8 @@ namespace QTE
                 originalPosition = null;
                 return;
             }
+
+            originalPosition = target.position;
         }
 
         public void SetToUsePosition()
@@ -101,7 +103,7 @@ namespace QTE
                 pos += target.right * Mathf.Lerp(startScale, endScale, curvedProgress);
             }
 
-            target.localPosition = pos;
+            target.position = pos;
         }
         #endregion
     }

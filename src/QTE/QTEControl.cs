@@ -125,7 +125,7 @@ namespace QTE
             {
                 qte.SetActive(false);
             }
-            isInQTE = true;
+            isInQTE = false;
         }
 
         private Type CheckActiveType()
@@ -173,7 +173,7 @@ namespace QTE
             }
 
             qte.SetActive(true);
-            isInQTE = false;
+            isInQTE = true;
         }
     }
 }

@@ -33,7 +33,8 @@ namespace QTE
         private float LoopingTime => Time.time - startTime;
         private float LoopingProgress => LoopingTime % loopDuration / loopDuration;
 
-        private void Start()
+        // Awake, not Start: OnEnable's Init already moves the targets, so their positions are stored before it
+        private void Awake()
         {
             if (Application.isPlaying)
             {

@@ -326,7 +326,10 @@ namespace QTE
                 backText.color = QTEControl.backColor;
             }
 
-            indicator.ToggleAll(false);
+            if (indicator != null)
+            {
+                indicator.ToggleAll(false);
+            }
 
             readyIndicator.SetLoop(false);
 

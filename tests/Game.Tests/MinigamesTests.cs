@@ -112,6 +112,18 @@ public class MinigamesTests : SceneTest
     }
 
     [Fact]
+    public void APressJustBeforeTheBeatIsAGoodJumpAndTheTenthAttackPlaysItsClip()
+    {
+        Host.Load("SetpieceJumpStage");
+        var jumper = Object.FindObjectOfType<Minigames.MinigameTeleportPlayer>();
+        RunTo(new System.Collections.Generic.List<InputEvent> { new InputEvent { time = 11.7f, key = KeyCode.J } }, 11.73f);
+        Assert.True(jumper.transform.position.y > 2f, "jumped to " + jumper.transform.position);   // 50 ms before the beat at 11.75
+
+        Minigames.MinigameTeleportPlayer.SetJump(true, 10);
+        Assert.True(jumper.Anim.GetCurrentAnimatorStateInfo(0).IsName("BeatCombatAttack10"));
+    }
+
+    [Fact]
     public void TheQTEOverlayJudgesAPressAndAMash()
     {
         var script = InputScript.Read(Example("minigames-setpiece.txt"));
@@ -122,9 +134,11 @@ public class MinigamesTests : SceneTest
         overlay.success.AddListener(() => successes++);
         overlay.failure.AddListener(() => failures++);
 
+        Assert.False(QTE.QTEControl.IsQTE);
         RunTo(script, 9.2f);   // the pressed window is open, its prompt still filling
         Assert.Equal("<c>Top</c>", overlay.pressGroup.GetComponent<QTE.QTESingle>().mainText.text);
         Assert.True(overlay.pressGroup.activeSelf);
+        Assert.True(QTE.QTEControl.IsQTE);
         RunTo(script, 9.7f);
         Assert.Equal((1, 0), (successes, failures));
         Assert.True(setpiece.qteTriggers[0].wasCalled);
@@ -133,6 +147,7 @@ public class MinigamesTests : SceneTest
         Assert.Equal((2, 0), (successes, failures));
         Assert.True(setpiece.qteTriggers[1].wasCalled);
         Assert.False(overlay.mashGroup.activeSelf);
+        Assert.False(QTE.QTEControl.IsQTE);
     }
 
     [Fact]
@@ -141,6 +156,7 @@ public class MinigamesTests : SceneTest
         var script = InputScript.Read(Example("minigames-setpiece.txt"));
         Host.Load("SetpieceStage");
         var overlay = Object.FindObjectOfType<QTE.QTEControl>();
+        overlay.pressGroup.GetComponent<QTE.QTESingle>().indicator = null;   // the indicator is optional
         int successes = 0, failures = 0;
         overlay.success.AddListener(() => successes++);
         overlay.failure.AddListener(() => failures++);
@@ -152,5 +168,32 @@ public class MinigamesTests : SceneTest
 
         RunTo(early, 19f);   // one press of the five, then the window closes
         Assert.Equal((0, 2), (successes, failures));
+    }
+
+    [Fact]
+    public void AQTEIndicatorMovesItsTargetsFromWhereTheyStandUnderAScaledParent()
+    {
+        var parent = new GameObject("Prompt").transform;
+        parent.position = new Vector3(10f, 0f, 0f);
+        parent.localScale = Vector3.one * 2f;
+        Transform Child(string name, Vector3 position)
+        {
+            var child = new GameObject(name).transform;
+            child.SetParent(parent, false);
+            child.position = position;
+            return child;
+        }
+        var indicatorObject = new GameObject("Indicator");
+        indicatorObject.SetActive(false);
+        var indicator = indicatorObject.AddComponent<QTE.QTEIndicator>();
+        var data = (System.Collections.Generic.List<QTE.MinMaxData>)typeof(QTE.QTEIndicator).GetField("transformData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(indicator);
+        var ring = Child("Ring", new Vector3(12f, 5f, 0f));
+        var marker = Child("Marker", Vector3.zero);
+        data.Add(new QTE.MinMaxData { target = ring, type = QTE.ScaleType.Ypos, startScale = 0f, endScale = 1f });
+        data.Add(new QTE.MinMaxData { target = marker, type = QTE.ScaleType.Ypos, startScale = 0f, endScale = 1f, useManualOrigin = true, manualOrigin = Vector3.up, manualPosTarget = Child("Anchor", new Vector3(20f, 0f, 0f)) });
+        indicatorObject.SetActive(true);
+        Player.Run(0.1f);
+        Assert.Equal(new Vector3(12f, 5f, 0f), ring.position);
+        Assert.Equal(new Vector3(20f, 1f, 0f), marker.position);
     }
 }
