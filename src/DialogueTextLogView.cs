@@ -114,6 +114,7 @@ public class DialogueTextLogView : DialogueViewBase
     #region YarnCommands
     public void Yarn_ClearScreen()
     {
+        StopBlinking();
         textLog.text = "";
         textWithoutUnderscore = "";
         textBeforeOption = "";
@@ -206,7 +207,7 @@ public class DialogueTextLogView : DialogueViewBase
         this.onSelected = onSelected;
 
         selectedOptionIndex = new WrapCounter(options.Length);
-        textBeforeOption = textLog.text.Substring(0, textLog.text.Length - 1); // Get rid of blinking cursor
+        textBeforeOption = textLog.text.TrimEnd('\n'); // Get rid of the last line's closing newline
         UpdateOptionText();
 
         RuntimeManager.PlayOneShot(choiceSwitchEvent);
@@ -284,11 +285,15 @@ public class DialogueTextLogView : DialogueViewBase
 
     private void SelectOption()
     {
-        onSelected((int)selectedOptionIndex);
+        // Cleared before the callback, which may run straight into the next set of options
+        Action<int> selected = onSelected;
+        int index = (int)selectedOptionIndex;
 
         options = null;
         onSelected = null;
         selectedOptionIndex = new WrapCounter(0);
+
+        selected(index);
     }
 
 

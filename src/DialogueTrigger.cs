@@ -262,6 +262,11 @@ public class DialogueTrigger : BaseInteractionTrigger
     }
     public void ResetInteractable()
     {
+        if (nextTriggerInChain == null)
+        {
+            return;
+        }
+
         nextTriggerInChain.gameObject.SetActive(true);
     }
     public void PauseInteractable()

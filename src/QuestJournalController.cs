@@ -220,8 +220,6 @@ public class QuestJournalController : DialogueViewBase
 
         if (quests.Count > 0)
         {
-            currentQuestIndex = new WrapCounter(quests.Count);
-
             writingRightPage = false;
             textboxIndex = 0;
             runner.StartDialogue(currentQuest.title);

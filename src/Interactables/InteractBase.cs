@@ -343,7 +343,7 @@ namespace Interactables
 
                 
                 if (c.Find("ExtraRoot") != null) // if char's skin m,esh resides in diffent location under skeleton // it doesnt actually affect the prefab integrity but whatever
-                    c.Find("ExtraRoot").gameObject.SetActive(!enabled);
+                    c.Find("ExtraRoot").gameObject.SetActive(enabled);
             }
         }
 
@@ -472,7 +472,7 @@ namespace Interactables
         protected void ToggleInteractive()
         {
             if (!interactableOn)
-                Setup(null);
+                Setup(trigger);
             else
                 End();
 

@@ -90,6 +90,25 @@ public class DialogueTests : SceneTest
         Assert.Equal("C2_Shack", SceneManager.GetActiveScene().name);
         Assert.Equal("C2_Shack", FileStorage.variables.currentScene);
     }
+
+    [Fact]
+    public void AChoiceInTheTextLogCanLeadStraightToMoreChoices()
+    {
+        Host.Load("TextLog");
+        var runner = Object.FindObjectOfType<Yarn.Unity.DialogueRunner>();
+        runner.yarnProject = ScriptableObject.CreateInstance<Yarn.Unity.YarnProject>();
+        runner.yarnProject.sourceScripts = new[] { new TextAsset("title: Choices\n---\n> You wake.\n-> Get up.\n    -> Stretch.\n        > Beat stretches.\n    -> Yawn.\n-> Sleep on.\n===\n") };
+        Object.FindObjectOfType<DialogueTrigger>().startNode = "Choices";
+        Player.Run(1f);
+        Press(0.5f);
+        var log = Object.FindObjectOfType<DialogueTextLogView>();
+        Assert.EndsWith("]> Get up.\n</line-height>", log.textLog.text);
+        Press(0.5f);   // the choice's branch opens with choices of its own
+        Assert.EndsWith("]> Stretch.\n</line-height>", log.textLog.text);
+        Assert.DoesNotContain("line-height", log.textLog.GetParsedText());   // the choice made stays, its markup whole
+        Press(1f);
+        Assert.Contains("Beat stretches.", log.textLog.text);
+    }
 }
 
 public class JournalTests : SceneTest
@@ -135,6 +154,26 @@ public class JournalTests : SceneTest
         Tap("Tab");
         Assert.Equal(PausedState.None, QuaroRaController.pausedState);
     }
+
+    [Fact]
+    public void TheJournalReopensOnTheQuestLastViewed()
+    {
+        Host.Load("Dialogue");
+        var journal = Object.FindObjectOfType<QuestJournalController>();
+        var project = journal.GetComponent<Yarn.Unity.DialogueRunner>().yarnProject;
+        project.sourceScripts = project.sourceScripts.Append(new TextAsset("title: posters\n---\nTitle: Poster Run\n===\n")).ToArray();
+        Player.Run(0.2f);
+        FileStorage.variables.SetValue("$q_laundry_status", "incomplete");
+        FileStorage.variables.SetValue("$q_posters_status", "incomplete");
+
+        Tap("Tab");
+        Tap("RightArrow");   // the second quest's page
+        journal.HalfwayTurnNext();   // the page-turn animation's events
+        journal.CompleteTurnNext();
+        Tap("Tab");
+        Tap("Tab");
+        Assert.Equal("Poster Run", journal.leftPage.titleText.text);
+    }
 }
 
 public class PosterQuestTests : SceneTest
@@ -159,13 +198,19 @@ public class PosterQuestTests : SceneTest
     public void SmackingPostersOnTheDownbeatFinishesTheQuest()
     {
         Host.Load("PosterQuest");
+        var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
+        Transform quaver = GameObject.Find("Quaver").transform;
+        new GameObject("Root").transform.SetParent(quaver);
+        var extraRoot = new GameObject("ExtraRoot");   // a skin mesh kept apart from the root
+        extraRoot.transform.SetParent(quaver);
+        quest.charactersToHide.Add(quaver);
         Player.Run(1f);
         for (int i = 0; i < 3; i++) Player.Run(0.6f, InputScript.Parse(new[] { "0 Return" }));   // Quaver's line, then the quest
-        var quest = Resources.FindObjectsOfTypeAll<Minigames.PosterQuest.PosterQuestController>()[0];
         Player.Run(2.5f);   // the camera blends over to the wall on a downbeat
         Assert.True(quest.interactStarted);
         Transform beat = GameObject.FindWithTag("Player").transform;
         Assert.Equal(1.5f, beat.position.z);   // moved before the wall
+        Assert.False(extraRoot.activeSelf);   // Quaver hidden meanwhile
         Assert.True(QuaroRaController.inMinigame);
         Assert.Equal("CM Posters", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         var posters = quest.node.posters;
@@ -191,6 +236,7 @@ public class PosterQuestTests : SceneTest
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(log.ToString(), "ENDING INTERACTABLE!"));
         Assert.False(QuaroRaController.inMinigame);
         Assert.Equal(0f, beat.position.z);   // and back where the talk began
+        Assert.True(extraRoot.activeSelf);
         Assert.True(FileStorage.variables.GetValueDefault("Poster_Start_visited", false));
         Assert.Equal("CM Gameplay", CameraOperator.ActiveVirtualCamera.VirtualCameraGameObject.name);
         Assert.Equal("Look at that wall!", Object.FindObjectOfType<QuaroRa.SpeechBubbleController>().line.text);
