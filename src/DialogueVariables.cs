@@ -86,6 +86,11 @@ public class DialogueVariables : ISerializationCallbackReceiver
     [NonSerialized]
     public bool dirty;
 
+    // True while OnAfterDeserialize replays the saved entries: a replayed day or time keeps the saved
+    // count of visited areas
+    [NonSerialized]
+    private bool replaying;
+
     public string difficulty
     {
         // Reads succeed only when the stored object already has the requested type, so a name
@@ -252,9 +257,10 @@ public class DialogueVariables : ISerializationCallbackReceiver
             variables[variableName] = floatValue;
         }
 
-        // Advancing the day or time starts a fresh count of visited areas; setting areasVisited
-        // comes back through this overload under another name, so it does not recurse.
-        if (variableName == "$current_day" || variableName == "$current_time")
+        // Advancing the day or time starts a fresh count of visited areas, but not when a load
+        // replays it; setting areasVisited comes back through this overload under another name, so
+        // it does not recurse.
+        if (!replaying && (variableName == "$current_day" || variableName == "$current_time"))
         {
             areasVisited = 0;
         }
@@ -429,12 +435,14 @@ public class DialogueVariables : ISerializationCallbackReceiver
     /// </summary>
     public void OnAfterDeserialize()
     {
+        replaying = true;
         foreach (var s in strings)
             SetValue(s.name, s.value);
         foreach (var n in numbers)
             SetValue(n.name, n.value);
         foreach (var b in bools)
             SetValue(b.name, b.value);
+        replaying = false;
         strings.Clear();
         numbers.Clear();
         bools.Clear();

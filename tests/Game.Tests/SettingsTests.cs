@@ -50,6 +50,9 @@ public class SettingsTests : SceneTest
             Assert.True(File.Exists(Path.Combine(profilePath, file)), file);
 
         FileStorage.variables.SetValue("$met_the_band", true);
+        FileStorage.variables.areasVisited = 1;
+        FileStorage.variables.currentTime = 1;   // a new time of day counts areas afresh
+        FileStorage.variables.areasVisited = 1;
         FileStorage.progress.songStats[4].isUnlocked = true;
         FileStorage.progress.hasChanged = true;
         FileStorage.options.SetAndApplyMusicVolume(0.5f);
@@ -64,6 +67,7 @@ public class SettingsTests : SceneTest
         Restart();
         Assert.Equal(folder, FileStorage.profile.folder);
         Assert.True(FileStorage.variables.GetValueDefault("$met_the_band", false));
+        Assert.Equal((1, 1), (FileStorage.variables.currentTime, FileStorage.variables.areasVisited));
         Assert.True(FileStorage.progress.songStats[4].isUnlocked);
         RuntimeManager.GetBus("bus:/music").getVolume(out float volume);
         Assert.Equal(0.5f, volume);   // system options applied at start
