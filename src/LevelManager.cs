@@ -29,6 +29,7 @@ public class LevelManager : MonoBehaviour {
     static string unloadLevelIndex = "";
     static LevelSpawnPoints spawnPoints;
     static bool increaseAreasVisited = false;
+    static Scene loadStartScene; // The scene shown when the load began; a reload of it has the same name
 
     //Time in current level
     static float timeInLevel = 0;
@@ -70,6 +71,7 @@ public class LevelManager : MonoBehaviour {
         // If we've started preloading a level, this will use our coroutine to load it as fast as it can, and activate the scene when the fade is complete.
         if (preload == LoadState.InProgress) {
             StopAllCoroutines();
+            loadStartScene = SceneManager.GetActiveScene();
             StartCoroutine(LoadAsyncScene(loadLevelIndex));
             preload = LoadState.Complete;
         }
@@ -140,7 +142,7 @@ public class LevelManager : MonoBehaviour {
         }
 
         // Once the scene changes over, turn off the black screen
-        else if (SceneManager.GetActiveScene().Equals(SceneManager.GetSceneByName(loadLevelIndex))) {
+        else if (SceneManager.GetActiveScene().Equals(SceneManager.GetSceneByName(loadLevelIndex)) && SceneManager.GetActiveScene() != loadStartScene) {
             OnFinishedLoading();
             StartCoroutine(TransitionAway());
         }
@@ -174,7 +176,7 @@ public class LevelManager : MonoBehaviour {
         }
 
         // Once the scene changes over, turn off the black screen
-        else if (SceneManager.GetActiveScene().Equals(SceneManager.GetSceneByName(loadLevelIndex))) {
+        else if (SceneManager.GetActiveScene().Equals(SceneManager.GetSceneByName(loadLevelIndex)) && SceneManager.GetActiveScene() != loadStartScene) {
             OnFinishedLoading();
         }
 
@@ -317,7 +319,9 @@ public class LevelManager : MonoBehaviour {
         string[] stageScenes = new string[beatmapPaths.Length];
 
         for (int i = 0; i < stageScenes.Length; i++) {
-            BeatmapIndex.defaultIndex.TryFindStageByPath(beatmapPaths[i], out stageScenes[i]);
+            if (!BeatmapIndex.defaultIndex.TryFindStageByPath(beatmapPaths[i], out stageScenes[i])) {
+                stageScenes[i] = "TrainStationRhythm";
+            }
         }
 
         if (LoadLevel(stageScenes[0], spawn, transition)) {

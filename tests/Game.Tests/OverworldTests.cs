@@ -116,6 +116,9 @@ public class OverworldTests : SceneTest
         LevelManager.RestartLevel(0);
         Player.Run(2f);
         Assert.True(Beat.transform.position.magnitude < 0.05f);
+        LevelManager.RestartLevel(1);   // the reloaded scene places Beat, not the one it replaces
+        Player.Run(2f);
+        Assert.True(Vector3.Distance(new Vector3(0f, 0f, 20f), Beat.transform.position) < 0.05f);
         new GameObject("Button").AddComponent<GoToMainMenu>().GoBaby();
         Player.Run(2f);
         Assert.Equal(QuaroRaController.mainMenuScene, SceneManager.GetActiveScene().name);
