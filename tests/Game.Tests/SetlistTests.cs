@@ -71,14 +71,20 @@ public class SetlistTests : SceneTest
         Assert.Equal("PROPERRHYTHM/Easy", show.GetBeatmapPath());
     }
 
-    [Fact]
-    public void TheShowGoesThroughIntermissionsToTheFinalScore()
+    /// A show of EMPTY DIARY, PROPERRHYTHM and Mirror built in the shack and started.
+    static SetlistProgression StartTheShow()
     {
         Host.Load("DOTD_Shack");
         Press("Return", "Return", "DownArrow", "Return", "Return", "DownArrow", "Return", "Return");   // EMPTY DIARY, PROPERRHYTHM, Mirror
         Press("RightArrow", "Return", "RightArrow", "Return");
         Player.Run(1.5f);
-        var show = (SetlistProgression)QuaroRaController.rhythmProgression;
+        return (SetlistProgression)QuaroRaController.rhythmProgression;
+    }
+
+    [Fact]
+    public void TheShowGoesThroughIntermissionsToTheFinalScore()
+    {
+        var show = StartTheShow();
 
         SongEnds(200000, 90);                        // healthy: the show can only go on
         Assert.Equal(SetlistTests.Intermission, Active);
@@ -117,11 +123,7 @@ public class SetlistTests : SceneTest
     [Fact]
     public void RestartingTheShowFromItsPauseMenuStartsItAfresh()
     {
-        Host.Load("DOTD_Shack");
-        Press("Return", "Return", "DownArrow", "Return", "Return", "DownArrow", "Return", "Return");   // EMPTY DIARY, PROPERRHYTHM, Mirror
-        Press("RightArrow", "Return", "RightArrow", "Return");
-        Player.Run(1.5f);
-        var show = (SetlistProgression)QuaroRaController.rhythmProgression;
+        var show = StartTheShow();
         show.hype = 50f;
         show.audiencePoints = 10;
         SongEnds(200000, 40);
