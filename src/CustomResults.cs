@@ -157,17 +157,15 @@ public class CustomResults : MonoBehaviour
         SimpleTotal();
         while (!wiggle.Started)
         {
-            string itemization = "";
-            DisplayText(itemization, 0.ToString());
+            DisplayText("", 0.ToString());
             yield return null;
         }
 
 
-        string itemization2 = "";
+        string itemization = "";
         for (int i2 = 0; i2 < startDelay; i2++)
         {
-            string itemization3 = "";
-            DisplayText(itemization3, 0.ToString());
+            DisplayText("", 0.ToString());
             yield return new WaitForFixedUpdate();
 
             if (speedInput)
@@ -188,14 +186,14 @@ public class CustomResults : MonoBehaviour
             string plus = items[i].score >= 0 ? "+" : "";
             string itemName = items[i].name;
             itemName = itemName.Replace("<br>", "\n");
-            itemization2 += $"{itemName} {plus}{items[i].score}\n";
+            itemization += $"{itemName} {plus}{items[i].score}\n";
 
             int mathsign = items[i].score >= 0 ? 1 : -1;
 
             int displayItemScore = 0;
             while (Mathf.Abs(displayItemScore) < Mathf.Abs(items[i].score))
             {
-                DisplayText(itemization2, (displayScore + displayItemScore).ToString());
+                DisplayText(itemization, (displayScore + displayItemScore).ToString());
                 yield return new WaitForFixedUpdate();
                 if (!speedInput)
                 {
@@ -239,7 +237,7 @@ public class CustomResults : MonoBehaviour
             displayScore += items[i].score;
             displayScore = Mathf.Clamp(displayScore, 0, totalScore);
         }
-        DisplayText(itemization2, totalScore.ToString());
+        DisplayText(itemization, totalScore.ToString());
 
         
 
