@@ -13,9 +13,9 @@ public class CustomScoreEvaluation : MonoBehaviour
         {
             if (obj == null) return 1;
 
-            Threshold otherTemperature = obj as Threshold;
-            if (otherTemperature != null)
-                return this.score.CompareTo(otherTemperature.score);
+            Threshold otherThreshold = obj as Threshold;
+            if (otherThreshold != null)
+                return this.score.CompareTo(otherThreshold.score);
             else
                 throw new System.ArgumentException("Object is not a Threshold");
         }
