@@ -91,7 +91,7 @@ public class HighScoreScreen : MonoBehaviour
         }
 
         if(scoreDisplay >= (QuaroRaController.prevScore - 500)) {
-            bool lolnote = 
+            bool onlyBarelyHits = 
             QuaroRaController.prevPerfect == 0 && 
             QuaroRaController.prevGreat == 0 &&
             QuaroRaController.prevGood == 0 &&
@@ -102,7 +102,7 @@ public class HighScoreScreen : MonoBehaviour
 
             if(fullCombo) {
                 FC.text = "FULL COMBO!";
-            } else if(lolnote) {
+            } else if(onlyBarelyHits) {
                 FC.text = "<size=80%>YOUR FINGERS HAVE ASCENDED\nBEYOND MORTAL COMPREHENSION.";
             }else if(noMiss) {
                 FC.text = "NO MISSES!";
