@@ -25,11 +25,10 @@ public class SetlistBlockSelectionUINavigationController : MonoBehaviour {
         for(int row = 0; row < blockSelection.visibleRowCount; row++) {
             GameObject selectionObj = Instantiate(selectionPrefab.gameObject, transform, false);
             SetlistUISelection selection = selectionObj.GetComponent<SetlistUISelection>();
-            GameObject selectionTransform = selection.gameObject;
 
-            selectionTransform.transform.localPosition = Vector3.zero;
-            selectionTransform.transform.localScale = Vector3.one;
-            selectionTransform.transform.localRotation = Quaternion.identity;
+            selection.transform.localPosition = Vector3.zero;
+            selection.transform.localScale = Vector3.one;
+            selection.transform.localRotation = Quaternion.identity;
 
             selections.Add(selection);
         }
@@ -148,20 +147,20 @@ public class SetlistBlockSelectionUINavigationController : MonoBehaviour {
                 int visibleScale = blockRow + blockLength > blockSelection.visibleRowCount ?
                     blockLength - (blockRow + blockLength - blockSelection.visibleRowCount) : blockLength - (visibleRow - blockRow);
 
-                float visibleBlockPositionY = blockUnitSize * visibleScale + blockMargin * (visibleScale - 1);
+                float visibleBlockHeight = blockUnitSize * visibleScale + blockMargin * (visibleScale - 1);
                 float visibleBlockY =
                     (blockUnitSize * 5 + blockMargin * 4) * 0.5f -
                     (blockUnitSize * (visibleRow + visibleScale) + blockMargin * (visibleRow + visibleScale - 1) -
-                    visibleBlockPositionY * 0.5f);
+                    visibleBlockHeight * 0.5f);
 
                 if(blockRow >= blockSelection.visibleRowCount) {
                     selections[selection].gameObject.SetActive(false);
                     continue;
                 }
 
-                selections[selection].backgroundProperties.scale = new Vector3(2.5f, visibleBlockPositionY, 1);
-                selections[selection].selectedBackgroundProperties.scale = new Vector3(2.5f, visibleBlockPositionY, 1);
-                selections[selection].unselectableBackgroundProperties.scale = new Vector3(2.5f, visibleBlockPositionY, 1);
+                selections[selection].backgroundProperties.scale = new Vector3(2.5f, visibleBlockHeight, 1);
+                selections[selection].selectedBackgroundProperties.scale = new Vector3(2.5f, visibleBlockHeight, 1);
+                selections[selection].unselectableBackgroundProperties.scale = new Vector3(2.5f, visibleBlockHeight, 1);
                 selections[selection].isSelectable = blockSelection.blocks[firstBlockToDisplayIndex + selection].type != SetlistBlockType.UnselectableSong;
                 selections[selection].ResetTransformAndColors();
                 selections[selection].gameObject.transform.localPosition = new Vector3(0, visibleBlockY, 0);
@@ -273,7 +272,7 @@ public class SetlistBlockSelectionUINavigationController : MonoBehaviour {
             if(ShouldOnlyIncludeStoryUnlockedSongs && !FileStorage.progress.songStats[songIndex].isUnlocked)
                 continue;
 
-            byte songLength = (byte)((byte)songList[songIndex].length + 1);
+            byte songLength = (byte)(songList[songIndex].length + 1);
 
             if(ShouldOnlyIncludeSongsThatFitTimeline) {
                 if(songLength <= BlockSpaceFreeInTimeline) {

@@ -15,12 +15,12 @@ public class SongsPageController : MonoBehaviour
         for (int i = 0; i < songList.definitions.Length; i++)
         {
             TextMeshPro songText = songsUnlockedTexts[i];
-            SongDefinition songStats = songList.definitions[i];
+            SongDefinition definition = songList.definitions[i];
             // Index i ties the definition, its text object and its saved stats together, so the
             // three lists must share one order.
             bool isUnlocked = FileStorage.progress.songStats[i].isUnlocked;
             
-            songText.text = songStats.title + "\n<size=75%>" + songStats.description + "</size>";
+            songText.text = definition.title + "\n<size=75%>" + definition.description + "</size>";
             songText.gameObject.SetActive(isUnlocked);
         }
     }
