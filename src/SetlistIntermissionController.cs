@@ -85,7 +85,7 @@ public class SetlistIntermissionController : MonoBehaviour {
         }
 
         if(columnSelected != intermission.columnSelected) {
-            intermission.columnSelected = (byte)columnSelected;
+            intermission.columnSelected = columnSelected;
             intermission.shouldUIBeUpdated = true;
             RuntimeManager.PlayOneShot(menuSelectEvent);
         } else if(player.GetButtonDown("Interact")) {

@@ -87,13 +87,13 @@ public class SetlistIntermissionUIController : MonoBehaviour
 
         int i = 0;
         //For displayed event options
-        float selectedFloat = (displayedEvents - 1) / 2f;
+        float centerPosition = (displayedEvents - 1) / 2f;
         for (; i < displayedEvents; i++)
         {
             eventOptionUIs[i].backgroundMesh.renderer.enabled = intermission.columnSelected != i;
             eventOptionUIs[i].selectedMesh.renderer.enabled = intermission.columnSelected == i;
 
-            int eventNumber = (int)(byte)intermission.eventOptions[i];
+            int eventNumber = (int)intermission.eventOptions[i];
             Color textColor = intermission.columnSelected == i ? selectedTextColor : this.textColor;
 
             eventOptionUIs[i].titleTextMesh.color = textColor;
@@ -101,7 +101,7 @@ public class SetlistIntermissionUIController : MonoBehaviour
             eventOptionUIs[i].descriptionTextMesh.color = textColor;
             eventOptionUIs[i].descriptionTextMesh.text = string.Format("<size=50%>{0}</size>", eventTypeStrings[eventNumber].description);
 
-            float v = i - selectedFloat;
+            float v = i - centerPosition;
 
             float x = v * 8f;
             float radians = x * Mathf.Deg2Rad;

@@ -327,11 +327,11 @@ public class SetlistUIController : MonoBehaviour
             //------------------------------------------------------------------
             // Continue Button
             //------------------------------------------------------------------
-            byte maxLength = 0;
+            byte totalLength = 0;
 
             for (int i = 0; i < setlist.blocks.Count; i++)
             {
-                maxLength += setlist.blocks[i].length;
+                totalLength += setlist.blocks[i].length;
             }
 
             int secondRow = Mathf.FloorToInt(setlist.rowCount / 2f);
@@ -345,20 +345,20 @@ public class SetlistUIController : MonoBehaviour
             continueBlockUI.backgroundMesh.transform.localPosition = new Vector3(1.5f, _middle, -0.025f);
             continueBlockUI.backgroundMesh.transform.localScale = new Vector3(2.25f, _height, 1);
 
-            continueBlockUI.backgroundMesh.renderer.enabled = !(setlist.columnSelected == ContinueColumn || maxLength < setlist.rowCount);
+            continueBlockUI.backgroundMesh.renderer.enabled = !(setlist.columnSelected == ContinueColumn || totalLength < setlist.rowCount);
 
             continueBlockUI.selectedMesh.transform.localPosition = new Vector3(1.5f, _middle, -0.025f);
             continueBlockUI.selectedMesh.transform.localScale = new Vector3(2.25f, _height, 1);
 
-            continueBlockUI.selectedMesh.renderer.enabled = setlist.columnSelected == ContinueColumn && (maxLength < setlist.rowCount ? false : true);
+            continueBlockUI.selectedMesh.renderer.enabled = setlist.columnSelected == ContinueColumn && (totalLength < setlist.rowCount ? false : true);
 
             continueBlockUI.titleTextMeshTransform.anchoredPosition3D = new Vector3(1.5f, _middle, -0.125f);
             continueBlockUI.titleTextMeshTransform.sizeDelta = new Vector3(1.75f, 0.25f, 1);
             continueBlockUI.titleTextMesh.alignment = TextAlignmentOptions.Midline;
-            continueBlockUI.titleTextMesh.text = maxLength >= setlist.rowCount ? "Start <size=80%>the</size> show" : "";
+            continueBlockUI.titleTextMesh.text = totalLength >= setlist.rowCount ? "Start <size=80%>the</size> show" : "";
             continueBlockUI.titleTextMesh.font = font;
             continueBlockUI.titleTextMesh.fontSize = fontSize;
-            continueBlockUI.titleTextMesh.color = (setlist.columnSelected == ContinueColumn && maxLength >= setlist.rowCount) ? selectedTextColor : textColor;
+            continueBlockUI.titleTextMesh.color = (setlist.columnSelected == ContinueColumn && totalLength >= setlist.rowCount) ? selectedTextColor : textColor;
 
             continueBlockUI.descriptionTextMesh.text = "";
 
