@@ -23,24 +23,24 @@ public class SetpieceAnimTrackToggle : MonoBehaviour
     }
 
     //Toggle objects based on winning song variable
-    void SetTrack(bool isWinningSon)
+    void SetTrack(bool isWinningSong)
     {
         // The first success object's active state stands for the whole set. successTrack therefore
         // needs an entry, and both lists are rewritten only when that object disagrees with the
         // flag.
-        if (successTrack[0].activeSelf == isWinningSon)
+        if (successTrack[0].activeSelf == isWinningSong)
         {
             return;
         }
 
         foreach (GameObject obj in successTrack)
         {
-            obj.SetActive(isWinningSon);
+            obj.SetActive(isWinningSong);
         }
         
         foreach (GameObject obj in failureTrack)
         {
-            obj.SetActive(!isWinningSon);
+            obj.SetActive(!isWinningSong);
         }
     }
 }

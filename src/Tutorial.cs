@@ -10,8 +10,8 @@ public class Tutorial : MonoBehaviour
     private SpriteRenderer beatSprite;
     private TMPro.TextMeshPro right;
     private TMPro.TextMeshPro left;
-    private TMPro.TextMeshPro right2;
-    private TMPro.TextMeshPro left2;
+    private TMPro.TextMeshPro topRight;
+    private TMPro.TextMeshPro topLeft;
     private Color32 transparent;
 
     float alpha = 0;
@@ -29,14 +29,14 @@ public class Tutorial : MonoBehaviour
         beat = transform.Find("BeatSprite").GetComponent<Animator>();
         right = transform.Find("RightAttack").GetComponent<TMPro.TextMeshPro>();
         left = transform.Find("LeftAttack").GetComponent<TMPro.TextMeshPro>();
-        right2 = transform.Find("RightAttack (1)").GetComponent<TMPro.TextMeshPro>();
-        left2 = transform.Find("LeftAttack (1)").GetComponent<TMPro.TextMeshPro>();
+        topRight = transform.Find("RightAttack (1)").GetComponent<TMPro.TextMeshPro>();
+        topLeft = transform.Find("LeftAttack (1)").GetComponent<TMPro.TextMeshPro>();
         beatSprite = beat.GetComponent<SpriteRenderer>();
         beatSprite.color = transparent;
         right.color = transparent;
         left.color = transparent;
-        right2.color = transparent;
-        left2.color = transparent;
+        topRight.color = transparent;
+        topLeft.color = transparent;
         hit = GetComponent<AudioSource>();
     }
 
@@ -128,11 +128,11 @@ public class Tutorial : MonoBehaviour
             {
                 alpha = Mathf.Lerp(alpha, 1, Time.unscaledDeltaTime * 2);
                 tmpColor.a = alpha;
-                left2.color = tmpColor;
+                topLeft.color = tmpColor;
             }
             if (Input.GetButtonDown("Top Left") && alpha > 0.9f)
             {
-                left2.color = Color.white;
+                topLeft.color = Color.white;
                 beatSprite.flipX = true;
                 beat.Play("BeatCombatMid2", 0, 0);
                 tutorialPhase++;
@@ -150,12 +150,12 @@ public class Tutorial : MonoBehaviour
             {
                 alpha = Mathf.Lerp(alpha, 1, Time.unscaledDeltaTime * 2);
                 tmpColor.a = alpha;
-                right2.color = tmpColor;
+                topRight.color = tmpColor;
             }
 
             if (Input.GetButtonDown("Top Right") && alpha > 0.9f)
             {
-                right2.color = Color.white;
+                topRight.color = Color.white;
                 beatSprite.flipX = false;
                 beat.Play("BeatCombatMid2", 0, 0);
                 tutorialPhase++;
@@ -174,8 +174,8 @@ public class Tutorial : MonoBehaviour
                 left.color = tmpColor;
                 right.color = tmpColor;
                 beatSprite.color = tmpColor;
-                right2.color = tmpColor;
-                left2.color = tmpColor;
+                topRight.color = tmpColor;
+                topLeft.color = tmpColor;
             }
 
             if (alpha < 0.05f)
