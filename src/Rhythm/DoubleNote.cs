@@ -291,8 +291,8 @@ namespace Rhythm
 					RhythmCamera.SetZoomOffset(0f);
 					RhythmCamera.SetRotOffset(0f);
 
-					AttackInfo bobly = AttackInfo.Hit(info, (songPosition - endTime) * 0.66f + endTime, endTime);
-					worstAttack = Worst(worstAttack, bobly);
+					AttackInfo secondHit = AttackInfo.Hit(info, (songPosition - endTime) * 0.66f + endTime, endTime);
+					worstAttack = Worst(worstAttack, secondHit);
 					CountHit(initialHeight, worstAttack);
 
 					ParticleEffects hit = Instantiate (hitEffect, transform.position, Quaternion.identity);
@@ -330,12 +330,12 @@ namespace Rhythm
 						RhythmCamera.SetZoomOffset(0f);
 						RhythmCamera.SetRotOffset(0f);
 
-						AttackInfo bobly = new AttackInfo(info, songPosition)
+						AttackInfo secondHit = new AttackInfo(info, songPosition)
 						{
 							tierOverride = 1,
 							bonusOverride = 0
 						};
-						CountHit(initialHeight, bobly);
+						CountHit(initialHeight, secondHit);
 
 						ParticleEffects hit = Instantiate (hitEffect, transform.position, Quaternion.identity);
 						if(side == Side.Left) {

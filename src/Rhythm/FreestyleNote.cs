@@ -100,16 +100,16 @@ namespace Rhythm
                     {
                         if(isCircleVisible)
                         {
-                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,(float)0.5);
-                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,(float)1.0);
+                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,0.5f);
+                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,1f);
                         }
                     }
                     else
                     {
                         if(isCircleVisible)
                         {
-                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,(float)0.2);
-                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,(float)0.4);
+                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,0.2f);
+                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,0.4f);
                         }
                     }
                     if (GetSongProgress(hitTime) > progressCircleStart && !hiding && !isChild)

@@ -76,7 +76,7 @@ namespace Rhythm
             }
             if (twinNote && !hiding)
             {
-                twinBar.color = new Color(twinBar.color.r, twinBar.color.g, twinBar.color.b, (float)1.0);
+                twinBar.color = new Color(twinBar.color.r, twinBar.color.g, twinBar.color.b, 1f);
             }
         }
 
@@ -112,16 +112,16 @@ namespace Rhythm
                     {
                         if(isCircleVisible)
                         {
-                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,(float)0.5);
-                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,(float)1.0);
+                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,0.5f);
+                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,1f);
                         }
                     }
                     else
                     {
                         if(isCircleVisible)
                         {
-                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,(float)0.2);
-                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,(float)0.4);
+                            staticCircle.color = new Color(staticCircle.color.r, staticCircle.color.g, staticCircle.color.b,0.2f);
+                            shrinkCircle.color = new Color(shrinkCircle.color.r, shrinkCircle.color.g, shrinkCircle.color.b,0.4f);
                         }
                     }
                     if (GetSongProgress(prevTime) > progressCircleStart && !hiding)
@@ -145,8 +145,8 @@ namespace Rhythm
                     trail.transform.localScale = new Vector3(1f, 1f + 0.05f * Mathf.Sin(Time.time % 5 / 5 * 360), 1f);
                     end.transform.localPosition = Vector3.left * (lengthDistanceRemaining * side.GetFlipScalar()) - 1 / 100f * Vector3.forward;
 
-                    float progress2 = GetSongProgress(prevTime, hitTime);
-                    shrinkCircle.transform.localScale = Vector3.Lerp(4f * Vector3.one, 1.5f * Vector3.one, progress2);
+                    float stunnedCircleProgress = GetSongProgress(prevTime, hitTime);
+                    shrinkCircle.transform.localScale = Vector3.Lerp(4f * Vector3.one, 1.5f * Vector3.one, stunnedCircleProgress);
                     break;
                 case State.Dead:
                     trail.size = new Vector2(0f, trail.size.y);
