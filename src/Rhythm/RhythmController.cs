@@ -474,9 +474,9 @@ namespace Rhythm {
 			c.setPaused(false);
 			c.setVolume(1f);
 
-			FMOD.ChannelGroup sps;
-			c.getChannelGroup(out sps);
-			sps.setPitch(timeScale);
+			FMOD.ChannelGroup channelGroup;
+			c.getChannelGroup(out channelGroup);
+			channelGroup.setPitch(timeScale);
 		}
 
 		private void OnValidate()
@@ -587,10 +587,10 @@ namespace Rhythm {
 
 		private void FixedUpdate() {
 			if (song.hitLast) {
-				FMOD.Studio.Bus sps = RuntimeManager.GetBus("bus:/sfx/rhythm");
+				FMOD.Studio.Bus bus = RuntimeManager.GetBus("bus:/sfx/rhythm");
 
 				FMOD.ChannelGroup g;
-				sps.getChannelGroup(out g);
+				bus.getChannelGroup(out g);
 				g.setPitch(timeScale);
 
 				songTracker.IgnoreTimeScale(true);
@@ -971,12 +971,12 @@ namespace Rhythm {
 
 			switch (info.type) {
 				case NoteType.Default:
-					DefaultNote temp = Instantiate(defaultNotePrefab, GetSpawnPoint(info.side), Quaternion.identity);
-					temp.Init(info, this, noteGroup, twinNote, linkedTwin);
+					DefaultNote defaultNote = Instantiate(defaultNotePrefab, GetSpawnPoint(info.side), Quaternion.identity);
+					defaultNote.Init(info, this, noteGroup, twinNote, linkedTwin);
 					freestyleParent = null;
 					CountNote(info.height);
-					SetpieceTrackNotes(temp);
-					return temp;
+					SetpieceTrackNotes(defaultNote);
+					return defaultNote;
 				case NoteType.Freestyle:
 					FreestyleNote freestyleNote = Instantiate(freestyleNotePrefab, GetSpawnPoint(info.side), Quaternion.identity);
 					freestyleNote.Init(info, this, noteGroup, false, null);

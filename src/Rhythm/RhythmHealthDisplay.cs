@@ -119,7 +119,7 @@ namespace Rhythm
                 int f2 = (int)(stringLength * 0.25f);
                 int f3 = (int)(stringLength * 0.50f);
                 int f4 = (int)(stringLength * 0.75f);
-                if ((int)text.alignment == (int)TextAlignmentOptions.Right)
+                if (text.alignment == TextAlignmentOptions.Right)
                 {
                     if (animPercentage >= 0.112f)
                     {
