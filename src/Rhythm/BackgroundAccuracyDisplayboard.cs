@@ -140,8 +140,8 @@ namespace Rhythm
                     SetGradient(attack.GetAccuracyTier(score), low);
                     // Resets and then tilts the whole board, not just this row. Random.Range with
                     // ints returns -2 to 1, so the tilt is -2, -1, 0 or 1 degrees.
-                    base.transform.rotation = Quaternion.identity;
-                    base.transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
+                    transform.rotation = Quaternion.identity;
+                    transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
                     // Text sits on the side away from the lane: a left lane is right-aligned and
                     // any other side left-aligned, unless the camera is centred.
                     low.alignment = lowSide == Side.Left ? TextAlignmentOptions.Right : TextAlignmentOptions.Left;
@@ -156,8 +156,8 @@ namespace Rhythm
                     topTimer = fadeDelay;
                     topSide = attack.lane.side;
                     SetGradient(attack.GetAccuracyTier(score), top);
-                    base.transform.rotation = Quaternion.identity;
-                    base.transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
+                    transform.rotation = Quaternion.identity;
+                    transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
                     top.alignment = topSide == Side.Left ? TextAlignmentOptions.Right : TextAlignmentOptions.Left;
                     if (controller.cameraIsCentered)
                     {
@@ -170,8 +170,8 @@ namespace Rhythm
                     midTimer = fadeDelay;
                     midSide = attack.lane.side;
                     SetGradient(attack.GetAccuracyTier(score), mid);
-                    base.transform.rotation = Quaternion.identity;
-                    base.transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
+                    transform.rotation = Quaternion.identity;
+                    transform.Rotate(new Vector3(0f, 0f, Random.Range(-2, 2)));
                     mid.alignment = midSide == Side.Left ? TextAlignmentOptions.Right : TextAlignmentOptions.Left;
                     if (controller.cameraIsCentered)
                     {

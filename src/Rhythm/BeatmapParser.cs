@@ -31,10 +31,10 @@ namespace Rhythm {
         {
             if (loadFromQuaroRa)
             {
-                string beatmap_path = QuaroRaController.rhythmProgression.GetBeatmapPath();
+                string progressionBeatmapPath = QuaroRaController.rhythmProgression.GetBeatmapPath();
 
-                if (beatmap_path != null && beatmap_path != "") {
-                    beatmapPath = beatmap_path;
+                if (progressionBeatmapPath != null && progressionBeatmapPath != "") {
+                    beatmapPath = progressionBeatmapPath;
                 }
             }
             // Loaded again here, so ParseBeatmap also works when called before Start has run.

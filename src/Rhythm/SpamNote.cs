@@ -25,7 +25,7 @@ namespace Rhythm
         private AttackInfo attack;
 
         private int hitNum;
-        private int hitnum;
+        private int hitAnimIndex;
         private float rotTarget;
 
         private Color defaultColor;
@@ -175,11 +175,11 @@ namespace Rhythm
 
         private void GetHitAnim()
         {
-            if (hitnum % 3 == 0)
+            if (hitAnimIndex % 3 == 0)
             {
                 animator.Play("DefaultSpamEnemyHit1");
             }
-            else if (hitnum % 3 == 1)
+            else if (hitAnimIndex % 3 == 1)
             {
                 animator.Play("DefaultSpamEnemyHit2");
             }
@@ -187,7 +187,7 @@ namespace Rhythm
             {
                 animator.Play("DefaultSpamEnemyHit3");
             }
-            hitnum++;
+            hitAnimIndex++;
         }
 
         private void RhythmUpdate_Stunned()

@@ -170,7 +170,7 @@ namespace Rhythm
             string topButton = "[...]";
             lowButton = "<i><c>Low</c> or <c>Low|2</c></i>";
             topButton = "<i><c>Top</c> or <c>Top|2</c></i>";
-            imageDisplay.sprite = info.GetImage(even) as Sprite;
+            imageDisplay.sprite = info.GetImage(even);
             promptDisplay.text = info.prompt;
             promptDisplay.text = promptDisplay.text.Replace("[LOW]", lowButton);
             promptDisplay.text = promptDisplay.text.Replace("[TOP]", topButton);
