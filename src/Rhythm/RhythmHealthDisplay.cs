@@ -108,8 +108,6 @@ namespace Rhythm
         }
         public void TextAnim(float timer, ref TextMeshProUGUI text, string lowHealthString)
         {
-            float animPercentage = timer;
-
             string str = "";
 
             float stringLength;
@@ -121,37 +119,37 @@ namespace Rhythm
                 int f4 = (int)(stringLength * 0.75f);
                 if (text.alignment == TextAlignmentOptions.Right)
                 {
-                    if (animPercentage >= 0.112f)
+                    if (timer >= 0.112f)
                     {
                         str = lowHealthString.Substring(f1);
                     }
-                    else if (animPercentage >= 0.095f)
+                    else if (timer >= 0.095f)
                     {
                         str = lowHealthString.Substring(f1);
                         str = str.Insert(f2, "<size=100%>");
                         str = str.Insert(f1, "<size=120%>");
                     }
-                    else if (animPercentage >= 0.068f)
+                    else if (timer >= 0.068f)
                     {
                         str = lowHealthString.Substring(f1);
                         str = str.Insert(f3, "<size=100%>");
                         str = str.Insert(f2, "<size=120%>");
                         str = str.Insert(f1, "<size=200%>");
                     }
-                    else if (animPercentage >= 0.051f)
+                    else if (timer >= 0.051f)
                     {
                         str = lowHealthString.Substring(f2);
                         str = str.Insert(f3, "<size=100%>");
                         str = str.Insert(f2, "<size=120%>");
                         str = str.Insert(f1, "<size=200%>");
                     }
-                    else if (animPercentage >= 0.034f)
+                    else if (timer >= 0.034f)
                     {
                         str = lowHealthString.Substring(f3);
                         str = str.Insert(f2, "<size=120%>");
                         str = str.Insert(f1, "<size=200%>");
                     }
-                    else if (animPercentage >= 0.017f)
+                    else if (timer >= 0.017f)
                     {
                         str = lowHealthString.Substring(f4);
                         str = str.Insert(f1, "<size=200%>");
@@ -159,34 +157,34 @@ namespace Rhythm
                 }
                 else
                 {
-                    if (animPercentage >= 0.112f)
+                    if (timer >= 0.112f)
                     {
                         str = lowHealthString.Substring(f1);
                     }
-                    else if (animPercentage >= 0.095f)
+                    else if (timer >= 0.095f)
                     {
                         str = lowHealthString.Substring(f1);
                         str = str.Insert(f4, "<size=120%>");
                     }
-                    else if (animPercentage >= 0.068f)
+                    else if (timer >= 0.068f)
                     {
                         str = lowHealthString.Substring(f1);
                         str = str.Insert(f4, "<size=200%>");
                         str = str.Insert(f3, "<size=120%>");
                     }
-                    else if (animPercentage >= 0.051f)
+                    else if (timer >= 0.051f)
                     {
                         str = lowHealthString.Substring(f1, f4);
                         str = str.Insert(f3, "<size=200%>");
                         str = str.Insert(f2, "<size=120%>");
                     }
-                    else if (animPercentage >= 0.034f)
+                    else if (timer >= 0.034f)
                     {
                         str = lowHealthString.Substring(f1, f3);
                         str = str.Insert(f2, "<size=200%>");
                         str = str.Insert(f1, "<size=120%>");
                     }
-                    else if (animPercentage >= 0.017f)
+                    else if (timer >= 0.017f)
                     {
                         str = lowHealthString.Substring(f1, f2);
                         str = str.Insert(f1, "<size=200%>");
