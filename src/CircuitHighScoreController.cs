@@ -16,7 +16,7 @@ public class CircuitHighScoreController : MonoBehaviour
     public Color selectColor;
 
     private Player rewired;
-    private float scoreTemp;
+    private float displayedScore;
     private float scoreVel;
     private float scoreTarget;
     private int selection = 0; //0 = email, 1 = submit
@@ -82,12 +82,12 @@ public class CircuitHighScoreController : MonoBehaviour
             SubmitHighScore();
         }
         
-        if(scoreTemp >= scoreTarget - 100f)
+        if(displayedScore >= scoreTarget - 100f)
         {
-            scoreTemp = scoreTarget;
+            displayedScore = scoreTarget;
         }
-        scoreTemp = Mathf.SmoothDamp(scoreTemp, scoreTarget, ref scoreVel, 0.25f);
-        scoreDisplay.text = ((int)scoreTemp).ToString().PadLeft(7, '0');
+        displayedScore = Mathf.SmoothDamp(displayedScore, scoreTarget, ref scoreVel, 0.25f);
+        scoreDisplay.text = ((int)displayedScore).ToString().PadLeft(7, '0');
 
         if (emailInput.isFocused || (selection == 0 && QuaroRaController.currentControllerType != ControllerType.Mouse))
         {
