@@ -307,13 +307,13 @@ namespace QuaroRa
             StopAllCoroutines();
             line.alpha = 255;
 
-            bool arrowPrevVisible = optionDisplay == 0;
-            arrowPrevText.alpha = arrowPrevVisible ? 0.05f : 1;
-            arrowPrevAnimator.Play(arrowPrevVisible ? "Inactive" : "Active");
+            bool arrowPrevInactive = optionDisplay == 0;
+            arrowPrevText.alpha = arrowPrevInactive ? 0.05f : 1;
+            arrowPrevAnimator.Play(arrowPrevInactive ? "Inactive" : "Active");
 
-            bool arrowNextVisible = optionDisplay == optionCount - 1;
-            arrowNextText.alpha = arrowNextVisible ? 0.05f : 1;
-            arrowNextAnimator.Play(arrowNextVisible ? "Inactive" : "Active");
+            bool arrowNextInactive = optionDisplay == optionCount - 1;
+            arrowNextText.alpha = arrowNextInactive ? 0.05f : 1;
+            arrowNextAnimator.Play(arrowNextInactive ? "Inactive" : "Active");
 
             optionUi.localScale = Vector3.one;
             timeLimitUi.localScale = optionsTimed ? Vector3.one : Vector3.zero;
