@@ -250,9 +250,9 @@ namespace QuaroRa
             Vector2 clampedPos;
             clampedPos.x = Mathf.Clamp(transform.position.x, 220 * QuaroRaController.dialogueScaleFactor * canvas.scaleFactor, (Camera.main.aspect * 1080 - 220 * QuaroRaController.dialogueScaleFactor) * canvas.scaleFactor);
             clampedPos.y = Mathf.Clamp(transform.position.y, 0 * canvas.scaleFactor, (1080 - 330 * QuaroRaController.dialogueScaleFactor) * canvas.scaleFactor);
-            bool c1 = clampedPos.x != transform.position.x;
-            bool c2 = clampedPos.y != transform.position.y;
-            if (c1 || c2)
+            bool clampedX = clampedPos.x != transform.position.x;
+            bool clampedY = clampedPos.y != transform.position.y;
+            if (clampedX || clampedY)
             {
                 bubblePoint.localPosition = Vector3.SmoothDamp(bubblePoint.localPosition, Vector3.zero, ref pointVel, 0.1f);
             }
