@@ -16,20 +16,20 @@ public class QuestPageController : MonoBehaviour
         {
             for (int i = 0; i < sprites.Length; i++)
             {
-                Color out0 = imageColors[i] * (1 - value);
-                sprites[i].color = new Color(out0.r, out0.g, out0.b, imageColors[i].a);
+                Color shaded = imageColors[i] * (1 - value);
+                sprites[i].color = new Color(shaded.r, shaded.g, shaded.b, imageColors[i].a);
             }
 
             if (titleText != null)
             {
-                Color out0 = titleColor * (1 - value);
-                titleText.color = new Color(out0.r, out0.g, out0.b, titleColor.a);
+                Color shaded = titleColor * (1 - value);
+                titleText.color = new Color(shaded.r, shaded.g, shaded.b, titleColor.a);
             }
 
             for (int i = 0; i < contentText.Length; i++)
             {
-                Color out0 = textColors[i] * (1 - value);
-                contentText[i].color = new Color(out0.r, out0.g, out0.b, textColors[i].a);
+                Color shaded = textColors[i] * (1 - value);
+                contentText[i].color = new Color(shaded.r, shaded.g, shaded.b, textColors[i].a);
             }
         }
     }
