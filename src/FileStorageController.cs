@@ -209,14 +209,14 @@ public class StoryProgress
 
     public bool hasChanged = false;
 
-    public StoryProgress(int songCount, ItemIndex ItemIndex)
+    public StoryProgress(int songCount, ItemIndex itemIndex)
     {
         this.songStats = new SongStats[songCount];
 
-        this.itemStates = new ItemState[ItemIndex.items.Count];
+        this.itemStates = new ItemState[itemIndex.items.Count];
         for (int i = 0; i < this.itemStates.Length; ++i)
         {
-            this.itemStates[i].name = ItemIndex.items[i].itemName;
+            this.itemStates[i].name = itemIndex.items[i].itemName;
             this.itemStates[i].isUnlocked = false;
         }
     }
