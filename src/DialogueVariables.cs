@@ -288,7 +288,7 @@ public class DialogueVariables : ISerializationCallbackReceiver
     /// parts and is treated as a plain variable, as is any name without the $q_ prefix. Both outs
     /// are empty strings on failure.
     /// </summary>
-    public static bool TrySplitQuestFlagNames(string variableName, out string questName, out string varName)
+    public static bool TrySplitQuestFlagNames(string variableName, out string questName, out string flagName)
     {
         if (variableName.StartsWith("$q_"))
         {
@@ -296,13 +296,13 @@ public class DialogueVariables : ISerializationCallbackReceiver
             if (splits.Length == 2)
             {
                 questName = splits[0];
-                varName = splits[1];
+                flagName = splits[1];
                 return true;
             }
         }
 
         questName = "";
-        varName = "";
+        flagName = "";
         return false;
     }
     /// <summary>
