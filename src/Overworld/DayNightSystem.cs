@@ -71,8 +71,8 @@ namespace Overworld {
         IEnumerator UpdateDayTimeSettingsLerpCo(int _day, int _time, float animLength) {
             RebuildNamedWeather();
 
-            var a = days[previousDay].timeSlots[previousTime];
-            var pw = namedWeather[a.weather];
+            var pts = days[previousDay].timeSlots[previousTime];
+            var pw = namedWeather[pts.weather];
             var ts = days[_day].timeSlots[_time];
             var w = namedWeather[ts.weather];
             var l = GetComponent<Light>();
