@@ -428,7 +428,7 @@ public class QuestJournalController : DialogueViewBase
                 switch (currentNotification.tab)
                 {
                     case JournalTab.Quests:
-                        currentTabIndex.value = 0;
+                        currentTabIndex.value = (int)JournalTab.Quests;
 
                         // Turn to page
                         if (quests.Count > 0)
@@ -448,12 +448,12 @@ public class QuestJournalController : DialogueViewBase
                         break;
 
                     case JournalTab.Songs:
-                        currentTabIndex.value = 1;
+                        currentTabIndex.value = (int)JournalTab.Songs;
                         RedrawCurrentTab();
                         break;
 
                     case JournalTab.Map:
-                        currentTabIndex.value = 2;
+                        currentTabIndex.value = (int)JournalTab.Map;
                         RedrawCurrentTab();
                         break;
 
@@ -568,14 +568,14 @@ public class QuestJournalController : DialogueViewBase
 
             switch ((int)currentTabIndex)
             {
-                case 0:
+                case (int)JournalTab.Quests:
                     Update_Quest();
                     break;
 
-                case 1:
+                case (int)JournalTab.Songs:
                     break;
 
-                case 2:
+                case (int)JournalTab.Map:
                     break;
             }
 
