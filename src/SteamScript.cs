@@ -18,15 +18,15 @@ public class SteamScript : MonoBehaviour
     private const string logtag = "SteamScript";
     private static readonly ILogger logger = Debug.unityLogger;
 
-    public void call_achievement(string a)
+    public void call_achievement(string achievementId)
     {
         // Does nothing, and logs nothing, when Steam is not initialized. StoreStats follows each
         // set so the unlock is uploaded.
         if (SteamManager.Initialized)
         {
-            SteamUserStats.SetAchievement(a);
+            SteamUserStats.SetAchievement(achievementId);
             SteamUserStats.StoreStats();
-            Debug.Log("Achievement " + a + " was set");
+            Debug.Log("Achievement " + achievementId + " was set");
         }
     }
 }
