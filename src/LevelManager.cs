@@ -193,7 +193,7 @@ public class LevelManager : MonoBehaviour {
     public static void PreloadLevel(string sceneIndex, int spawn = 0) {
         // Only loads if another level isn't in the process of loading
         if(preload == LoadState.None || loadLevelIndex != sceneIndex) {
-            canLoad = false; // requires LevelManager.LoadSceneWhenReady to finish background loading first
+            canLoad = false; // requires LevelManager.LoadLevel() to finish background loading first
             unloadLevelIndex = loadLevelIndex;
             loadLevelIndex = sceneIndex;
             preload = LoadState.InProgress;
