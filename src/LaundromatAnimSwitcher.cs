@@ -52,7 +52,7 @@ public class LaundromatAnimSwitcher : MonoBehaviour
                     crouching = true;
                     break;
             }
-            funnyFace = (type == PlayType.funnyface) ? true : false;
+            funnyFace = type == PlayType.funnyface;
         }
         protected string GetClip(PlayType type)
         {   
