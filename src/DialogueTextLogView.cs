@@ -56,7 +56,6 @@ public class DialogueTextLogView : DialogueViewBase
 
     private void Awake()
     {
-        runner = GetComponent<DialogueRunner>();
         rewired = ReInput.players.GetPlayer(0);
 
         runner = GetComponent<DialogueRunner>();
