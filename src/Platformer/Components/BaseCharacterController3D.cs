@@ -125,7 +125,7 @@ namespace Platformer.Components
     private Collider[] probedColliders = new Collider[8];
     private Collider waterZone;
     // AUTONAVIGATION -------------
-    private int navMeshCorners;
+    private int navMeshCornerIndex;
     private bool atAutoNavPoint;
     private bool canJumpWhileAutoNavigating = true;
     private bool canCrouchWhileAutoNavigating = true;
@@ -315,15 +315,15 @@ namespace Platformer.Components
               {
                 navMeshPath = inputs.goToPoint.corners;
                 // If a NavMeshPath exists...
-                if (navMeshCorners < inputs.goToPoint.corners.Length)
+                if (navMeshCornerIndex < inputs.goToPoint.corners.Length)
                 {
                   // Get direction of path corner
-                  Vector3 stepDifference = Vector3.ClampMagnitude((inputs.goToPoint.corners[navMeshCorners] - this.transform.position).onlyXZ(), Mathf.Min(1f, inputs.maxSpeed));
+                  Vector3 stepDifference = Vector3.ClampMagnitude((inputs.goToPoint.corners[navMeshCornerIndex] - this.transform.position).onlyXZ(), Mathf.Min(1f, inputs.maxSpeed));
                   Vector3 stepDirection = stepDifference.normalized;
 
                   if (currentCharacterState == CharacterState.Swimming)
                   {
-                    if (inputs.goToPoint.corners[navMeshCorners].y > this.transform.position.y)
+                    if (inputs.goToPoint.corners[navMeshCornerIndex].y > this.transform.position.y)
                     {
                       autoNavShouldJump = true;
                     }
@@ -333,7 +333,7 @@ namespace Platformer.Components
                   {
                     if (!this.isOnStableGround)
                     {
-                      if (Mathf.Abs(inputs.goToPoint.corners[navMeshCorners].y - this.transform.position.y) < 0.2f)
+                      if (Mathf.Abs(inputs.goToPoint.corners[navMeshCornerIndex].y - this.transform.position.y) < 0.2f)
                       {
                         autoNavShouldJump = true;
                       }
@@ -380,17 +380,17 @@ namespace Platformer.Components
                     autoNavShouldCrouch = false;
                   }
 
-                  if (stepDifference.isExceeding(autoNavigateGiveDistance * 3f) && navMeshCorners < inputs.goToPoint.corners.Length - 1)
+                  if (stepDifference.isExceeding(autoNavigateGiveDistance * 3f) && navMeshCornerIndex < inputs.goToPoint.corners.Length - 1)
                   {
                     directionalInputVector = stepDirection;
                   }
-                  else if (stepDifference.isExceeding(autoNavigateGiveDistance) && navMeshCorners >= inputs.goToPoint.corners.Length - 1)
+                  else if (stepDifference.isExceeding(autoNavigateGiveDistance) && navMeshCornerIndex >= inputs.goToPoint.corners.Length - 1)
                   {
                     directionalInputVector = stepDifference;
                   }
                   else
                   {
-                    navMeshCorners++;
+                    navMeshCornerIndex++;
                   }
                 }
                 else
@@ -408,9 +408,9 @@ namespace Platformer.Components
 
     // Variables for Autonavigated movement
 
-    public void SetAtAutoNavPoint(bool aanp)
+    public void SetAtAutoNavPoint(bool atPoint)
     {
-      atAutoNavPoint = aanp;
+      atAutoNavPoint = atPoint;
     }
 
     public bool GetAtAutoNavPoint()
@@ -493,12 +493,12 @@ namespace Platformer.Components
           {
             if (rotationInterpolationSpeed > 0)
             {
-              Vector3 pos;
+              Vector3 lookDirection;
             Vector3 currentDirection = motor.CharacterForward;
 
               // Slerping towards move direction
               Vector3 slerpedForward = Vector3.Slerp(motor.CharacterForward, directionalInputVector, 1 - Mathf.Exp(-rotationInterpolationSpeed * deltaTime));
-              pos = slerpedForward.normalized;
+              lookDirection = slerpedForward.normalized;
 
               // Looking at a position that updates over time
               if (lookAt)
@@ -508,11 +508,11 @@ namespace Platformer.Components
                 // Slerping towards looking at position
                 Vector3 lookAtDifference = lookAtPosition - motor.transform.position;
                 Vector3 slerpedLookAt = Vector3.Slerp(currentDirection, lookAtDifference.normalized, 1 - Mathf.Exp(-rotationInterpolationSpeed * deltaTime));
-                pos = slerpedLookAt.normalized;
+                lookDirection = slerpedLookAt.normalized;
 
                 // Turn off lookAt if within a certain distance of target
                 Vector3 dirToTarget = lookAtPosition - this.motor.transform.position;
-                dirToTarget = pos - dirToTarget.normalized;
+                dirToTarget = lookDirection - dirToTarget.normalized;
 
                 if (dirToTarget.sqrMagnitude < .1f && !constantLookAt)
                 {
@@ -521,7 +521,7 @@ namespace Platformer.Components
               }
 
               // Face character towards direction
-              currentRotation = Quaternion.LookRotation(pos, motor.CharacterUp);
+              currentRotation = Quaternion.LookRotation(lookDirection, motor.CharacterUp);
             }
 
             // Options for character alignment
@@ -765,8 +765,8 @@ namespace Platformer.Components
 
             if (hasReachedTarget == true)
             {
-              Vector3 vector = (_snapReferenceP - _closestP).normalized;
-              soughtVelocity = Vector3.ProjectOnPlane(soughtVelocity, vector);
+              Vector3 surfaceNormal = (_snapReferenceP - _closestP).normalized;
+              soughtVelocity = Vector3.ProjectOnPlane(soughtVelocity, surfaceNormal);
               if (jumpInputHeld)
               {
                 soughtVelocity += (motor.CharacterUp * minJumpVelocity) - Vector3.Project(currentVelocity, motor.CharacterUp);
@@ -865,7 +865,7 @@ namespace Platformer.Components
             motor.TransientPosition,
             motor.TransientRotation,
             probedColliders,
-            (int)this.waterLayer,
+            this.waterLayer,
             QueryTriggerInteraction.Collide) > 0
         && probedColliders[0] != null)
       {
@@ -1059,9 +1059,9 @@ namespace Platformer.Components
           {
             if (motor.GroundingStatus.IsStableOnGround && !hitStabilityReport.IsStable)
             {
-              if (navMeshCorners > 0 && navMeshCorners < navMeshPath.Length)
+              if (navMeshCornerIndex > 0 && navMeshCornerIndex < navMeshPath.Length)
               {
-                if (navMeshPath[navMeshCorners - 1].y < (navMeshPath[navMeshCorners].y - motor.MaxStepHeight))
+                if (navMeshPath[navMeshCornerIndex - 1].y < (navMeshPath[navMeshCornerIndex].y - motor.MaxStepHeight))
                 {
                   autoNavShouldJump = true;
                 }
@@ -1169,7 +1169,7 @@ namespace Platformer.Components
 
     public void ResetNavMeshCorners()
     {
-      navMeshCorners = 0;
+      navMeshCornerIndex = 0;
     }
 
     protected void OnLanded()
@@ -1216,12 +1216,12 @@ namespace Platformer.Components
     {
       float startPosition = cart.m_Position;
       Vector3 finalPosition = path.EvaluatePosition(startPosition > pathStepDistance ? startPosition - pathStepDistance : startPosition + pathStepDistance);
-      Vector3 timeDifference = (motor.transform.position - finalPosition).onlyXZ().normalized;
+      Vector3 stepToCharacter = (motor.transform.position - finalPosition).onlyXZ().normalized;
 
-      input = Vector3.Project(input, timeDifference.normalized);
-      Vector3 projection = timeDifference - input;
+      input = Vector3.Project(input, stepToCharacter.normalized);
+      Vector3 projection = stepToCharacter - input;
 
-      return Mathf.Clamp(input.isExceeding(0.1f) ? (!timeDifference.isExceeding(projection.magnitude) ? startPosition + pathStepDistance : startPosition - pathStepDistance) : startPosition, 0.5f, cart.m_Path.PathLength - 0.5f);
+      return Mathf.Clamp(input.isExceeding(0.1f) ? (!stepToCharacter.isExceeding(projection.magnitude) ? startPosition + pathStepDistance : startPosition - pathStepDistance) : startPosition, 0.5f, cart.m_Path.PathLength - 0.5f);
     }
 
     /// <summary>
