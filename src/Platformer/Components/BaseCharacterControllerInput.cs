@@ -58,8 +58,8 @@ namespace Platformer.Components {
 		public float teleportTimer = 5f;
 		protected GameObject _defaultTarget;
 		protected GameObject _target;
-		private float psd;
-		private float tTimer;
+		private float pathScanTimer;
+		private float teleportCountdown;
 
 		// Events
 		private bool hasEvent => eventID != "" && view != null;
@@ -84,7 +84,7 @@ namespace Platformer.Components {
 			}
 
 			// Scan path continuously
-			psd = psd < pathScanDelay ? psd + Time.deltaTime : psd;
+			pathScanTimer = pathScanTimer < pathScanDelay ? pathScanTimer + Time.deltaTime : pathScanTimer;
 
 			// And if we're not frozen because some dialogue is happening
 			if (!QuaroRaController.isPaused) {
@@ -105,8 +105,8 @@ namespace Platformer.Components {
 			controller.DisableLookAtPosition();
 		}
 
-		public void SetMaxSpeed(float mS) {
-			maxSpeed = Mathf.Min(1f, mS);
+		public void SetMaxSpeed(float speed) {
+			maxSpeed = Mathf.Min(1f, speed);
 		}
 
 		public void SetGoToPoint(Vector3 goToPoint, float speed = 1f, string _eventID = "", DialogueSpeechBubbleView _view = null) {
@@ -295,11 +295,11 @@ namespace Platformer.Components {
 			if (navType == NavigationType.FOLLOW && _target != null) {
 				// Target is too far...
 				if (Vector3.Distance(transform.position, _target.transform.position) > giveStartDistance) {
-					if (psd >= pathScanDelay) {
-						psd = 0f;
+					if (pathScanTimer >= pathScanDelay) {
+						pathScanTimer = 0f;
 						SetGoToPoint(_target.transform.position, maximumSpeed);
 					}
-					tTimer = Vector3.Distance(transform.position, _target.transform.position) > maxFollowDistance && maxFollowDistance >= 0f ? tTimer - Time.deltaTime : teleportTimer;
+					teleportCountdown = Vector3.Distance(transform.position, _target.transform.position) > maxFollowDistance && maxFollowDistance >= 0f ? teleportCountdown - Time.deltaTime : teleportTimer;
 				}
 				// Target is close enough...
 				else if (Vector3.Distance(transform.position, _target.transform.position) < giveArriveDistance) {
@@ -330,12 +330,12 @@ namespace Platformer.Components {
 		}
 
 		public static bool TryFind(string name, out BaseCharacterControllerInput character) {
-			BaseCharacterControllerInput[] temp = FindObjectsOfType<BaseCharacterControllerInput>().Where(s => s.name == name).ToArray();
-			if (temp.Length == 0) {
+			BaseCharacterControllerInput[] matches = FindObjectsOfType<BaseCharacterControllerInput>().Where(s => s.name == name).ToArray();
+			if (matches.Length == 0) {
 				character = null;
 				return false;
 			} else {
-				character = temp[0];
+				character = matches[0];
 				return true;
 			}
 		}
