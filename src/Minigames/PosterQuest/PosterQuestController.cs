@@ -66,9 +66,9 @@ namespace Minigames.PosterQuest
         private void ImportPosters()
         {
             node.posters.Clear();
-            PosterQuestPoster[] found_posters = GetComponentsInChildren<PosterQuestPoster>(true);
-            foreach (PosterQuestPoster _ in found_posters)
-                node.posters.Add(_);
+            PosterQuestPoster[] foundPosters = GetComponentsInChildren<PosterQuestPoster>(true);
+            foreach (PosterQuestPoster poster in foundPosters)
+                node.posters.Add(poster);
         }
 
         bool canHit => FMODEventController.GetDownbeatLeniencyNormalized(0.5f) && !hasHitThisBeat;
@@ -208,15 +208,15 @@ namespace Minigames.PosterQuest
 
             Transform prev = (node.posters.Count > 1 )? node.posters[node.posters.Count - 1].transform: null;
 
-            foreach (PosterQuestPoster m in node.posters)
+            foreach (PosterQuestPoster poster in node.posters)
             {
-                m.Hide();
-                posters.Enqueue(m);
+                poster.Hide();
+                posters.Enqueue(poster);
 
                 
-                m.prevPoster = prev; //  per mesh, set the prev poster mono to fetch localtrans values
+                poster.prevPoster = prev; //  per mesh, set the prev poster mono to fetch localtrans values
 
-                prev = m.transform;
+                prev = poster.transform;
             }
 
             foreach (PosterQuestCopaganda c in node.copaganda)
@@ -228,36 +228,36 @@ namespace Minigames.PosterQuest
 
         private void InitializeTrail()
         {
-            foreach (TrailRenderer trend in trails)
+            foreach (TrailRenderer trail in trails)
             {
                 // init pos previous to last poster
                 if (node.posters.Count > 0)
                 {
-                    PosterQuestPoster last_p = node.posters[node.posters.Count - 1];
-                    tweenedTrailTarget.localPosition = new Vector3(last_p.transform.localPosition.x, last_p.transform.localPosition.y, 0.0f);
-                    trend.transform.localPosition = new Vector3(last_p.transform.localPosition.x, last_p.transform.localPosition.y, trend.transform.localPosition.z);
+                    PosterQuestPoster lastPoster = node.posters[node.posters.Count - 1];
+                    tweenedTrailTarget.localPosition = new Vector3(lastPoster.transform.localPosition.x, lastPoster.transform.localPosition.y, 0.0f);
+                    trail.transform.localPosition = new Vector3(lastPoster.transform.localPosition.x, lastPoster.transform.localPosition.y, trail.transform.localPosition.z);
                 }
 
-                trend.Clear();
-                trend.emitting = false;
-                trend.gameObject.SetActive(false);
+                trail.Clear();
+                trail.emitting = false;
+                trail.gameObject.SetActive(false);
             }
         }
 
         private void EnableTrail()
         {
-            foreach (TrailRenderer trend in trails)
+            foreach (TrailRenderer trail in trails)
             {
-                trend.gameObject.SetActive(true);
-                trend.emitting = true;
+                trail.gameObject.SetActive(true);
+                trail.emitting = true;
             }
         }
 
         private void DisableTrail()
         {
-            foreach (TrailRenderer trend in trails)
+            foreach (TrailRenderer trail in trails)
             {
-                trend.gameObject.SetActive(false);
+                trail.gameObject.SetActive(false);
             }
         }
 
@@ -269,8 +269,8 @@ namespace Minigames.PosterQuest
 
         private void UpdateTrail(Vector3 newPosition)
         {
-            foreach (TrailRenderer trend in trails)
-                trend.transform.localPosition = new Vector3(newPosition.x, newPosition.y, trend.transform.localPosition.z);
+            foreach (TrailRenderer trail in trails)
+                trail.transform.localPosition = new Vector3(newPosition.x, newPosition.y, trail.transform.localPosition.z);
         }
 
         private void PosterFinish(bool immediate = false)
