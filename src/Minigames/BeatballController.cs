@@ -126,9 +126,9 @@ namespace Minigames
 			SetCameraSide(rightPose);
 
 			// Get beatmap
-			BeatmapParserEngine pe = new BeatmapParserEngine();
+			BeatmapParserEngine parser = new BeatmapParserEngine();
 			beatmap = new Beatmap();
-			pe.ReadBeatmap(beatmapAsset.ToString(), ref beatmap);
+			parser.ReadBeatmap(beatmapAsset.ToString(), ref beatmap);
 			// Set background speed based on bpm
 			bpm = 60000F / beatmap.timingPoints[0].beatLength;
 			animator.speed = bpm / 120F;

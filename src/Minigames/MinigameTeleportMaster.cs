@@ -102,9 +102,9 @@ namespace Minigames {
 		}
 		private int PreviousWaypoint {      // While the last waypoint and index is debateable, we return the end point of a looped course
 			get {
-				int next = currentWaypoint - 1;
-				if( allowLooping ) return ( next < 0 ) ? teleportWaypoints.Count - 1 : next;
-				else return Mathf.Clamp( next, 0, teleportWaypoints.Count - 1 );
+				int previous = currentWaypoint - 1;
+				if( allowLooping ) return ( previous < 0 ) ? teleportWaypoints.Count - 1 : previous;
+				else return Mathf.Clamp( previous, 0, teleportWaypoints.Count - 1 );
 			}
 		}
 		private int NextWaypoint { get {
