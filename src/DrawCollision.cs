@@ -8,8 +8,6 @@ public class DrawCollision : MonoBehaviour
 {
     private void OnDrawGizmos()
     {
-        var box = GetComponent<Collider>();
-
         Gizmos.color = new Color(0, 1, 0, 0.5f);
         Gizmos.matrix = transform.localToWorldMatrix;
         Gizmos.DrawCube(Vector3.zero, Vector3.one);

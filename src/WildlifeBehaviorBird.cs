@@ -75,8 +75,7 @@ public class WildlifeBehaviorBird : MonoBehaviour
         {
             //turn away from object
             var dir = transform.position - other.transform.position;
-            var forward = dir;
-            transform.rotation = Quaternion.LookRotation(forward.onlyXZ(), Vector3.up);
+            transform.rotation = Quaternion.LookRotation(dir.onlyXZ(), Vector3.up);
 
             animator.Play(flyingAnim, 0);
             RuntimeManager.PlayOneShot(flapSFX);

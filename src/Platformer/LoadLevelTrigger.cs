@@ -96,7 +96,6 @@ namespace Platformer {
 
         void OnDrawGizmos()
         {
-            Collider col = GetComponent<Collider>();
             Gizmos.color = new Color(1f, 0f, 0f, 0.5f);
             // The local-to-world matrix makes the unit cube show the trigger's scaled, rotated
             // volume.
