@@ -14,11 +14,11 @@ public class CutsceneVignette : MonoBehaviour
     }
     void Update()
     {
-        float mod = disabledScale;
+        float targetYScale = disabledScale;
         if(!QuaroRaController.playerCanMove && !QuaroRaController.mainDialogueViewIsStoppable) { //if npc dialogue alt time :)
-            mod = enabledScale.y; //we check if the controller can move cus that means the video is not playing so we can check there
+            targetYScale = enabledScale.y; //we check if the controller can move cus that means the video is not playing so we can check there
         }
-        yscale = Mathf.SmoothDamp(yscale, mod, ref velocity, 0.33f);
+        yscale = Mathf.SmoothDamp(yscale, targetYScale, ref velocity, 0.33f);
         transform.localScale = new Vector3(enabledScale.x, yscale, enabledScale.z);
     }
 }

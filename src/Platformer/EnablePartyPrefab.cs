@@ -52,7 +52,7 @@ namespace Platformer
                 // flag.
                 party.prefab.SetActive(true);
 
-                foreach (YarnVariable var in party.conditions)
+                foreach (YarnVariable variable in party.conditions)
                 {
                     if (!party.prefab.activeSelf)
                     {
@@ -60,43 +60,43 @@ namespace Platformer
                     }
 
                     // Any type other than these three leaves the prefab's state unchanged.
-                    switch (var.variableType)
+                    switch (variable.variableType)
                     {
                         case Yarn.Type.Number:
                             // A missing variable counts as 0, so a condition of "0" matches an
                             // unset variable.
-                            if (!FileStorage.variables.TryGetValue(var.variableName, out float resultN))
+                            if (!FileStorage.variables.TryGetValue(variable.variableName, out float resultN))
                             {
                                 resultN = 0f;
                             }
 
                             // Exact float equality: a stored 2 matches "2". Text that doesn't
                             // parse as a number throws here.
-                            if (resultN != float.Parse(var.condition))
+                            if (resultN != float.Parse(variable.condition))
                             {
                                 party.prefab.SetActive(false);
                             }
                             break;
                         case Yarn.Type.Bool:
-                            if (!FileStorage.variables.TryGetValue(var.variableName, out bool resultB))
+                            if (!FileStorage.variables.TryGetValue(variable.variableName, out bool resultB))
                             {
                                 resultB = false;
                             }
 
-                            if (resultB != bool.Parse(var.condition))
+                            if (resultB != bool.Parse(variable.condition))
                             {
                                 party.prefab.SetActive(false);
                             }
                             break;
                         case Yarn.Type.String:
-                            if (!FileStorage.variables.TryGetValue(var.variableName, out string resultS))
+                            if (!FileStorage.variables.TryGetValue(variable.variableName, out string resultS))
                             {
                                 // A missing string counts as empty, so an empty condition matches
                                 // an unset variable.
                                 resultS = "";
                             }
 
-                            if (resultS != var.condition)
+                            if (resultS != variable.condition)
                             {
                                 party.prefab.SetActive(false);
                             }

@@ -34,13 +34,13 @@ namespace Platformer {
 					break;
 				}
 			}
-			float ncurrentwaypoint = GetNormalizedSegmentDistance(waypoints[currentWaypoint]);
-			if(ncurrentwaypoint != -1){
-				cam.transform.position = currentWaypoint > 0 ? Vector3.Lerp(waypoints[currentWaypoint-1].waypoint.position, waypoints[currentWaypoint].waypoint.position, ncurrentwaypoint)
-					: Vector3.Lerp(startPos, waypoints[currentWaypoint].waypoint.position, ncurrentwaypoint);
+			float segmentProgress = GetNormalizedSegmentDistance(waypoints[currentWaypoint]);
+			if(segmentProgress != -1){
+				cam.transform.position = currentWaypoint > 0 ? Vector3.Lerp(waypoints[currentWaypoint-1].waypoint.position, waypoints[currentWaypoint].waypoint.position, segmentProgress)
+					: Vector3.Lerp(startPos, waypoints[currentWaypoint].waypoint.position, segmentProgress);
 					if(!ignoreRotation){
-					cam.transform.rotation = currentWaypoint > 0 ? Quaternion.Slerp(waypoints[currentWaypoint-1].waypoint.rotation, waypoints[currentWaypoint].waypoint.rotation, ncurrentwaypoint)
-						: Quaternion.Slerp(startRot, waypoints[currentWaypoint].waypoint.rotation, ncurrentwaypoint);}
+					cam.transform.rotation = currentWaypoint > 0 ? Quaternion.Slerp(waypoints[currentWaypoint-1].waypoint.rotation, waypoints[currentWaypoint].waypoint.rotation, segmentProgress)
+						: Quaternion.Slerp(startRot, waypoints[currentWaypoint].waypoint.rotation, segmentProgress);}
 			}
 		}
 
