@@ -211,36 +211,36 @@ public class SmokeRingShaderInstance : MonoBehaviour {
 
 		Color col;
 		Vector3 scale;
-		float size;
-		float scale1;
-		float mags;
+		float outSize;
+		float outScale;
+		float outMagnitude;
 		float inSize;
-		float scale2;
-		float forceSmth;
+		float inScale;
+		float inMagnitude;
 		float distortMag = 0f;
 		//val should always be available
 		//setup vals
 		if (setB == null) {
 			col = setA.color;
 			scale = setA.scale;
-			size = setA.outSize;
-			scale1 = setA.outScale;
-			mags = setA.outMagnitude;
+			outSize = setA.outSize;
+			outScale = setA.outScale;
+			outMagnitude = setA.outMagnitude;
 			inSize = setA.inSize;
-			scale2 = setA.inScale;
-			forceSmth = setA.inMagnitude;
+			inScale = setA.inScale;
+			inMagnitude = setA.inMagnitude;
 			if (useDistortion)
 				distortMag = setA.distortMagnitude;
 		}
 		else {
 			col = Color.Lerp(setA.color, setB.color, lerpTime);
 			scale = Vector3.Lerp(setA.scale, setB.scale, lerpTime);
-			size = Mathf.Lerp(setA.outSize, setB.outSize, lerpTime);
-			scale1 = Mathf.Lerp(setA.outScale, setB.outScale, lerpTime);
-			mags = Mathf.Lerp(setA.outMagnitude, setB.outMagnitude, lerpTime);
+			outSize = Mathf.Lerp(setA.outSize, setB.outSize, lerpTime);
+			outScale = Mathf.Lerp(setA.outScale, setB.outScale, lerpTime);
+			outMagnitude = Mathf.Lerp(setA.outMagnitude, setB.outMagnitude, lerpTime);
 			inSize = Mathf.Lerp(setA.inSize, setB.inSize, lerpTime);
-			scale2 = Mathf.Lerp(setA.inScale, setB.inScale, lerpTime);
-			forceSmth = Mathf.Lerp(setA.inMagnitude, setB.inMagnitude, lerpTime);
+			inScale = Mathf.Lerp(setA.inScale, setB.inScale, lerpTime);
+			inMagnitude = Mathf.Lerp(setA.inMagnitude, setB.inMagnitude, lerpTime);
 			if (useDistortion)
 				distortMag = Mathf.Lerp(setA.distortMagnitude, setB.distortMagnitude, lerpTime);
 		}
@@ -248,14 +248,14 @@ public class SmokeRingShaderInstance : MonoBehaviour {
 		transform.localScale = scale;
 
 		//outer circle
-		rend.material.SetFloat("_OutSize", size);
-		rend.material.SetFloat("_OutScale", scale1);
-		rend.material.SetFloat("_OutMult", mags);
+		rend.material.SetFloat("_OutSize", outSize);
+		rend.material.SetFloat("_OutScale", outScale);
+		rend.material.SetFloat("_OutMult", outMagnitude);
 
 		//inner circle
 		rend.material.SetFloat("_InSize", inSize);
-		rend.material.SetFloat("_InScale", scale2);
-		rend.material.SetFloat("_InMult", forceSmth);
+		rend.material.SetFloat("_InScale", inScale);
+		rend.material.SetFloat("_InMult", inMagnitude);
 
 		rend.material.SetVector("_CircleOffset", circleOffset);
 		//distortion
@@ -269,13 +269,13 @@ public class SmokeRingShaderInstance : MonoBehaviour {
 					distortionReference = player.transform;
 				}
 				Vector3 distorting = (distortionReference != null ? distortionReference.position : transform.position + transform.up) - transform.position;
-				Vector3 yolo = distorting;
+				Vector3 direction = distorting;
 				if (SmokeRingPooling.Instance.adjustDistortForBlender) {
-					yolo.y = distorting.z * 1.0f;
-					yolo.z = distorting.y * 1.0f;
-					yolo.y *= -1;
+					direction.y = distorting.z * 1.0f;
+					direction.z = distorting.y * 1.0f;
+					direction.y *= -1;
 				}
-				distortionVector = yolo;
+				distortionVector = direction;
 			}
 			//the rest always needs updating.
 			rend.material.SetVector("_DistortDirection", distortionVector.Value * distortMag);
