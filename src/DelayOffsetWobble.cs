@@ -10,10 +10,10 @@ public class DelayOffsetWobble : MonoBehaviour
     float timer;
     float offsetY;
     float offsetX;
-    Vector3 ogTransform;
+    Vector3 startPosition;
     void Start()
     {
-        ogTransform = transform.position;    
+        startPosition = transform.position;    
     }
 
     void Update()
@@ -26,6 +26,6 @@ public class DelayOffsetWobble : MonoBehaviour
         }
         else timer -= Time.unscaledDeltaTime;
 
-        transform.position = new Vector3(ogTransform.x + offsetX, ogTransform.y + offsetY, ogTransform.z);
+        transform.position = new Vector3(startPosition.x + offsetX, startPosition.y + offsetY, startPosition.z);
     }
 }

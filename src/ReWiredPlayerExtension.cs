@@ -14,8 +14,8 @@ public static class ReWiredPlayerExtension
     {
         foreach (var inputSource in player.GetCurrentInputSources(actionId))
         {
-            var elementIndex = inputSource.actionElementMap.elementIdentifierId;
-            var element = inputSource.controller.GetElementById(elementIndex);
+            var elementId = inputSource.actionElementMap.elementIdentifierId;
+            var element = inputSource.controller.GetElementById(elementId);
             if (element is Controller.Axis axis)
             {
                 // An axis counts as pressed only when it crosses 0.2 upward this frame. Previous
@@ -42,8 +42,8 @@ public static class ReWiredPlayerExtension
     {
         foreach (var inputSource in player.GetCurrentInputSources(actionName))
         {
-            var elementIndex = inputSource.actionElementMap.elementIdentifierId;
-            var element = inputSource.controller.GetElementById(elementIndex);
+            var elementId = inputSource.actionElementMap.elementIdentifierId;
+            var element = inputSource.controller.GetElementById(elementId);
             if (element is Controller.Axis axis)
             {
                 if (axis.value >= 0.2f && axis.valuePrev < 0.2f)

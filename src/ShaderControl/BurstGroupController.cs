@@ -589,8 +589,8 @@ namespace ShaderControl
 
             public void RandomizeDisOffset()
             {
-                var min = settings.maxRandomDisOffset;
-                randomDisappearOffset = new Vector2(UnityEngine.Random.Range(-min, min), UnityEngine.Random.Range(-min, min));
+                var max = settings.maxRandomDisOffset;
+                randomDisappearOffset = new Vector2(UnityEngine.Random.Range(-max, max), UnityEngine.Random.Range(-max, max));
             }
             #endregion
         }
