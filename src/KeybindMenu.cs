@@ -27,12 +27,12 @@ public class KeybindMenu : UINavigator
     void OnInputMapped(InputMapper.InputMappedEventData data) {
         Refresh();
     }
-    void OnConflictFound(InputMapper.ConflictFoundEventData Conflict) {
-        ElementAssignmentInfo source = Conflict.assignment;
+    void OnConflictFound(InputMapper.ConflictFoundEventData data) {
+        ElementAssignmentInfo source = data.assignment;
         int sourceLayout = source.controllerMap.layoutId;
         int foundOnAssignment = -1;
-        for (int x = 0; x < Conflict.conflicts.Count; x++) {
-            ElementAssignmentConflictInfo conflict = Conflict.conflicts[x];
+        for (int x = 0; x < data.conflicts.Count; x++) {
+            ElementAssignmentConflictInfo conflict = data.conflicts[x];
             int layout = conflict.controllerMap.layoutId;
             if (layout == sourceLayout && conflict.controllerMap.categoryId == source.controllerMap.categoryId) {
                 foundOnAssignment = x;
@@ -42,39 +42,39 @@ public class KeybindMenu : UINavigator
 
         if (foundOnAssignment == -1) {
             Debug.Log("External keymap conflict. Added anyway");
-            Conflict.responseCallback(InputMapper.ConflictResponse.Add);
+            data.responseCallback(InputMapper.ConflictResponse.Add);
             return;
         }
-        ElementAssignmentConflictInfo conflic = Conflict.conflicts[foundOnAssignment];
-        if (conflic.actionId == source.action.id && conflic.elementMap.axisContribution == source.axisContribution) {
-            Conflict.responseCallback(InputMapper.ConflictResponse.Ignore);
+        ElementAssignmentConflictInfo sameMapConflict = data.conflicts[foundOnAssignment];
+        if (sameMapConflict.actionId == source.action.id && sameMapConflict.elementMap.axisContribution == source.axisContribution) {
+            data.responseCallback(InputMapper.ConflictResponse.Ignore);
             Debug.Log("ignored");
             return;
         }
         
         int couldAlternate = 0;
-        controllerMap.GetElementMapsWithAction(conflic.actionId, true, temporaryElementMapList); //actionwthtag kinda caked
+        controllerMap.GetElementMapsWithAction(sameMapConflict.actionId, true, temporaryElementMapList); //actionwthtag kinda caked
         for (int k = 0; k < temporaryElementMapList.Count; k++) {
-            if (temporaryElementMapList[k].axisContribution == conflic.elementMap.axisContribution && temporaryElementMapList[k].keyboardKeyCode != KeyboardKeyCode.None) {
+            if (temporaryElementMapList[k].axisContribution == sameMapConflict.elementMap.axisContribution && temporaryElementMapList[k].keyboardKeyCode != KeyboardKeyCode.None) {
                 couldAlternate++;
             }
         }
         temporaryElementMapList.Clear();
         if (couldAlternate == 1) {
-            if (conflic.elementDisplayName == "ESC") { //dirty
-                Conflict.responseCallback(InputMapper.ConflictResponse.Cancel);
+            if (sameMapConflict.elementDisplayName == "ESC") { //dirty
+                data.responseCallback(InputMapper.ConflictResponse.Cancel);
                 return;
             }
-            Conflict.responseCallback(InputMapper.ConflictResponse.Ignore);
+            data.responseCallback(InputMapper.ConflictResponse.Ignore);
         }
         else {
             controllerMap.DeleteElementMap(source.elementMap.id);
-            controllerMap.CreateElementMap(source.action.id, source.axisContribution, conflic.keyCode, conflic.modifierKeyFlags);
+            controllerMap.CreateElementMap(source.action.id, source.axisContribution, sameMapConflict.keyCode, sameMapConflict.modifierKeyFlags);
             //the other alternate ones
-            controllerMap.CreateElementMap(conflic.actionId, conflic.elementMap.axisContribution, KeyCode.None, ModifierKeyFlags.None);
-            controllerMap.DeleteElementMap(conflic.elementMapId);
+            controllerMap.CreateElementMap(sameMapConflict.actionId, sameMapConflict.elementMap.axisContribution, KeyCode.None, ModifierKeyFlags.None);
+            controllerMap.DeleteElementMap(sameMapConflict.elementMapId);
             Debug.Log("Cancel. We handled the replace instead");
-            Conflict.responseCallback(InputMapper.ConflictResponse.Cancel);
+            data.responseCallback(InputMapper.ConflictResponse.Cancel);
         }
 
     }
@@ -97,7 +97,7 @@ public class KeybindMenu : UINavigator
     {
         if (!ReInput.isReady) return;
         if (!inheritNav) { //mr pausey
-            FileStorage.options.SetAndApplyKeyboardLayoutIndex(5);
+            FileStorage.options.SetAndApplyKeyboardLayoutIndex(RewiredConsts.Layout.Keyboard.CUSTOM);
         }
         ReInput.userDataStore.Load();
         inputMapper.options.timeout = 3f;

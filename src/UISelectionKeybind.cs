@@ -68,7 +68,7 @@ public class UISelectionKeybind : UISelectionBase {
     }
 
     public override void Refresh() {
-        FileStorage.options.SetAndApplyKeyboardLayoutIndex(5);
+        FileStorage.options.SetAndApplyKeyboardLayoutIndex(RewiredConsts.Layout.Keyboard.CUSTOM);
         int i = (int)keymapIndex;
         actionElementMap = null;
         actionElementMapId = -1;

@@ -291,7 +291,7 @@ public class WhiteLabelOptionsMenu : MonoBehaviour
 
   private void KeybindsPress(UISelectionButton button)
   {
-    FileStorage.options.SetAndApplyKeyboardLayoutIndex(5);
+    FileStorage.options.SetAndApplyKeyboardLayoutIndex(RewiredConsts.Layout.Keyboard.CUSTOM);
 
     keybindsCam.Priority = 30;
     currentNavigator = keybindsNavigator;
