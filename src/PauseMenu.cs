@@ -96,7 +96,7 @@ public class PauseMenu : MonoBehaviour
     private int resSelection;
 
     // color cache
-    private static readonly Color32 pink = new Color32(0, 0, 0, 255);
+    private static readonly Color32 black = new Color32(0, 0, 0, 255);
     private static readonly Color32 white = new Color32(255, 255, 255, 255);
 
     // cache stuff
@@ -319,11 +319,11 @@ public class PauseMenu : MonoBehaviour
                 selection = new WrapCounter(3, selection.value);
 
                 resume.transform.localEulerAngles = Vector3.zero;
-                resume.color = pink;
+                resume.color = black;
                 options.transform.localEulerAngles = Vector3.zero;
-                options.color = pink;
+                options.color = black;
                 quit.transform.localEulerAngles = Vector3.zero;
-                quit.color = pink;
+                quit.color = black;
                 quitMenu.gameObject.SetActive(false);
                 OptionsMenu.gameObject.SetActive(false);
                 resume.transform.localScale = Vector3.one;
@@ -331,7 +331,7 @@ public class PauseMenu : MonoBehaviour
                 quit.transform.localScale = Vector3.one;
 
                 // failed song, massage selection to go to the next song
-                if (QuaroRaController.isPlayingBeatmap && resume.text == "" && (int)selection == 0)
+                if (QuaroRaController.isPlayingBeatmap && resume.text == "" && selection == 0)
                     selection.value = 1;
 
                 switch ((PauseMainAction)selection.value)
@@ -438,9 +438,9 @@ public class PauseMenu : MonoBehaviour
                 rotTarget = subOptionRotTarget;
                 selection = new WrapCounter(2, selection.value);
                 quitYes.transform.localEulerAngles = Vector3.zero;
-                quitYes.color = pink;
+                quitYes.color = black;
                 quitNo.transform.localEulerAngles = Vector3.zero;
-                quitNo.color = pink;
+                quitNo.color = black;
                 quitNo.transform.localScale = Vector3.one;
                 quitYes.transform.localScale = Vector3.one;
 
@@ -492,18 +492,18 @@ public class PauseMenu : MonoBehaviour
                 OptionsMenu.gameObject.SetActive(true);
                 splitInputDir = true;
 
-                Vsync.color = pink;
-                VsyncSelect.color = pink;
-                FPScap.color = pink;
-                FPSSelect.color = pink;
-                Volume.color = pink;
-                VolumeSlider.color = pink;
-                Fullscreen.color = pink;
-                FullscreenSelect.color = pink;
-                Resolution.color = pink;
-                ResolutionSelect.color = pink;
-                MusicOffset.color = pink;
-                MusicOffsetSelect.color = pink;
+                Vsync.color = black;
+                VsyncSelect.color = black;
+                FPScap.color = black;
+                FPSSelect.color = black;
+                Volume.color = black;
+                VolumeSlider.color = black;
+                Fullscreen.color = black;
+                FullscreenSelect.color = black;
+                Resolution.color = black;
+                ResolutionSelect.color = black;
+                MusicOffset.color = black;
+                MusicOffsetSelect.color = black;
 
                 selection = new WrapCounter(6, selection.value);
 

@@ -398,7 +398,7 @@ public class WhiteLabelMainMenu : MonoBehaviour
         TopLayerOptions[selectionInc].Selected();
 
 
-        switch ((int)selectionInc)
+        switch (selectionInc)
         {
             case 0: // Quit
                 if (rewired.GetButtonDown("Interact"))
@@ -514,7 +514,7 @@ public class WhiteLabelMainMenu : MonoBehaviour
             RuntimeManager.PlayOneShot(menuBackEvent);
         }
 
-        switch ((int)selectionInc)
+        switch (selectionInc)
         {
             case 0: // Arcade
                 if (rewired.GetButtonDown("Interact"))
@@ -597,7 +597,7 @@ public class WhiteLabelMainMenu : MonoBehaviour
             RuntimeManager.PlayOneShot(menuBackEvent);
         }
 
-        switch ((int)selectionInc)
+        switch (selectionInc)
         {
             case 0: // Yes
                 if (rewired.GetButtonDown("Interact"))
@@ -728,8 +728,7 @@ public class WhiteLabelMainMenu : MonoBehaviour
         {
             if (rewired.GetButtonDown("Cancel") || rewired.GetButtonDown("Back"))
             {
-                var status = LevelManager.IsDoneLoading();
-                if (status)
+                if (LevelManager.IsDoneLoading())
                 {
                     ChooseCamera(defaultCam);
                     
