@@ -137,8 +137,8 @@ public class MainMenuController : MonoBehaviour
 
     private float GetMenuMusicVolume()
     {
-        menuMusicInstance.getVolume(out float i);
-        return i;
+        menuMusicInstance.getVolume(out float volume);
+        return volume;
     }
 
     private void SetMenuMusicVolume(float volume)
@@ -148,8 +148,8 @@ public class MainMenuController : MonoBehaviour
 
     private float GetSongPreviewVolume()
     {
-        songPreviewInstance.getVolume(out float i);
-        return i;
+        songPreviewInstance.getVolume(out float volume);
+        return volume;
     }
 
     private void SetSongPreviewVolume(float volume)
@@ -159,8 +159,8 @@ public class MainMenuController : MonoBehaviour
 
     private float GetTrainLoopVolume()
     {
-        menuTrainLoopInstance.getVolume(out float i);
-        return i;
+        menuTrainLoopInstance.getVolume(out float volume);
+        return volume;
     }
 
     private void SetTrainLoopVolume(float volume)

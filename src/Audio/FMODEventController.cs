@@ -194,7 +194,7 @@ namespace Audio
             // The old event fades out over the same length as the new one's fade-in.
             if (hasValidEvent)
                 Stop(fadeIn);
-            fi = fadeIn;
+            fadeInLength = fadeIn;
             instance = RuntimeManager.CreateInstance(reference);
             eventInfo = new FMODEventInfo();
             eventHandle = GCHandle.Alloc(eventInfo, GCHandleType.Normal);
@@ -212,11 +212,11 @@ namespace Audio
         /// </summary>
         public static void Stop(float fadeOut = 2f)
         {
-            fo = fadeOut;
+            fadeOutLength = fadeOut;
             // Cleared first so any callback that arrives during the fade-out finds no user data
             // and never touches the freed handle.
             instance.setUserData(IntPtr.Zero);
-            CreateFadeOut(instance, fo, true);
+            CreateFadeOut(instance, fadeOutLength, true);
             // Releasing lets FMOD destroy the instance once it has stopped, so the scheduled fade
             // can still finish.
             instance.release();
@@ -228,28 +228,28 @@ namespace Audio
 
         /// <summary>
         /// Fades out and pauses the channel group at the end of the fade. A second Pause before
-        /// Unpause only updates fo.
+        /// Unpause only updates fadeOutLength.
         /// </summary>
         public static void Pause(float fadeOut = 2f)
         {
-            fo = fadeOut;
+            fadeOutLength = fadeOut;
             if (!paused)
             {
-                CreateFadeOut(instance, fo, false);
+                CreateFadeOut(instance, fadeOutLength, false);
                 paused = true;
             }
         }
 
         /// <summary>
-        /// Only clears the flag. Update then sees the group silent and fades it back in over fi.
+        /// Only clears the flag. Update then sees the group silent and fades it back in over fadeInLength.
         /// </summary>
         public static void Unpause(float fadeIn = 2f)
         {
-            fi = fadeIn;
+            fadeInLength = fadeIn;
             paused = false;
         }
 
-        static float fo = 2f, fi = 2f;
+        static float fadeOutLength = 2f, fadeInLength = 2f;
 
         /// <summary>
         /// Lays a linear volume ramp from 0 to 1 that starts at the parent's current DSP clock.
@@ -260,13 +260,13 @@ namespace Audio
             ulong fadeInSamples = (ulong)(length * 44100);
             FMOD.ChannelGroup channelGroup;
             _instance.getChannelGroup(out channelGroup);
-            ulong dCLOCK, parentDCLOCK;
-            channelGroup.getDSPClock(out dCLOCK, out parentDCLOCK);
+            ulong dspClock, parentDspClock;
+            channelGroup.getDSPClock(out dspClock, out parentDspClock);
             // Existing fade points are removed so a fade-out still in progress cannot conflict
             // with the new ramp.
             channelGroup.removeFadePoints(0, ulong.MaxValue);
-            channelGroup.addFadePoint(parentDCLOCK, 0);
-            channelGroup.addFadePoint(parentDCLOCK + fadeInSamples, 1);
+            channelGroup.addFadePoint(parentDspClock, 0);
+            channelGroup.addFadePoint(parentDspClock + fadeInSamples, 1);
             // Clears any delayed stop or pause that CreateFadeOut left on the group, so playback
             // carries on.
             channelGroup.setDelay(0, 0, false);
@@ -281,14 +281,14 @@ namespace Audio
             ulong fadeOutSamples = (ulong)(length * 44100);
             FMOD.ChannelGroup channelGroup;
             _instance.getChannelGroup(out channelGroup);
-            ulong dCLOCK, parentDCLOCK;
-            channelGroup.getDSPClock(out dCLOCK, out parentDCLOCK);
+            ulong dspClock, parentDspClock;
+            channelGroup.getDSPClock(out dspClock, out parentDspClock);
             channelGroup.removeFadePoints(0, ulong.MaxValue);
-            channelGroup.addFadePoint(parentDCLOCK, 1);
-            channelGroup.addFadePoint(parentDCLOCK + fadeOutSamples, 0);
+            channelGroup.addFadePoint(parentDspClock, 1);
+            channelGroup.addFadePoint(parentDspClock + fadeOutSamples, 0);
             // Ends the group at the end of the ramp. stopChannels true stops it; false pauses it
             // so Unpause can resume it.
-            channelGroup.setDelay(parentDCLOCK, parentDCLOCK + fadeOutSamples, stopChannels);
+            channelGroup.setDelay(parentDspClock, parentDspClock + fadeOutSamples, stopChannels);
         }
 
         /// <summary>
@@ -364,8 +364,8 @@ namespace Audio
                 return;
             eventInfo = new FMODEventInfo();
             paused = false;
-            fo = 2f;
-            fi = 2f;
+            fadeOutLength = 2f;
+            fadeInLength = 2f;
         }
 
         private void Update()
@@ -381,16 +381,16 @@ namespace Audio
                 // the callback's call with true.
                 eventInfo.UpdateTracking(false);
 
-                FMOD.ChannelGroup cg;
-                instance.getChannelGroup(out cg);
-                float au;
-                cg.getAudibility(out au);
-                // Any frame with zero audibility lays a fresh 0-to-1 ramp over fi seconds. This is
+                FMOD.ChannelGroup channelGroup;
+                instance.getChannelGroup(out channelGroup);
+                float audibility;
+                channelGroup.getAudibility(out audibility);
+                // Any frame with zero audibility lays a fresh 0-to-1 ramp over fadeInLength seconds. This is
                 // how both a newly started event and an unpaused one fade in. A stopped event, whose
                 // handle Stop has freed, is left to its fade-out.
-                if (au == 0f && eventHandle.IsAllocated)
+                if (audibility == 0f && eventHandle.IsAllocated)
                 {
-                    CreateFadeIn(instance, fi);
+                    CreateFadeIn(instance, fadeInLength);
                 }
                 // Whichever of Update and FixedUpdate runs first after a beat takes it and resets
                 // beat. A given beat therefore appears in only one of updateBeat and
