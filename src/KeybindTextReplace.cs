@@ -10,7 +10,7 @@ public class KeybindTextReplace : MonoBehaviour
     private TextMeshProUGUI textUi;
     private string ogText;
 
-    private string str;
+    private string replacedText;
     public Controller controller => rewired.controllers.GetController(QuaroRaController.currentControllerType, 0);
     public IList<ControllerMap> controllerMaps => (controller == null) ? null : rewired.controllers.maps.GetMaps(controller.type, controller.id);
 
@@ -32,8 +32,8 @@ public class KeybindTextReplace : MonoBehaviour
     void RefreshKeybinds()
     {
         if (text) {
-            if (text.text != str || prevControllerType != QuaroRaController.currentControllerType || QuaroRaController.updateKeybindText) {
-                if (text.text != str) {
+            if (text.text != replacedText || prevControllerType != QuaroRaController.currentControllerType || QuaroRaController.updateKeybindText) {
+                if (text.text != replacedText) {
                     ogText = text.text;
                 }
                 else {
@@ -60,19 +60,19 @@ public class KeybindTextReplace : MonoBehaviour
                                 axisRange = -1;
                             }
                         }
-                        foreach (ControllerMap m2 in controllerMaps) {
+                        foreach (ControllerMap controllerMap in controllerMaps) {
                             bool onKeyboardCond = QuaroRaController.currentControllerType == ControllerType.Keyboard;
                             bool onGamepadCond = QuaroRaController.currentControllerType == ControllerType.Joystick;
                             int setKeyboardLayout = FileStorage.options.GetKeyboardLayoutIndex();
                             int setGamepadLayout = FileStorage.options.GetGamepadLayoutIndex();
-                            int mapLayout = m2.layoutId;
+                            int mapLayout = controllerMap.layoutId;
                             if ((onKeyboardCond && mapLayout != setKeyboardLayout) || (onGamepadCond && mapLayout != setGamepadLayout)) {
                                 continue;
                             }
                             bool pushed = false;
-                            IEnumerable<ActionElementMap> maps = m2.ElementMapsWithAction(split[0], true);
-                            foreach (ActionElementMap m3 in maps) {
-                                string name = m3.elementIdentifierName;
+                            IEnumerable<ActionElementMap> maps = controllerMap.ElementMapsWithAction(split[0], true);
+                            foreach (ActionElementMap elementMap in maps) {
+                                string name = elementMap.elementIdentifierName;
                                 switch (name) {
                                     case "Right Trigger":
                                         name = "RT";
@@ -88,7 +88,7 @@ public class KeybindTextReplace : MonoBehaviour
                                         break;
                                     default: break;
                                 }
-                                if ((axisRange == 1 && m3.ShowInField(AxisRange.Positive)) || (axisRange == -1 && m3.ShowInField(AxisRange.Negative)) || axisRange == 0) {
+                                if ((axisRange == 1 && elementMap.ShowInField(AxisRange.Positive)) || (axisRange == -1 && elementMap.ShowInField(AxisRange.Negative)) || axisRange == 0) {
                                     if (alt) {
                                         alt = false;
                                         continue;
@@ -96,7 +96,7 @@ public class KeybindTextReplace : MonoBehaviour
                                     else {
                                         pushed = true;
                                         text.text = text.text.Replace("<c>" + m.Groups[0].Value + "</c>", name.Replace("D-Pad ", ""));
-                                        str = text.text;
+                                        replacedText = text.text;
                                         break;
                                     }
                                 }
@@ -110,8 +110,8 @@ public class KeybindTextReplace : MonoBehaviour
             }
         }
         if (textUi) {
-            if (textUi.text != str || prevControllerType != QuaroRaController.currentControllerType || QuaroRaController.updateKeybindText) {
-                if (textUi.text != str) {
+            if (textUi.text != replacedText || prevControllerType != QuaroRaController.currentControllerType || QuaroRaController.updateKeybindText) {
+                if (textUi.text != replacedText) {
                     ogText = textUi.text;
                 }
                 else {
@@ -138,19 +138,19 @@ public class KeybindTextReplace : MonoBehaviour
                                 axisRange = -1;
                             }
                         }
-                        foreach (ControllerMap m2 in controllerMaps) {
+                        foreach (ControllerMap controllerMap in controllerMaps) {
                             bool onKeyboardCond = QuaroRaController.currentControllerType == ControllerType.Keyboard;
                             bool onGamepadCond = QuaroRaController.currentControllerType == ControllerType.Joystick;
                             int setKeyboardLayout = FileStorage.options.GetKeyboardLayoutIndex();
                             int setGamepadLayout = FileStorage.options.GetGamepadLayoutIndex();
-                            int mapLayout = m2.layoutId;
+                            int mapLayout = controllerMap.layoutId;
                             if ((onKeyboardCond && mapLayout != setKeyboardLayout) || (onGamepadCond && mapLayout != setGamepadLayout)) {
                                 continue;
                             }
                             bool pushed = false;
-                            IEnumerable<ActionElementMap> maps = m2.ElementMapsWithAction(split[0], true);
-                            foreach (ActionElementMap m3 in maps) {
-                                string name = m3.elementIdentifierName;
+                            IEnumerable<ActionElementMap> maps = controllerMap.ElementMapsWithAction(split[0], true);
+                            foreach (ActionElementMap elementMap in maps) {
+                                string name = elementMap.elementIdentifierName;
                                 switch (name) {
                                     case "Right Trigger":
                                         name = "RT";
@@ -166,7 +166,7 @@ public class KeybindTextReplace : MonoBehaviour
                                         break;
                                     default: break;
                                 }
-                                if ((axisRange == 1 && m3.ShowInField(AxisRange.Positive)) || (axisRange == -1 && m3.ShowInField(AxisRange.Negative)) || axisRange == 0) {
+                                if ((axisRange == 1 && elementMap.ShowInField(AxisRange.Positive)) || (axisRange == -1 && elementMap.ShowInField(AxisRange.Negative)) || axisRange == 0) {
                                     if (alt) {
                                         alt = false;
                                         continue;
@@ -174,7 +174,7 @@ public class KeybindTextReplace : MonoBehaviour
                                     else {
                                         pushed = true;
                                         textUi.text = textUi.text.Replace("<c>" + m.Groups[0].Value + "</c>", name);
-                                        str = textUi.text;
+                                        replacedText = textUi.text;
                                         break;
                                     }
                                 }
