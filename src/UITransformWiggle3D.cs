@@ -64,10 +64,10 @@ public class UITransformWiggle3D : MonoBehaviour
         public float startRotMag;
         public float decay;
         public float speed;
-        public QuakeValues(float quakeInitial, float rotShift, float decay, float speed)
+        public QuakeValues(float startPosMag, float startRotMag, float decay, float speed)
         {
-            this.startPosMag = quakeInitial;
-            this.startRotMag = rotShift;
+            this.startPosMag = startPosMag;
+            this.startRotMag = startRotMag;
             this.decay = decay;
             this.speed = speed;
         }
@@ -190,7 +190,7 @@ public class UITransformWiggle3D : MonoBehaviour
     /// the passes also get shorter. Only the position magnitude is checked against
     /// minQuakeMagnitude, and when it ends the chain both position and rotation reset to zero.
     /// </summary>
-    public void Quake(float quakeInitial /*start mag of this pass*/, float rotShift, float decay, float speed, bool isLoop = false)
+    public void Quake(float startPosMag, float startRotMag, float decay, float speed, bool isLoop = false)
     {
         ClearTweensByID("Quake");
 
@@ -209,31 +209,27 @@ public class UITransformWiggle3D : MonoBehaviour
                 return;
             }
 
-            Vector2 v = new Vector2(Random.Range(-1, 1), Random.Range(-1, 1));
-            quakeVector = v;
+            quakeVector = new Vector2(Random.Range(-1, 1), Random.Range(-1, 1));
 
-            Vector2 rv = new Vector2(Random.Range(-90, 90), Random.Range(-90, 90));
-            quakeRotVec = rv;
+            quakeRotVec = new Vector2(Random.Range(-90, 90), Random.Range(-90, 90));
         }
         else
         {
             quakeSpeed = speed;
-            tweenQuakePosMagnitude = quakeInitial;
+            tweenQuakePosMagnitude = startPosMag;
 
 
-            Vector2 v = new Vector2(Random.Range(-1, 1), Random.Range(-1, 1));
-            quakeVector = v;
+            quakeVector = new Vector2(Random.Range(-1, 1), Random.Range(-1, 1));
             // The first pass starts from twice the target offset, so the opening move has a full
             // swing before the decay begins.
             transform.localPosition = TargetQuake * 2;
 
             tweenQuakePosMagnitude *= -decay;
 
-            tweenQuakeRotMagnitude = rotShift;
+            tweenQuakeRotMagnitude = startRotMag;
 
 
-            Vector2 rv = new Vector2(Random.Range(-90, 90), Random.Range(-90, 90));
-            quakeRotVec = rv;
+            quakeRotVec = new Vector2(Random.Range(-90, 90), Random.Range(-90, 90));
             transform.localRotation = Quaternion.Euler(TargetRotQuake);
             tweenQuakeRotMagnitude *= -decay;
         }
