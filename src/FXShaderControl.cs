@@ -101,9 +101,9 @@ public abstract class FXShaderControl : MonoBehaviour {
 			ValidateValue(ref val);
 			values[i] = val;
 		}
-		Values DVals = disabled; 
-		ValidateValue(ref DVals);
-		disabled = DVals;
+		Values disabledValues = disabled; 
+		ValidateValue(ref disabledValues);
+		disabled = disabledValues;
 
 		Values layerA = layer1ValuesA;
 		ValidateValue(ref layerA);
