@@ -30,22 +30,22 @@ public class KeybindMenu : UINavigator
     void OnConflictFound(InputMapper.ConflictFoundEventData data) {
         ElementAssignmentInfo source = data.assignment;
         int sourceLayout = source.controllerMap.layoutId;
-        int foundOnAssignment = -1;
+        int sameMapConflictIndex = -1;
         for (int x = 0; x < data.conflicts.Count; x++) {
             ElementAssignmentConflictInfo conflict = data.conflicts[x];
-            int layout = conflict.controllerMap.layoutId;
-            if (layout == sourceLayout && conflict.controllerMap.categoryId == source.controllerMap.categoryId) {
-                foundOnAssignment = x;
+            int conflictLayout = conflict.controllerMap.layoutId;
+            if (conflictLayout == sourceLayout && conflict.controllerMap.categoryId == source.controllerMap.categoryId) {
+                sameMapConflictIndex = x;
                 break;
             }
         }
 
-        if (foundOnAssignment == -1) {
+        if (sameMapConflictIndex == -1) {
             Debug.Log("External keymap conflict. Added anyway");
             data.responseCallback(InputMapper.ConflictResponse.Add);
             return;
         }
-        ElementAssignmentConflictInfo sameMapConflict = data.conflicts[foundOnAssignment];
+        ElementAssignmentConflictInfo sameMapConflict = data.conflicts[sameMapConflictIndex];
         if (sameMapConflict.actionId == source.action.id && sameMapConflict.elementMap.axisContribution == source.axisContribution) {
             data.responseCallback(InputMapper.ConflictResponse.Ignore);
             Debug.Log("ignored");
