@@ -12,8 +12,7 @@ public class DeleteOnAnimEnd : MonoBehaviour
     {
         if (randomizeSize)
         {
-            Transform rt = transform;
-            rt.localScale = Vector3.Scale(rt.localScale, new Vector3(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f), 1));
+            transform.localScale = Vector3.Scale(transform.localScale, new Vector3(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f), 1));
         }
 
         if (randomizeOrientation)
@@ -26,8 +25,7 @@ public class DeleteOnAnimEnd : MonoBehaviour
             }
             else
             {
-                Transform rt = transform;
-                rt.localScale = Vector3.Scale(rt.localScale, new Vector3(Mathf.Sign(Random.Range(-1, 1)), 1, 1));
+                transform.localScale = Vector3.Scale(transform.localScale, new Vector3(Mathf.Sign(Random.Range(-1, 1)), 1, 1));
             }
         }
     }

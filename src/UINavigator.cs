@@ -46,16 +46,16 @@ public class UINavigator : MonoBehaviour {
     }
     public WrapCounter.ChangeResult IncrCol() {
         WrapCounter.ChangeResult result = column.Incr(false);
-        int temp = Mathf.Min(row.value, columns[column].rows.Count - 1);
-        row = new WrapCounter(columns[column].rows.Count, temp);
+        int keptRow = Mathf.Min(row.value, columns[column].rows.Count - 1);
+        row = new WrapCounter(columns[column].rows.Count, keptRow);
 
 
         return result;
     }
     public WrapCounter.ChangeResult DecrCol() {
         WrapCounter.ChangeResult result = column.Decr(false);
-        int temp = Mathf.Min(row.value, columns[column].rows.Count - 1);
-        row = new WrapCounter(columns[column].rows.Count, temp);
+        int keptRow = Mathf.Min(row.value, columns[column].rows.Count - 1);
+        row = new WrapCounter(columns[column].rows.Count, keptRow);
         return result;
     }
 
